@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using UnityEngine.Audio;
 
 using TriLibCore;
 
 using Lanrolin;
-using Lanrolin.Model;
 using Lanrolin.Network;
-using Lanrolin.Model.NetworkMessages;
 
 /// <summary>
 /// Voice and text service for exhibition and zone channels, muting, audio devices and direct

@@ -21,11 +21,9 @@ public abstract class InputActionsHandler : MonoBehaviour
             if(HandlableInputActions != null && HandlableInputActions.Length > 0)
             {
                 int offset = 0;
-                // Buffer.BlockCopy counts bytes, not elements, so these lengths copy only part of
-                // each enum array when its element size is above one byte.
-                System.Buffer.BlockCopy(HandlableInputActions, 0, mergedArray, offset, HandlableInputActions.Length);
+                System.Array.Copy(HandlableInputActions, 0, mergedArray, offset, HandlableInputActions.Length);
                 offset += HandlableInputActions.Length;
-                System.Buffer.BlockCopy(handleActionTypes, 0, mergedArray, offset, handleActionTypes.Length);
+                System.Array.Copy(handleActionTypes, 0, mergedArray, offset, handleActionTypes.Length);
                 HandlableInputActions = mergedArray;
             }
             else

@@ -538,13 +538,13 @@ public class LanrolinCloudProvider : MonoBehaviour
     #endregion работа с бэкэндом
     public async Task ReloadSIP()
     {
-        string uri = $"https://develop.cloud-backend.example/admin/site/testreloadsip";
+        string uri = $"{LanrolinApplication.Settings.AdminLink}testreloadsip";
         object testRequest = await GetApiRequest<object>(uri);
     }
 
     public async Task AddUserToConferenceRoom(string accountId, int roomId, bool isModerator)
     {
-        string uri = $"https://develop.cloud-backend.example/admin/site/testaddaccounttogroup/?account_id={UnityWebRequest.EscapeURL(accountId)}&group_id={roomId}&is_moder={isModerator.ToString().ToLower()}";
+        string uri = $"{LanrolinApplication.Settings.AdminLink}testaddaccounttogroup/?account_id={UnityWebRequest.EscapeURL(accountId)}&group_id={roomId}&is_moder={isModerator.ToString().ToLower()}";
         object testRequest = await GetApiRequest<object>(uri);
     }
 

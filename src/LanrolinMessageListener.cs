@@ -4,7 +4,6 @@ using System;
 using System.Text;
 using UnityEngine;
 using LanrolinSDK;
-using LanrolinSDK.Sip.TMI;
 
 /// <summary>
 /// Connects to the AMQP host on Start and turns the JSON bodies from two queues into call events

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Lanrolin.Model;
-using Lanrolin.SceneStructure;
 
 /// <summary>
 /// network object

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Lanrolin.Network;
-using Lanrolin.Model.NetworkMessages;
 
 /// <summary>
 /// Shares a podium model's rotation. Whoever starts navigating first owns it, judged by the

@@ -1,4 +1,3 @@
-using LanrolinSDK.Sip.TMI;
 
 /// <summary>
 /// Plain data holder whose fields map to JSON keys by name.

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using LanrolinSDK.Common.Transport.MessageLayer;
-using YoutubeLight;
 using UnityEngine.Networking;
-using LanrolinSDK.Common.Transport;
 using UnityEngine.EventSystems;
 using TMPro;
 

@@ -5,7 +5,6 @@ using UnityEngine.Events;
 using LanrolinSDK;
 using System;
 using System.Threading.Tasks;
-using UnityEngine.Video;
 
 public class VisitorProfileWindow : UICanvasResizableWindow
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Lanrolin;
 using LanrolinSDK;
-using Visitor = LanrolinSDK.Visitor;
 using System.Collections.Generic;
 using System;
 using System.Threading.Tasks;

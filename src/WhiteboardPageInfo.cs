@@ -10,8 +10,8 @@ public class WhiteboardPageInfo
     public Texture2D BackgroundTexture;
 
     /// <summary>
-    /// Layout: a 4-byte name length in BitConverter byte order, the UTF-8 name, then PNG bytes up
-    /// to the end. For the name "Ab" that is 4 + 2 bytes before the image.
+    /// Layout: a 4-byte name length in BitConverter byte order, the UTF-8 name, the 4-byte Id, then
+    /// PNG bytes up to the end. For the name "Ab" that is 4 + 2 + 4 bytes before the image.
     /// </summary>
     public List<byte> Serialize()
     {
@@ -21,6 +21,7 @@ public class WhiteboardPageInfo
         byte[] nameBytes = Encoding.UTF8.GetBytes(Name);
         resultBytes.AddRange(BitConverter.GetBytes(nameBytes.Length)); // Данные о длине имени
         resultBytes.AddRange(nameBytes); // Само имя
+        resultBytes.AddRange(BitConverter.GetBytes(Id));
 
         // Сериализация текстуры
         byte[] textureBytes = BackgroundTexture.EncodeToPNG(); // Используем PNG для сохранения всех данных текстуры

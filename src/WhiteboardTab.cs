@@ -1,7 +1,6 @@
 using InteractiveWhiteboard;
 using TMPro;
 using UnityEngine;
-using Visitor = LanrolinSDK.Visitor;
 
 public class WhiteboardTab : MonoBehaviour
 {

@@ -552,6 +552,7 @@ namespace Lanrolin.SIP
                     break;
                 // A talking event for someone not yet in Participants is dropped.
                 case SipEventType.StartTalking:
+                case SipEventType.StopTalking:
                     if (_activeSipChannel.Participants.TryGetValue(sipEvent.caller, out var participant))
                     {
                         _activeSipChannel.ChangeParticipantProperty(participant, sipEvent.Action);
@@ -926,7 +927,7 @@ namespace Lanrolin.SIP
 
         #region ICommunicationProvider Implementation
 
-        public VnxConnectionState CurrentState => VnxConnectionState.Connected;
+        public CalmelinConnectionState CurrentState => CalmelinConnectionState.Connected;
         public string LocalIdName => "SIPController Test Name";
         public ChannelConfig CurrentProcessedChannelConfig => default;
 
@@ -971,7 +972,7 @@ namespace Lanrolin.SIP
             {
                 localPort = UnityEngine.Random.Range(1001, 65000);
                 registerAttempt++;
-                registerResult = await Register(Singleton<LanrolinApplication>.Instance.CloudProvider.LocalUserProfile.sip_username, Singleton<LanrolinApplication>.Instance.CloudProvider.LocalUserProfile.sip_password, localPort, "sip.conference.example", 993);
+                registerResult = await Register(Singleton<LanrolinApplication>.Instance.CloudProvider.LocalUserProfile.sip_username, Singleton<LanrolinApplication>.Instance.CloudProvider.LocalUserProfile.sip_password, localPort, LanrolinApplication.Settings.SipServer, LanrolinApplication.Settings.SipPort);
             }
 
             // _callRegistered gates OnConnectedToConferenceCall. A join that connects while this

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using Numba.Awaiting;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -9,9 +8,9 @@ using UnityEngine.Networking;
 /// A gallery item fetched over HTTPS from the cloud provider; its type is taken from the file
 /// extension.
 /// </summary>
-public abstract class ScreenGaleryResource : INetworkFile, IDisposable
+public abstract class MediaResource : INetworkFile, IDisposable
 {
-    public event Action<ScreenGaleryResource, bool> SelectStatusChanged;
+    public event Action<MediaResource, bool> SelectStatusChanged;
     public bool Repeatable;
     public bool IsSelected { get; private set; }
     public EScreenGaleryResourceType Type { get; private set; }
