@@ -1,0 +1,9 @@
+namespace CloudEntity
+{
+    public enum ContentType
+    {
+        Image,
+        Video,
+        Model
+    }
+}

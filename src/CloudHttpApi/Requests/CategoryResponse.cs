@@ -1,0 +1,9 @@
+using CloudEntity;
+
+namespace CloudHttpApi.Requests
+{
+    public class CategoryResponse
+    {
+        public Category data;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CloudHttpApi.Requests
+{
+    public class ContentResponse
+    {
+        public ContentData data;
+    }
+}

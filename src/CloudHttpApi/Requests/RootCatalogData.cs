@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using CloudEntity;
+
+namespace CloudHttpApi.Requests
+{
+    public class RootCatalogData
+    {
+        public List<Category> catalog;
+    }
+}

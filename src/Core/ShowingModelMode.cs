@@ -1,0 +1,5 @@
+public enum ShowingModelMode
+{
+    SIMPLE,
+    AR
+}

@@ -1,0 +1,5 @@
+public class LocationData
+{
+    public int id;
+    public StandData[] Stands;
+}

@@ -1,0 +1,4 @@
+public class MediaGalery2D
+{
+    public int id;
+}

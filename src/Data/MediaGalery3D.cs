@@ -1,0 +1,4 @@
+public class MediaGalery3D
+{
+    public int id;
+}

@@ -1,0 +1,5 @@
+public class MediaObject2D
+{
+    public string url;
+    public string name;
+}

@@ -1,0 +1,5 @@
+public class MediaObject3D
+{
+    public string url;
+    public string name;
+}

@@ -1,0 +1,4 @@
+public class SpotData
+{
+    public int id;
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// What the children of a catalog category are: more categories, products (armaments) or nothing.
+/// </summary>
+public enum CatalogElementType
+{
+    NONE,
+    Category,
+    Armament
+}

@@ -1,0 +1,7 @@
+public enum EScreenGaleryResourceType
+{
+    Uncknown,
+    Image,
+    Video,
+    PDF
+}

@@ -1,0 +1,6 @@
+public enum LanrolinAnimationState
+{
+    Stopped,
+    Playing,
+    Paused
+}

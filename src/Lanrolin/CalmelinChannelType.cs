@@ -1,0 +1,8 @@
+namespace Lanrolin
+{
+    public enum CalmelinChannelType
+    {
+        NonPositional,
+        Positional
+    }
+}

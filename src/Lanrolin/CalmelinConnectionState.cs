@@ -1,0 +1,8 @@
+namespace Lanrolin
+{
+    public enum CalmelinConnectionState
+    {
+        Disconnected,
+        Connected
+    }
+}

@@ -1,0 +1,9 @@
+namespace LanrolinSDK
+{
+    public enum ZoneSoundType
+    {
+        Positional,
+        FarField,
+        Own
+    }
+}

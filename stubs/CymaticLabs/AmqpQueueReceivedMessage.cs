@@ -1,0 +1,17 @@
+// Stand-in for CymaticLabs.Unity3D.Amqp's AmqpQueueReceivedMessage (the Unity AMQP client asset is not available here).
+using RabbitMQ.Client.Events;
+
+namespace CymaticLabs.Unity3D.Amqp
+{
+    public class AmqpQueueReceivedMessage
+    {
+        public AmqpQueueSubscription Subscription { get; }
+        public BasicDeliverEventArgs Message { get; }
+
+        public AmqpQueueReceivedMessage(AmqpQueueSubscription subscription, BasicDeliverEventArgs message)
+        {
+            Subscription = subscription;
+            Message = message;
+        }
+    }
+}

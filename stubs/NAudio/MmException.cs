@@ -1,0 +1,23 @@
+// Stand-in for NAudio's MmException (winmm is Windows only).
+using System;
+
+namespace NAudio
+{
+    public class MmException : Exception
+    {
+        public MmResult Result { get; }
+
+        public MmException(MmResult result, string function) : base($"{result} calling {function}")
+        {
+            Result = result;
+        }
+
+        public static void Try(MmResult result, string function)
+        {
+            if (result != MmResult.NoError)
+            {
+                throw new MmException(result, function);
+            }
+        }
+    }
+}

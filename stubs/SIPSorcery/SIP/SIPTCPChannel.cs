@@ -1,0 +1,135 @@
+// Stand-in for SIPSorcery's SIPTCPChannel (SIPSorcery is not served here): client connections only, messages framed by Content-Length.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace SIPSorcery.SIP
+{
+    public class SIPTCPChannel : SIPChannel
+    {
+        private readonly Dictionary<IPEndPoint, (Stream Stream, IPEndPoint Local)> _connections = new Dictionary<IPEndPoint, (Stream, IPEndPoint)>();
+
+        internal override string Protocol => "TCP";
+
+        public SIPTCPChannel(IPEndPoint endPoint) : base(endPoint)
+        {
+        }
+
+        /// <summary>
+        /// Opens (once) a connection from an ephemeral local port to remote; the server answers on it.
+        /// </summary>
+        internal override IPEndPoint Connect(IPEndPoint remote, string host)
+        {
+            lock (_connections)
+            {
+                if (_connections.TryGetValue(remote, out var open))
+                {
+                    return open.Local;
+                }
+
+                var client = new TcpClient(remote.AddressFamily);
+                client.Connect(remote);
+                var stream = Wrap(client.GetStream(), host);
+                var local = (IPEndPoint)client.Client.LocalEndPoint;
+                _connections[remote] = (stream, local);
+                ReadLoop(remote, stream);
+                return local;
+            }
+        }
+
+        protected virtual Stream Wrap(NetworkStream stream, string host)
+        {
+            return stream;
+        }
+
+        internal override void Send(IPEndPoint remote, byte[] data)
+        {
+            Stream stream;
+            lock (_connections)
+            {
+                stream = _connections[remote].Stream;
+            }
+
+            lock (stream)
+            {
+                stream.Write(data, 0, data.Length);
+            }
+        }
+
+        internal override void Close()
+        {
+            lock (_connections)
+            {
+                foreach (var connection in _connections.Values)
+                {
+                    connection.Stream.Dispose();
+                }
+
+                _connections.Clear();
+            }
+        }
+
+        private async void ReadLoop(IPEndPoint remote, Stream stream)
+        {
+            var buffer = new byte[65536];
+            int count = 0;
+            try
+            {
+                int read;
+                while ((read = await stream.ReadAsync(buffer, count, buffer.Length - count)) > 0)
+                {
+                    count += read;
+                    byte[] message;
+                    while ((message = CutMessage(buffer, ref count)) != null)
+                    {
+                        Received(remote, message);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // Closed by Close or by the server.
+            }
+
+            lock (_connections)
+            {
+                if (_connections.TryGetValue(remote, out var open) && open.Stream == stream)
+                {
+                    _connections.Remove(remote);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes the first whole message (headers and Content-Length bytes of body) off the buffer, skipping keep-alive line ends.
+        /// </summary>
+        private static byte[] CutMessage(byte[] buffer, ref int count)
+        {
+            int skip = 0;
+            while (skip < count && (buffer[skip] == '\r' || buffer[skip] == '\n'))
+            {
+                skip++;
+            }
+
+            string text = Encoding.ASCII.GetString(buffer, skip, count - skip);
+            int end = text.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+            var length = Regex.Match(end < 0 ? "" : text.Substring(0, end), @"(?im)^(?:content-length|l)\s*:\s*(\d+)");
+            int total = end + 4 + (length.Success ? int.Parse(length.Groups[1].Value) : 0);
+            if (end < 0 || skip + total > count)
+            {
+                Buffer.BlockCopy(buffer, skip, buffer, 0, count - skip);
+                count -= skip;
+                return null;
+            }
+
+            var message = buffer.AsSpan(skip, total).ToArray();
+            count -= skip + total;
+            Buffer.BlockCopy(buffer, skip + total, buffer, 0, count);
+            return message;
+        }
+    }
+}
