@@ -65,7 +65,7 @@ public static class UserSettings
         set
         {
             _holder.graphic_quality = value;
-            QualitySettings.SetQualityLevel(Array.IndexOf(QualitySettings.names, value));
+            ApplyQuality(value);
             Save();
         }
     }
@@ -106,19 +106,35 @@ public static class UserSettings
 
     private static string FilePath => Path.Combine(Application.persistentDataPath, FILE_NAME);
 
+    /// <summary>
+    /// The stored values act from the start of a run; the mouse sensitivities are applied by
+    /// LanrolinApplication once its input provider is there.
+    /// </summary>
     private static SettingsHolder Load()
     {
-        if (File.Exists(FilePath))
+        SettingsHolder holder = File.Exists(FilePath)
+            ? JsonConvert.DeserializeObject<SettingsHolder>(File.ReadAllText(FilePath))
+            : new SettingsHolder { audio_enviroment_volume = 1f, mouse_sensivity_horizontal = 1f, mouse_sensivity_vertical = 1f };
+        if (holder.language != null)
         {
-            return JsonConvert.DeserializeObject<SettingsHolder>(File.ReadAllText(FilePath));
+            LocalizationManager.CurrentLanguage = holder.language;
         }
 
-        return new SettingsHolder
+        AudioListener.volume = holder.audio_enviroment_volume;
+        ApplyQuality(holder.graphic_quality);
+        return holder;
+    }
+
+    /// <summary>
+    /// A name that is not a quality level (none stored yet) leaves the level as it is.
+    /// </summary>
+    private static void ApplyQuality(string name)
+    {
+        int level = Array.IndexOf(QualitySettings.names, name);
+        if (level >= 0)
         {
-            audio_enviroment_volume = 1f,
-            mouse_sensivity_horizontal = 1f,
-            mouse_sensivity_vertical = 1f
-        };
+            QualitySettings.SetQualityLevel(level);
+        }
     }
 
     private static void Save()

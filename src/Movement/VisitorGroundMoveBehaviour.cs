@@ -86,7 +86,7 @@ public class VisitorGroundMoveBehaviour : CameraTargetOwnerMoveBehaviour
         }
 
         float height = _accelerationPercent > 0.5f ? JumpBoostHeight : JumpHeight;
-        _verticalVelocity = Mathf.Sqrt(-2f * Gravity * height);
+        _verticalVelocity = (float)System.Math.Sqrt(-2f * Gravity * height);
         _heightAboveTakeOff = 0f;
         _isJumping = true;
     }

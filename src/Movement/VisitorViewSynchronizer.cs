@@ -48,11 +48,6 @@ public class VisitorViewSynchronizer : MonoBehaviour
 
     private void Update()
     {
-        if (_visitor == null)
-        {
-            return;
-        }
-
         if (_isLocal)
         {
             _timer += Time.deltaTime;

@@ -1,41 +1,31 @@
-// Stand-in for NAudio's BufferedWaveProvider: a bounded queue of PCM bytes (overflow dropped).
-using System;
-
+// Stand-in for NAudio's BufferedWaveProvider: counts the queued PCM bytes (at most 5 s) that the stand-in output device drains; the sound itself is dropped.
 namespace NAudio.Wave
 {
     public class BufferedWaveProvider
     {
-        private readonly byte[] _buffer;
-        private int _count;
+        private int _bufferedBytes;
 
         public WaveFormat WaveFormat { get; }
-        public int BufferedBytes { get { lock (_buffer) { return _count; } } }
+        public int BufferedBytes => _bufferedBytes;
 
         public BufferedWaveProvider(WaveFormat waveFormat)
         {
             WaveFormat = waveFormat;
-            _buffer = new byte[waveFormat.AverageBytesPerSecond * 5];
         }
 
         public void AddSamples(byte[] buffer, int offset, int count)
         {
-            lock (_buffer)
+            lock (this)
             {
-                count = Math.Min(count, _buffer.Length - _count);
-                Buffer.BlockCopy(buffer, offset, _buffer, _count, count);
-                _count += count;
+                _bufferedBytes = System.Math.Min(_bufferedBytes + count, WaveFormat.AverageBytesPerSecond * 5);
             }
         }
 
-        public int Read(byte[] buffer, int offset, int count)
+        internal void Drain(int count)
         {
-            lock (_buffer)
+            lock (this)
             {
-                count = Math.Min(count, _count);
-                Buffer.BlockCopy(_buffer, 0, buffer, offset, count);
-                Buffer.BlockCopy(_buffer, count, _buffer, 0, _count - count);
-                _count -= count;
-                return count;
+                _bufferedBytes = System.Math.Max(_bufferedBytes - count, 0);
             }
         }
     }

@@ -5,11 +5,8 @@ namespace NAudio
 {
     public class MmException : Exception
     {
-        public MmResult Result { get; }
-
         public MmException(MmResult result, string function) : base($"{result} calling {function}")
         {
-            Result = result;
         }
 
         public static void Try(MmResult result, string function)

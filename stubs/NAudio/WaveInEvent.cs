@@ -1,12 +1,13 @@
 // Stand-in for NAudio's WaveInEvent (winmm capture; Windows only): the stand-in device captures silence.
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace NAudio.Wave
 {
     public class WaveInEvent : IDisposable
     {
-        private Timer _timer;
+        private PeriodicTimer _timer;
 
         public int DeviceNumber { get; set; } = -1;
         public WaveFormat WaveFormat { get; set; } = new WaveFormat(8000, 1);
@@ -15,23 +16,35 @@ namespace NAudio.Wave
         public event EventHandler<WaveInEventArgs> DataAvailable;
         public event EventHandler RecordingStopped;
 
+        /// <summary>
+        /// Hands on one buffer of silence every BufferMilliseconds, one after another on a pool thread.
+        /// </summary>
         public void StartRecording()
         {
             WaveInterop.CheckDevice(DeviceNumber, WaveInterop.waveInGetNumDevs(), "waveInOpen");
             int bytes = WaveFormat.AverageBytesPerSecond * BufferMilliseconds / 1000;
-            _timer = new Timer(_ => DataAvailable?.Invoke(this, new WaveInEventArgs(new byte[bytes], bytes)), null, BufferMilliseconds, BufferMilliseconds);
+            var timer = _timer = new PeriodicTimer(TimeSpan.FromMilliseconds(BufferMilliseconds));
+            Task.Run(async () =>
+            {
+                try
+                {
+                    while (await timer.WaitForNextTickAsync())
+                    {
+                        DataAvailable?.Invoke(this, new WaveInEventArgs(new byte[bytes], bytes));
+                    }
+                }
+                finally
+                {
+                    timer.Dispose();
+                    RecordingStopped?.Invoke(this, EventArgs.Empty);
+                }
+            });
         }
 
         public void StopRecording()
         {
-            if (_timer == null)
-            {
-                return;
-            }
-
-            _timer.Dispose();
+            _timer?.Dispose();
             _timer = null;
-            RecordingStopped?.Invoke(this, EventArgs.Empty);
         }
 
         public void Dispose()

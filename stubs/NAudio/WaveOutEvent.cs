@@ -1,4 +1,4 @@
-// Stand-in for NAudio's WaveOutEvent (winmm playback; Windows only): the stand-in device plays to nowhere, consuming the provider in real time.
+// Stand-in for NAudio's WaveOutEvent (winmm playback; Windows only): the stand-in device plays to nowhere, in real time.
 using System;
 using System.Threading;
 
@@ -20,19 +20,12 @@ namespace NAudio.Wave
 
         public void Play()
         {
-            var period = new byte[_provider.WaveFormat.AverageBytesPerSecond * PeriodMs / 1000];
-            _timer = new Timer(_ => _provider.Read(period, 0, period.Length), null, PeriodMs, PeriodMs);
-        }
-
-        public void Stop()
-        {
-            _timer?.Dispose();
-            _timer = null;
+            _timer = new Timer(_ => _provider.Drain(_provider.WaveFormat.AverageBytesPerSecond * PeriodMs / 1000), null, PeriodMs, PeriodMs);
         }
 
         public void Dispose()
         {
-            Stop();
+            _timer?.Dispose();
         }
     }
 }

@@ -1,26 +1,56 @@
 // Stand-in for UniTask's Cysharp.Threading.Tasks.UniTask (package not available here).
-using System.Threading.Tasks;
+using System;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using UnityEngine;
 
 namespace Cysharp.Threading.Tasks
 {
     /// <summary>
-    /// The awaits used, as plain Tasks that resume on the player loop's thread as UniTask's do.
+    /// The awaits used. As with UniTask, the code after the await runs on the player loop's thread,
+    /// whichever thread awaited.
     /// </summary>
     public struct UniTask
     {
         /// <summary>
-        /// Completes in the next frame's update, on the loop's thread, whichever thread awaits it.
+        /// Resumes in the next frame's update.
         /// </summary>
-        public static Task NextFrame()
+        public static UniTask NextFrame()
         {
-            var next = new TaskCompletionSource<bool>();
-            EngineLoop.Context.Post(async state =>
+            return default(UniTask);
+        }
+
+        public Awaiter GetAwaiter()
+        {
+            return default(Awaiter);
+        }
+
+        private static async void ResumeNextFrame(Action continuation)
+        {
+            await EngineLoop.NextUpdate;
+            continuation();
+        }
+
+        public struct Awaiter : INotifyCompletion
+        {
+            public bool IsCompleted => false;
+
+            public void GetResult()
             {
-                await EngineLoop.NextUpdate;
-                next.SetResult(true);
-            }, null);
-            return next.Task;
+            }
+
+            public void OnCompleted(Action continuation)
+            {
+                SynchronizationContext loop = EngineLoop.Context;
+                if (SynchronizationContext.Current == loop)
+                {
+                    ResumeNextFrame(continuation);
+                }
+                else
+                {
+                    loop.Post(state => ResumeNextFrame(continuation), null);
+                }
+            }
         }
     }
 }

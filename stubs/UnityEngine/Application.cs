@@ -15,6 +15,9 @@ namespace UnityEngine
             Debug.Log("OpenURL: " + url);
         }
 
+        // Kept between runs, in the user's configuration folder.
+        public static string persistentDataPath => Directory.CreateDirectory(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "lanrolin")).FullName;
+
         public static string temporaryCachePath => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lanrolin-cache")).FullName;
     }
 }

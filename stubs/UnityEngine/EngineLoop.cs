@@ -16,6 +16,7 @@ namespace UnityEngine
         private static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
         private static readonly List<Object> s_pendingDestroy = new List<Object>();
         private static readonly EngineSynchronizationContext s_context = new EngineSynchronizationContext();
+        internal static SynchronizationContext Context => s_context;
         private static TaskCompletionSource<bool> s_endOfFrame = NewSource();
         private static TaskCompletionSource<bool> s_nextUpdate = NewSource();
         private static float s_fixedAccumulator;

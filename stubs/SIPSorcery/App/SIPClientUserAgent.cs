@@ -1,11 +1,37 @@
-// Stand-in for SIPSorcery's SIPClientUserAgent (SIPSorcery is not served here).
+// Stand-in for SIPSorcery's SIPClientUserAgent (SIPSorcery is not served here): one outgoing INVITE dialog.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using SIPSorcery.SIP;
 
 namespace SIPSorcery.SIP.App
 {
+    /// <summary>
+    /// Places a call: provisional responses raise CallTrying (100) or CallRinging (180, 183), a 2xx is acknowledged
+    /// and raises CallAnswered, a challenge is answered once, and any other final response (or a timeout, as a
+    /// 408 made here) is acknowledged and raises CallFailed. Events are raised on the network threads.
+    /// </summary>
     public class SIPClientUserAgent
     {
+        private readonly SIPTransport _transport;
+        private readonly string _callId = Guid.NewGuid().ToString("N");
+        private readonly string _fromTag = SIPRequest.NewTag();
+        private readonly object _lock = new object();
+        private SIPChannel _channel;
+        private IPEndPoint _remote;
+        private string _host;
+        private int _cseq;
+        private SIPRequest _invite;
+        private SIPRequest _ack;
+        private string _to;
+        private string _remoteTarget;
+        private List<string> _routeSet;
+        private bool _cancelled;
+        private bool _hungUp;
+
         public event Action<SIPClientUserAgent, SIPResponse> CallTrying;
         public event Action<SIPClientUserAgent, SIPResponse> CallRinging;
         public event Action<SIPClientUserAgent, string, SIPResponse> CallFailed;
@@ -14,9 +40,187 @@ namespace SIPSorcery.SIP.App
         public bool IsUACAnswered { get; private set; }
         public SIPCallDescriptor CallDescriptor { get; private set; }
 
-        public SIPClientUserAgent(SIPTransport sipTransport) { throw new NotImplementedException(); }
-        public void Call(SIPCallDescriptor sipCallDescriptor) { throw new NotImplementedException(); }
-        public void Cancel() { throw new NotImplementedException(); }
-        public void Hangup() { throw new NotImplementedException(); }
+        public SIPClientUserAgent(SIPTransport sipTransport)
+        {
+            _transport = sipTransport;
+        }
+
+        public void Call(SIPCallDescriptor sipCallDescriptor)
+        {
+            CallDescriptor = sipCallDescriptor;
+            Task.Run(() =>
+            {
+                try
+                {
+                    var uri = SIPURI.Parse(sipCallDescriptor.Uri);
+                    _host = uri.Host;
+                    _channel = _transport.Resolve(uri, out _remote);
+                    SendInvite(null);
+                }
+                catch (Exception e)
+                {
+                    CallFailed?.Invoke(this, e.Message, new SIPResponse(503, "Service Unavailable"));
+                }
+            });
+        }
+
+        /// <summary>The server then ends the INVITE with 487, which is only acknowledged.</summary>
+        public void Cancel()
+        {
+            lock (_lock)
+            {
+                if (IsUACAnswered || _cancelled)
+                {
+                    return;
+                }
+
+                _cancelled = true;
+                if (_invite != null)
+                {
+                    _transport.SendRequest(_channel, _remote, _host, Request("CANCEL", _invite.URI, $"<{CallDescriptor.To}>", _cseq, _invite.ViaBranch), response => { });
+                }
+            }
+        }
+
+        public void Hangup()
+        {
+            lock (_lock)
+            {
+                if (!IsUACAnswered || _hungUp)
+                {
+                    return;
+                }
+
+                _hungUp = true;
+                _transport.SendRequest(_channel, _remote, _host, InDialog("BYE", ++_cseq), response => { });
+            }
+        }
+
+        private void SendInvite(KeyValuePair<string, string>? authorisation)
+        {
+            lock (_lock)
+            {
+                if (_cancelled)
+                {
+                    return;
+                }
+
+                var d = CallDescriptor;
+                var invite = Request("INVITE", d.Uri, $"<{d.To}>", ++_cseq, null);
+                invite.ContactUser = d.Username;
+                foreach (var header in d.CustomHeaders ?? new List<string>())
+                {
+                    int colon = header.IndexOf(':');
+                    invite.Add(header.Substring(0, colon).Trim(), header.Substring(colon + 1).Trim());
+                }
+
+                if (authorisation.HasValue)
+                {
+                    invite.Add(authorisation.Value.Key, authorisation.Value.Value);
+                }
+
+                if (d.Content != null)
+                {
+                    invite.Add("Content-Type", d.ContentType);
+                    invite.Body = d.Content;
+                }
+
+                _invite = invite;
+                _transport.SendRequest(_channel, _remote, _host, invite, response => OnInviteResponse(invite, authorisation.HasValue, response));
+            }
+        }
+
+        private void OnInviteResponse(SIPRequest invite, bool authorised, SIPResponse response)
+        {
+            if (response.StatusCode < 200)
+            {
+                if (invite == _invite && !IsUACAnswered)
+                {
+                    (response.StatusCode == 100 ? CallTrying : CallRinging)?.Invoke(this, response);
+                }
+
+                return;
+            }
+
+            if (response.StatusCode >= 300)
+            {
+                // A non-2xx final response (and each repeat of it) is acknowledged in its own transaction.
+                if (response.Header("To") != null)
+                {
+                    _transport.SendRequest(_channel, _remote, _host, Request("ACK", invite.URI, response.Header("To"), invite.CSeq, invite.ViaBranch), null);
+                }
+
+                if (invite != _invite || IsUACAnswered)
+                {
+                    return;
+                }
+
+                if ((response.StatusCode == 401 || response.StatusCode == 407) && (!authorised || SIPDigest.IsStale(response)) && !_cancelled)
+                {
+                    SendInvite(SIPDigest.Answer(response, "INVITE", invite.URI, CallDescriptor.Username, CallDescriptor.Password, 1));
+                }
+                else if (!_cancelled)
+                {
+                    CallFailed?.Invoke(this, $"{response.StatusCode} {response.ReasonPhrase}", response);
+                }
+
+                return;
+            }
+
+            lock (_lock)
+            {
+                if (IsUACAnswered)
+                {
+                    // The server sends its 2xx again until the ACK arrives.
+                    _transport.SendRequest(_channel, _remote, _host, _ack, null);
+                    return;
+                }
+
+                IsUACAnswered = true;
+                _to = response.Header("To");
+                string contact = response.Header("Contact") ?? "<" + invite.URI + ">";
+                var target = Regex.Match(contact, "<([^>]*)>");
+                _remoteTarget = target.Success ? target.Groups[1].Value : contact.Split(';')[0].Trim();
+                _routeSet = response.AllHeaders("Record-Route").SelectMany(r => Regex.Matches(r, "<[^>]*>[^,]*").Select(m => m.Value.Trim())).Reverse().ToList();
+                _ack = InDialog("ACK", invite.CSeq);
+                _transport.SendRequest(_channel, _remote, _host, _ack, null);
+            }
+
+            if (_cancelled)
+            {
+                // Answered while the CANCEL was on its way: the call is ended at once.
+                Hangup();
+                return;
+            }
+
+            CallAnswered?.Invoke(this, response);
+        }
+
+        private SIPRequest InDialog(string method, int cseq)
+        {
+            var request = Request(method, _remoteTarget, _to, cseq, null);
+            foreach (var route in _routeSet)
+            {
+                request.Add("Route", route);
+            }
+
+            return request;
+        }
+
+        private SIPRequest Request(string method, string uri, string to, int cseq, string branch)
+        {
+            var request = new SIPRequest(method, uri);
+            if (branch != null)
+            {
+                request.ViaBranch = branch;
+            }
+
+            request.Add("From", $"<{CallDescriptor.From}>;tag={_fromTag}");
+            request.Add("To", to);
+            request.Add("Call-ID", _callId);
+            request.Add("CSeq", $"{cseq} {method}");
+            request.Add("Max-Forwards", "70");
+            return request;
+        }
     }
 }

@@ -1,5 +1,9 @@
-// Stand-in for SIPSorcery's SDP (SIPSorcery is not served here).
+// Stand-in for SIPSorcery's SDP (SIPSorcery is not served here): session descriptions, parsed and written.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using SIPSorceryMedia.Abstractions;
 
 namespace SIPSorcery.Net
 {
@@ -7,6 +11,54 @@ namespace SIPSorcery.Net
     {
         public const string SDP_MIME_CONTENTTYPE = "application/sdp";
 
-        public static SDP ParseSDPDescription(string sdpDescription) { throw new NotImplementedException(); }
+        public string SessionId = new Random().Next(1, int.MaxValue).ToString();
+        /// <summary>The session's c= address, used by media without their own.</summary>
+        public string ConnectionAddress;
+        public List<SDPMediaAnnouncement> Media = new List<SDPMediaAnnouncement>();
+
+        public static SDP ParseSDPDescription(string sdpDescription)
+        {
+            var sdp = new SDP();
+            SDPMediaAnnouncement media = null;
+            foreach (string line in sdpDescription.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 2 && l[1] == '='))
+            {
+                string value = line.Substring(2);
+                string[] parts = value.Split(' ');
+                switch (line[0])
+                {
+                    case 'o':
+                        sdp.SessionId = parts.Length > 1 ? parts[1] : sdp.SessionId;
+                        break;
+                    case 'c':
+                        _ = media == null ? sdp.ConnectionAddress = parts[^1] : media.ConnectionAddress = parts[^1];
+
+                        break;
+                    case 'm':
+                        media = new SDPMediaAnnouncement { Media = parts[0], Port = int.Parse(parts[1]), Transport = parts[2] };
+                        media.Formats.AddRange(parts.Skip(3).Select(id => new AudioFormat(int.Parse(id), null, 8000, 1, null)));
+
+                        sdp.Media.Add(media);
+                        break;
+                    case 'a':
+                        media?.ParseAttribute(value);
+
+                        break;
+                }
+            }
+
+            return sdp;
+        }
+
+        public override string ToString()
+        {
+            string ip = ConnectionAddress != null && ConnectionAddress.Contains(':') ? "IP6" : "IP4";
+            var text = new StringBuilder($"v=0\r\no=- {SessionId} 0 IN {ip} {ConnectionAddress}\r\ns=-\r\nc=IN {ip} {ConnectionAddress}\r\nt=0 0\r\n");
+            foreach (var media in Media)
+            {
+                text.Append(media);
+            }
+
+            return text.ToString();
+        }
     }
 }
