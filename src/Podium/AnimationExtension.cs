@@ -9,24 +9,46 @@ using UnityEngine;
 /// </summary>
 public class AnimationExtension : IEnumerable<AnimationState>
 {
+    private readonly Animation _animation;
+    private AnimationInfo _info;
+
     public event Action<AnimationInfo> StateChangedEvent;
 
     public AnimationExtension(Animation animation, AnimationInfo info)
     {
-        throw new NotImplementedException();
+        _animation = animation;
+        Apply(info);
     }
 
-    public int AnimationsCount => throw new NotImplementedException();
-    public AnimationState CurrentPlayedAnimation => throw new NotImplementedException();
+    public int AnimationsCount => _animation.GetClipCount();
+    public AnimationState CurrentPlayedAnimation => _animation[_info.ActiveAnimationName];
 
+    /// <summary>
+    /// Playing and pausing keep the clip's time when it is already the one playing; a pause is a
+    /// zero speed, as the legacy Animation has no pause of its own. Stopping rewinds every clip.
+    /// </summary>
     public void Apply(AnimationInfo info)
     {
-        throw new NotImplementedException();
+        _info = info;
+        if (info.AnimationState == LanrolinAnimationState.Stopped)
+        {
+            _animation.Stop();
+        }
+        else
+        {
+            _animation.Play(info.ActiveAnimationName);
+            CurrentPlayedAnimation.speed = info.AnimationState == LanrolinAnimationState.Playing ? 1f : 0f;
+        }
+
+        StateChangedEvent?.Invoke(info);
     }
 
     public IEnumerator<AnimationState> GetEnumerator()
     {
-        throw new NotImplementedException();
+        foreach (AnimationState state in _animation)
+        {
+            yield return state;
+        }
     }
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

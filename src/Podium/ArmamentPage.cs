@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -11,8 +10,12 @@ public class ArmamentPage : MonoBehaviour
         gameObject.SetActive(true);
     }
 
+    /// <summary>
+    /// Nothing sorts canvases here, so a page given an order is drawn over its siblings by coming
+    /// last among them.
+    /// </summary>
     public void SetLayerOrder(int order)
     {
-        throw new NotImplementedException();
+        transform.SetAsLastSibling();
     }
 }

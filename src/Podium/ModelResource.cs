@@ -1,8 +1,12 @@
 using System;
+using System.IO;
 using System.Threading.Tasks;
+using TriLibCore;
+using UnityEngine;
 
 /// <summary>
-/// A podium's 3D model, loaded from its URI into a scene object.
+/// A podium's 3D model, loaded from its URI into a scene object that the visitor can turn: each
+/// call makes a new object from the downloaded file, kept for the next call.
 /// </summary>
 public class ModelResource : MediaResource
 {
@@ -15,8 +19,36 @@ public class ModelResource : MediaResource
         return other != null && other.URI == URI;
     }
 
-    public override Task<object> GetPlayable()
+    /// <summary>
+    /// A failed download or a file that can't be read raises ErrorEvent and gives null.
+    /// </summary>
+    public override async Task<object> GetPlayable()
     {
-        throw new NotImplementedException();
+        ProgressProcessEvent?.Invoke(0f);
+        GameObject model;
+        try
+        {
+            if (!IsLoaded)
+            {
+                await Load();
+            }
+
+            var loaded = new TaskCompletionSource<GameObject>();
+            AssetLoader.LoadModelFromStream(new MemoryStream(RawData), Path.GetFileName(URI), Path.GetExtension(URI),
+                context => loaded.SetResult(context.RootGameObject), null,
+                (context, progress) => ProgressProcessEvent?.Invoke(progress),
+                error => loaded.SetException(error.GetInnerException()));
+            model = await loaded.Task;
+        }
+        catch (Exception e)
+        {
+            ErrorEvent?.Invoke(e.Message);
+            return null;
+        }
+
+        model.AddComponent<Rigidbody>().useGravity = false;
+        model.AddComponent<InteractiveBehaviour>();
+        LoadedEvent?.Invoke();
+        return model;
     }
 }

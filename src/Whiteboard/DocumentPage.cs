@@ -8,5 +8,17 @@ namespace InteractiveWhiteboard
     public class DocumentPage
     {
         public event Action<bool> PageActiveChangedEvent;
+
+        public DocumentPage(WhiteboardPageInfo info)
+        {
+            Info = info;
+        }
+
+        public WhiteboardPageInfo Info { get; private set; }
+
+        public void SetActive(bool active)
+        {
+            PageActiveChangedEvent?.Invoke(active);
+        }
     }
 }

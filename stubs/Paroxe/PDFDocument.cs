@@ -1,16 +1,18 @@
 // Stand-in for PDF Renderer's Paroxe.PdfRenderer.PDFDocument (package not available here).
-using System;
-
 namespace Paroxe.PdfRenderer
 {
     /// <summary>
-    /// A loaded PDF document.
+    /// A loaded PDF document; only its page count is known here.
     /// </summary>
     public class PDFDocument
     {
-        public int GetPageCount()
+        private readonly int _pageCount;
+
+        public PDFDocument(int pageCount)
         {
-            throw new NotImplementedException();
+            _pageCount = pageCount;
         }
+
+        public int GetPageCount() => _pageCount;
     }
 }

@@ -36,6 +36,11 @@ namespace Servers
         /// </summary>
         public int InvalidJsonReplies { get; set; }
 
+        /// <summary>
+        /// Where every room and direct message taken is published; none when the program runs without the broker.
+        /// </summary>
+        public BrokerPublisher Broker { get; set; }
+
         public CloudStore(string dataFolder, string baseUrl, string uploadFolder)
         {
             _data = JObject.Parse(File.ReadAllText(Path.Combine(dataFolder, "data.json")));
@@ -348,6 +353,7 @@ namespace Servers
                 ["from"] = from, ["to"] = to, ["timestamp"] = DateTime.UtcNow.ToString("o"), ["text"] = text, ["is_group"] = isGroup, ["displayName"] = displayName
             };
             Messages.Add(message);
+            Broker?.PublishMessage(isGroup, to, displayName, from, text);
             Log($"message {from} → {to}: {text}");
             return message;
         }

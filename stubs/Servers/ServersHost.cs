@@ -14,6 +14,12 @@ namespace Servers
         public static string DataFolder => Path.Combine(AppContext.BaseDirectory, "data");
 
         /// <summary>
+        /// The SIP server's certificate. Clients trust it through SSL_CERT_FILE naming a bundle that holds it, set
+        /// before they start (README, .ci/run).
+        /// </summary>
+        public static readonly string CertificatePemPath = Path.Combine(Path.GetTempPath(), "lanrolin-sip.pem");
+
+        /// <summary>
         /// Starts the cloud API on 127.0.0.1:port; port 0 takes a free one (see Port).
         /// </summary>
         public static CloudApiServer StartCloudApi(string dataFolder, int port)
@@ -29,6 +35,18 @@ namespace Servers
             CloudApiServer server = new CloudApiServer(dataFolder, port);
             server.Start();
             return server;
+        }
+
+        /// <summary>
+        /// Connects the cloud API to the broker and starts the SIP conference server over its accounts and rooms on
+        /// 127.0.0.1:port (0 takes a free one); its TLS certificate is the PEM file at certificatePemPath, made when missing.
+        /// </summary>
+        public static SipServer StartSip(CloudApiServer cloudApi, BrokerPublisher broker, string certificatePemPath, int port)
+        {
+            cloudApi.Store.Broker = broker;
+            SipServer sip = new SipServer(cloudApi.Store.SipAccounts, cloudApi.Store.RoomExists, cloudApi.Store.IsRoomMember, broker, certificatePemPath);
+            sip.Start(port);
+            return sip;
         }
     }
 }

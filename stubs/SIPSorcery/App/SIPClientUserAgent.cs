@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using SIPSorcery.SIP;
@@ -10,9 +9,9 @@ using SIPSorcery.SIP;
 namespace SIPSorcery.SIP.App
 {
     /// <summary>
-    /// Places a call: provisional responses raise CallTrying (100) or CallRinging (180, 183), a 2xx is acknowledged
-    /// and raises CallAnswered, a challenge is answered once, and any other final response (or a timeout, as a
-    /// 408 made here) is acknowledged and raises CallFailed. Events are raised on the network threads.
+    /// Provisional responses raise CallTrying (100) or CallRinging; a 2xx is acknowledged and raises CallAnswered; a
+    /// challenge is answered once; any other final response (or a timeout, as a 408 made here) is acknowledged and
+    /// raises CallFailed. Events are raised on the network threads.
     /// </summary>
     public class SIPClientUserAgent
     {
@@ -20,9 +19,7 @@ namespace SIPSorcery.SIP.App
         private readonly string _callId = Guid.NewGuid().ToString("N");
         private readonly string _fromTag = SIPRequest.NewTag();
         private readonly object _lock = new object();
-        private SIPChannel _channel;
-        private IPEndPoint _remote;
-        private string _host;
+        private SIPTransport.Destination _destination;
         private int _cseq;
         private SIPRequest _invite;
         private SIPRequest _ack;
@@ -52,9 +49,7 @@ namespace SIPSorcery.SIP.App
             {
                 try
                 {
-                    var uri = SIPURI.Parse(sipCallDescriptor.Uri);
-                    _host = uri.Host;
-                    _channel = _transport.Resolve(uri, out _remote);
+                    _destination = _transport.Resolve(SIPURI.Parse(sipCallDescriptor.Uri));
                     SendInvite(null);
                 }
                 catch (Exception e)
@@ -69,16 +64,12 @@ namespace SIPSorcery.SIP.App
         {
             lock (_lock)
             {
-                if (IsUACAnswered || _cancelled)
+                if (!IsUACAnswered && !_cancelled && _invite != null)
                 {
-                    return;
+                    _transport.SendRequest(_destination, Request("CANCEL", _invite.URI, $"<{CallDescriptor.To}>", _cseq, _invite.ViaBranch), response => { });
                 }
 
                 _cancelled = true;
-                if (_invite != null)
-                {
-                    _transport.SendRequest(_channel, _remote, _host, Request("CANCEL", _invite.URI, $"<{CallDescriptor.To}>", _cseq, _invite.ViaBranch), response => { });
-                }
             }
         }
 
@@ -86,13 +77,11 @@ namespace SIPSorcery.SIP.App
         {
             lock (_lock)
             {
-                if (!IsUACAnswered || _hungUp)
+                if (IsUACAnswered && !_hungUp)
                 {
-                    return;
+                    _hungUp = true;
+                    _transport.SendRequest(_destination, InDialog("BYE", ++_cseq), response => { });
                 }
-
-                _hungUp = true;
-                _transport.SendRequest(_channel, _remote, _host, InDialog("BYE", ++_cseq), response => { });
             }
         }
 
@@ -108,10 +97,9 @@ namespace SIPSorcery.SIP.App
                 var d = CallDescriptor;
                 var invite = Request("INVITE", d.Uri, $"<{d.To}>", ++_cseq, null);
                 invite.ContactUser = d.Username;
-                foreach (var header in d.CustomHeaders ?? new List<string>())
+                foreach (var header in (d.CustomHeaders ?? new List<string>()).Select(h => h.Split(':', 2)))
                 {
-                    int colon = header.IndexOf(':');
-                    invite.Add(header.Substring(0, colon).Trim(), header.Substring(colon + 1).Trim());
+                    invite.Add(header[0].Trim(), header[1].Trim());
                 }
 
                 if (authorisation.HasValue)
@@ -126,7 +114,7 @@ namespace SIPSorcery.SIP.App
                 }
 
                 _invite = invite;
-                _transport.SendRequest(_channel, _remote, _host, invite, response => OnInviteResponse(invite, authorisation.HasValue, response));
+                _transport.SendRequest(_destination, invite, response => OnInviteResponse(invite, authorisation.HasValue, response));
             }
         }
 
@@ -138,83 +126,77 @@ namespace SIPSorcery.SIP.App
                 {
                     (response.StatusCode == 100 ? CallTrying : CallRinging)?.Invoke(this, response);
                 }
-
-                return;
             }
-
-            if (response.StatusCode >= 300)
+            else if (response.StatusCode >= 300)
             {
-                // A non-2xx final response (and each repeat of it) is acknowledged in its own transaction.
+                // A non-2xx final response (each repeat too) is acknowledged in the INVITE's transaction.
                 if (response.Header("To") != null)
                 {
-                    _transport.SendRequest(_channel, _remote, _host, Request("ACK", invite.URI, response.Header("To"), invite.CSeq, invite.ViaBranch), null);
+                    _transport.SendRequest(_destination, Request("ACK", invite.URI, response.Header("To"), invite.CSeq, invite.ViaBranch), null);
                 }
 
-                if (invite != _invite || IsUACAnswered)
+                if (invite != _invite || IsUACAnswered || _cancelled)
                 {
                     return;
                 }
 
-                if ((response.StatusCode == 401 || response.StatusCode == 407) && (!authorised || SIPDigest.IsStale(response)) && !_cancelled)
+                if ((response.StatusCode == 401 || response.StatusCode == 407) && (!authorised || SIPDigest.IsStale(response)))
                 {
                     SendInvite(SIPDigest.Answer(response, "INVITE", invite.URI, CallDescriptor.Username, CallDescriptor.Password, 1));
                 }
-                else if (!_cancelled)
+                else
                 {
                     CallFailed?.Invoke(this, $"{response.StatusCode} {response.ReasonPhrase}", response);
                 }
-
-                return;
             }
+            else if (Answer(invite, response))
+            {
+                CallAnswered?.Invoke(this, response);
+            }
+        }
 
+        /// <summary>
+        /// Acknowledges a 2xx; true for the first one. The server repeats its 2xx until the ACK arrives. An answer that
+        /// crossed a CANCEL is ended at once.
+        /// </summary>
+        private bool Answer(SIPRequest invite, SIPResponse response)
+        {
             lock (_lock)
             {
-                if (IsUACAnswered)
+                if (!IsUACAnswered)
                 {
-                    // The server sends its 2xx again until the ACK arrives.
-                    _transport.SendRequest(_channel, _remote, _host, _ack, null);
-                    return;
+                    IsUACAnswered = true;
+                    _to = response.Header("To");
+                    string contact = response.Header("Contact") ?? "<" + invite.URI + ">";
+                    var target = Regex.Match(contact, "<([^>]*)>");
+                    _remoteTarget = target.Success ? target.Groups[1].Value : contact.Split(';')[0].Trim();
+                    _routeSet = response.AllHeaders("Record-Route").SelectMany(r => Regex.Matches(r, "<[^>]*>[^,]*").Select(m => m.Value.Trim())).Reverse().ToList();
+                    _ack = InDialog("ACK", invite.CSeq);
+                    _transport.SendRequest(_destination, _ack, null);
+                    if (_cancelled)
+                    {
+                        Hangup();
+                    }
+
+                    return !_cancelled;
                 }
 
-                IsUACAnswered = true;
-                _to = response.Header("To");
-                string contact = response.Header("Contact") ?? "<" + invite.URI + ">";
-                var target = Regex.Match(contact, "<([^>]*)>");
-                _remoteTarget = target.Success ? target.Groups[1].Value : contact.Split(';')[0].Trim();
-                _routeSet = response.AllHeaders("Record-Route").SelectMany(r => Regex.Matches(r, "<[^>]*>[^,]*").Select(m => m.Value.Trim())).Reverse().ToList();
-                _ack = InDialog("ACK", invite.CSeq);
-                _transport.SendRequest(_channel, _remote, _host, _ack, null);
+                _transport.SendRequest(_destination, _ack, null);
+                return false;
             }
-
-            if (_cancelled)
-            {
-                // Answered while the CANCEL was on its way: the call is ended at once.
-                Hangup();
-                return;
-            }
-
-            CallAnswered?.Invoke(this, response);
         }
 
         private SIPRequest InDialog(string method, int cseq)
         {
             var request = Request(method, _remoteTarget, _to, cseq, null);
-            foreach (var route in _routeSet)
-            {
-                request.Add("Route", route);
-            }
-
+            _routeSet.ForEach(route => request.Add("Route", route));
             return request;
         }
 
         private SIPRequest Request(string method, string uri, string to, int cseq, string branch)
         {
             var request = new SIPRequest(method, uri);
-            if (branch != null)
-            {
-                request.ViaBranch = branch;
-            }
-
+            request.ViaBranch = branch ?? request.ViaBranch;
             request.Add("From", $"<{CallDescriptor.From}>;tag={_fromTag}");
             request.Add("To", to);
             request.Add("Call-ID", _callId);

@@ -29,9 +29,7 @@ namespace SIPSorcery.SIP.App
         public event Action<SIPURI, SIPResponse> RegistrationRemoved;
         public event Action<SIPURI, SIPResponse> RegistrationSuccessful;
 
-        /// <summary>
-        /// server is the registrar's URI, e.g. "sips:host:993"; the address of record is the user at its host.
-        /// </summary>
+        /// <summary>server is the registrar's URI, e.g. "sips:host:993"; the address of record is the user at its host.</summary>
         public SIPRegistrationUserAgent(SIPTransport sipTransport, string username, string password, string server, int expiry)
         {
             _transport = sipTransport;
@@ -47,9 +45,7 @@ namespace SIPSorcery.SIP.App
             Task.Run(() => Register(_expiry));
         }
 
-        /// <summary>
-        /// Stops refreshing; with sendZeroExpiryRegister an established registration is removed on the server.
-        /// </summary>
+        /// <summary>Stops refreshing; with sendZeroExpiryRegister the registration is removed on the server.</summary>
         public void Stop(bool sendZeroExpiryRegister)
         {
             _stopped = true;
@@ -63,7 +59,6 @@ namespace SIPSorcery.SIP.App
         {
             try
             {
-                var channel = _transport.Resolve(_server, out var remote);
                 var request = new SIPRequest("REGISTER", new SIPURI { Scheme = _server.Scheme, Host = _server.Host, Port = _server.Port, Parameters = _server.Parameters }.ToString()) { ContactUser = _username };
                 request.Add("From", $"<{_addressOfRecord}>;tag={_fromTag}");
                 request.Add("To", $"<{_addressOfRecord}>");
@@ -78,7 +73,7 @@ namespace SIPSorcery.SIP.App
                     request.Add(answer.Key, answer.Value);
                 }
 
-                _transport.SendRequest(channel, remote, _server.Host, request, response => OnResponse(response, expiry, authorised));
+                _transport.SendRequest(_transport.Resolve(_server), request, response => OnResponse(response, expiry, authorised));
             }
             catch (Exception e)
             {

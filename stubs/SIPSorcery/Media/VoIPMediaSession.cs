@@ -1,5 +1,6 @@
 // Stand-in for SIPSorcery's VoIPMediaSession (SIPSorcery is not served here): one audio stream over RTP (SRTP keyed by SDES when asked).
 using System;
+using System.Buffers.Binary;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -12,23 +13,21 @@ using SIPSorceryMedia.Abstractions;
 namespace SIPSorcery.Media
 {
     /// <summary>
-    /// The offer lists the audio source's formats; the answer picks the format both sides have. Once started,
-    /// the source's encoded samples go out as RTP to the answer's address and RTP received goes to the sink.
+    /// The offer lists the audio source's formats; the answer picks the first of its formats that the offer has. Once
+    /// started, the source's encoded samples go as RTP to the answer's address and the RTP received goes to the sink.
     /// </summary>
     public class VoIPMediaSession : IDisposable
     {
-        private const int RtpHeaderLength = 12;
-
         private readonly VoIPMediaSessionConfig _config;
+        private readonly UdpClient _rtp = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
         private readonly uint _ssrc = (uint)RandomNumberGenerator.GetInt32(int.MaxValue);
-        private UdpClient _rtp;
+        private ushort _sequence;
+        private uint _timestamp;
         private SDP _offer;
         private AudioFormat _format;
         private IPEndPoint _remote;
         private SrtpContext _sendContext;
         private SrtpContext _receiveContext;
-        private ushort _sequence;
-        private uint _timestamp;
         private bool _closed;
 
         public bool IsStarted { get; private set; }
@@ -38,13 +37,9 @@ namespace SIPSorcery.Media
             _config = config;
         }
 
-        /// <summary>
-        /// IPAddress.Any stands for this machine's address on its default route.
-        /// </summary>
+        /// <summary>IPAddress.Any stands for this machine's address on its default route.</summary>
         public SDP CreateOffer(IPAddress connectionAddress)
         {
-            _rtp = _rtp ?? new UdpClient(new IPEndPoint(IPAddress.Any, 0));
-            var address = connectionAddress.Equals(IPAddress.Any) ? SIPChannel.LocalAddressFor(IPAddress.Parse("192.0.2.1")) : connectionAddress;
             var audio = new SDPMediaAnnouncement { Port = ((IPEndPoint)_rtp.Client.LocalEndPoint).Port };
             audio.Formats.AddRange(_config.MediaEndPoint.AudioSource.GetAudioSourceFormats());
             if (_config.RtpSecureMediaOption == RtpSecureMediaOptionEnum.SdpCryptoNegotiation)
@@ -55,6 +50,7 @@ namespace SIPSorcery.Media
                 audio.Crypto.Add($"1 {SrtpContext.Suite} inline:{Convert.ToBase64String(key)}");
             }
 
+            var address = connectionAddress.Equals(IPAddress.Any) ? SIPChannel.LocalAddressFor(IPAddress.Parse("192.0.2.1")) : connectionAddress;
             _offer = new SDP { ConnectionAddress = address.ToString() };
             _offer.Media.Add(audio);
             return _offer;
@@ -63,25 +59,23 @@ namespace SIPSorcery.Media
         public SetDescriptionResultEnum SetRemoteDescription(SdpType sdpType, SDP sessionDescription)
         {
             var audio = sessionDescription.Media.FirstOrDefault(m => m.Media == "audio" && m.Port > 0);
-            var format = audio?.Formats.FirstOrDefault(f => _offer.Media[0].Formats.Any(o => string.Equals(o.FormatName, f.FormatName, StringComparison.OrdinalIgnoreCase) && o.ClockRate == f.ClockRate));
-            if (format == null)
+            _format = audio?.Formats.FirstOrDefault(f => _offer.Media[0].Formats.Any(o => string.Equals(o.FormatName, f.FormatName, StringComparison.OrdinalIgnoreCase) && o.ClockRate == f.ClockRate));
+            if (_format == null)
             {
                 return SetDescriptionResultEnum.NoMatchingMediaType;
             }
 
             if (_sendContext != null)
             {
-                string crypto = audio.Crypto.FirstOrDefault(c => c.Split(' ').ElementAtOrDefault(1) == SrtpContext.Suite);
-                if (crypto == null)
+                string crypto = audio.Crypto.Select(c => c.Split(' ')).Where(c => c.Length > 2 && c[1] == SrtpContext.Suite).Select(c => c[2]).FirstOrDefault();
+                if (crypto == null || !crypto.StartsWith("inline:"))
                 {
                     return SetDescriptionResultEnum.CryptoNegotiationFailed;
                 }
 
-                string key = crypto.Split(' ')[2].Substring("inline:".Length).Split('|')[0];
-                _receiveContext = new SrtpContext(Convert.FromBase64String(key));
+                _receiveContext = new SrtpContext(Convert.FromBase64String(crypto.Substring(7).Split('|')[0]));
             }
 
-            _format = format;
             _remote = new IPEndPoint(IPAddress.Parse(audio.ConnectionAddress ?? sessionDescription.ConnectionAddress), audio.Port);
             return SetDescriptionResultEnum.OK;
         }
@@ -102,7 +96,7 @@ namespace SIPSorcery.Media
         {
             _closed = true;
             _config.MediaEndPoint.AudioSource.OnAudioSourceEncodedSample -= SendAudio;
-            _rtp?.Close();
+            _rtp.Close();
         }
 
         public void Dispose()
@@ -112,20 +106,15 @@ namespace SIPSorcery.Media
 
         private void SendAudio(uint durationRtpUnits, byte[] sample)
         {
-            var packet = new byte[RtpHeaderLength + sample.Length];
+            var packet = new byte[12 + sample.Length];
             packet[0] = 0x80;
             packet[1] = (byte)_format.FormatID;
-            packet[2] = (byte)(_sequence >> 8);
-            packet[3] = (byte)_sequence++;
-            for (int i = 0; i < 4; i++)
-            {
-                packet[4 + i] = (byte)(_timestamp >> (24 - 8 * i));
-                packet[8 + i] = (byte)(_ssrc >> (24 - 8 * i));
-            }
-
+            BinaryPrimitives.WriteUInt16BigEndian(packet.AsSpan(2), _sequence++);
+            BinaryPrimitives.WriteUInt32BigEndian(packet.AsSpan(4), _timestamp);
+            BinaryPrimitives.WriteUInt32BigEndian(packet.AsSpan(8), _ssrc);
             _timestamp += durationRtpUnits;
-            Buffer.BlockCopy(sample, 0, packet, RtpHeaderLength, sample.Length);
-            packet = _sendContext?.Protect(packet, RtpHeaderLength) ?? packet;
+            sample.CopyTo(packet, 12);
+            packet = _sendContext?.Protect(packet, 12) ?? packet;
             if (!_closed)
             {
                 _rtp.Send(packet, packet.Length, _remote);
@@ -139,13 +128,9 @@ namespace SIPSorcery.Media
                 try
                 {
                     var packet = (await _rtp.ReceiveAsync()).Buffer;
-                    // Header: 12 bytes, the CSRCs, then an extension whose length is in 32-bit words.
-                    int header = RtpHeaderLength + 4 * (packet[0] & 0x0F);
-                    if ((packet[0] & 0x10) != 0)
-                    {
-                        header += 4 + 4 * (packet[header + 2] << 8 | packet[header + 3]);
-                    }
-
+                    // The fixed 12 bytes, the CSRCs, then an extension whose length is in 32-bit words.
+                    int header = 12 + 4 * (packet[0] & 0x0F);
+                    header += (packet[0] & 0x10) == 0 ? 0 : 4 + 4 * (packet[header + 2] << 8 | packet[header + 3]);
                     packet = _receiveContext == null ? packet : _receiveContext.Unprotect(packet, header);
                     if (packet != null && (packet[1] & 0x7F) == _format.FormatID)
                     {

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using SIPSorceryMedia.Abstractions;
 
 namespace SIPSorcery.Net
@@ -22,26 +21,25 @@ namespace SIPSorcery.Net
             SDPMediaAnnouncement media = null;
             foreach (string line in sdpDescription.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 2 && l[1] == '='))
             {
-                string value = line.Substring(2);
-                string[] parts = value.Split(' ');
+                string[] parts = line.Substring(2).Split(' ');
                 switch (line[0])
                 {
                     case 'o':
-                        sdp.SessionId = parts.Length > 1 ? parts[1] : sdp.SessionId;
+                        sdp.SessionId = parts[1];
+                        break;
+                    case 'c' when media == null:
+                        sdp.ConnectionAddress = parts[^1];
                         break;
                     case 'c':
-                        _ = media == null ? sdp.ConnectionAddress = parts[^1] : media.ConnectionAddress = parts[^1];
-
+                        media.ConnectionAddress = parts[^1];
                         break;
                     case 'm':
                         media = new SDPMediaAnnouncement { Media = parts[0], Port = int.Parse(parts[1]), Transport = parts[2] };
                         media.Formats.AddRange(parts.Skip(3).Select(id => new AudioFormat(int.Parse(id), null, 8000, 1, null)));
-
                         sdp.Media.Add(media);
                         break;
                     case 'a':
-                        media?.ParseAttribute(value);
-
+                        media?.ParseAttribute(line.Substring(2));
                         break;
                 }
             }
@@ -51,14 +49,8 @@ namespace SIPSorcery.Net
 
         public override string ToString()
         {
-            string ip = ConnectionAddress != null && ConnectionAddress.Contains(':') ? "IP6" : "IP4";
-            var text = new StringBuilder($"v=0\r\no=- {SessionId} 0 IN {ip} {ConnectionAddress}\r\ns=-\r\nc=IN {ip} {ConnectionAddress}\r\nt=0 0\r\n");
-            foreach (var media in Media)
-            {
-                text.Append(media);
-            }
-
-            return text.ToString();
+            string address = $"IN {(ConnectionAddress.Contains(':') ? "IP6" : "IP4")} {ConnectionAddress}";
+            return $"v=0\r\no=- {SessionId} 0 {address}\r\ns=-\r\nc={address}\r\nt=0 0\r\n" + string.Concat(Media);
         }
     }
 }

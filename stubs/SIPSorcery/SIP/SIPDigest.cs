@@ -10,55 +10,41 @@ namespace SIPSorcery.SIP
 {
     internal static class SIPDigest
     {
-        /// <summary>
-        /// The header (Authorization or Proxy-Authorization) and its value that answer the challenge of a 401 or 407 response.
-        /// </summary>
+        /// <summary>The header (Authorization or Proxy-Authorization) and value that answer a 401 or 407 challenge.</summary>
         internal static KeyValuePair<string, string> Answer(SIPResponse challenge, string method, string uri, string user, string password, int nonceCount)
         {
-            bool proxy = challenge.StatusCode == 407;
             var fields = Fields(challenge);
-            fields.TryGetValue("realm", out var realm);
-            fields.TryGetValue("nonce", out var nonce);
+            string realm = fields.GetValueOrDefault("realm");
+            string nonce = fields.GetValueOrDefault("nonce");
             string ha1 = Md5($"{user}:{realm}:{password}");
             string ha2 = Md5($"{method}:{uri}");
-            var value = new StringBuilder($"Digest username=\"{user}\",realm=\"{realm}\",nonce=\"{nonce}\",uri=\"{uri}\",algorithm=MD5");
-            if (fields.TryGetValue("qop", out var qop) && qop.Split(',').Any(q => q.Trim() == "auth"))
+            string value = $"Digest username=\"{user}\",realm=\"{realm}\",nonce=\"{nonce}\",uri=\"{uri}\",algorithm=MD5";
+            if (fields.GetValueOrDefault("qop", "").Split(',').Any(q => q.Trim() == "auth"))
             {
                 string nc = nonceCount.ToString("x8");
                 string cnonce = SIPRequest.NewTag();
-                value.Append($",response=\"{Md5($"{ha1}:{nonce}:{nc}:{cnonce}:auth:{ha2}")}\",qop=auth,nc={nc},cnonce=\"{cnonce}\"");
+                value += $",response=\"{Md5($"{ha1}:{nonce}:{nc}:{cnonce}:auth:{ha2}")}\",qop=auth,nc={nc},cnonce=\"{cnonce}\"";
             }
             else
             {
-                value.Append($",response=\"{Md5($"{ha1}:{nonce}:{ha2}")}\"");
+                value += $",response=\"{Md5($"{ha1}:{nonce}:{ha2}")}\"";
             }
 
-            if (fields.TryGetValue("opaque", out var opaque))
-            {
-                value.Append($",opaque=\"{opaque}\"");
-            }
-
-            return new KeyValuePair<string, string>(proxy ? "Proxy-Authorization" : "Authorization", value.ToString());
+            value += fields.ContainsKey("opaque") ? $",opaque=\"{fields["opaque"]}\"" : "";
+            return new KeyValuePair<string, string>(challenge.StatusCode == 407 ? "Proxy-Authorization" : "Authorization", value);
         }
 
-        /// <summary>
-        /// A challenge that says stale=true means the nonce ran out, not that the password is wrong.
-        /// </summary>
+        /// <summary>A challenge with stale=true means the nonce ran out, not that the password is wrong.</summary>
         internal static bool IsStale(SIPResponse challenge)
         {
-            return Fields(challenge).TryGetValue("stale", out var stale) && stale.Equals("true", StringComparison.OrdinalIgnoreCase);
+            return string.Equals(Fields(challenge).GetValueOrDefault("stale"), "true", StringComparison.OrdinalIgnoreCase);
         }
 
         private static Dictionary<string, string> Fields(SIPResponse challenge)
         {
-            var fields = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             string header = challenge.Header(challenge.StatusCode == 407 ? "Proxy-Authenticate" : "WWW-Authenticate") ?? "";
-            foreach (Match match in Regex.Matches(header, @"(\w+)\s*=\s*(?:""([^""]*)""|([^,\s]+))"))
-            {
-                fields[match.Groups[1].Value] = match.Groups[2].Success ? match.Groups[2].Value : match.Groups[3].Value;
-            }
-
-            return fields;
+            return Regex.Matches(header, @"(\w+)\s*=\s*(?:""([^""]*)""|([^,\s]+))").GroupBy(m => m.Groups[1].Value.ToLowerInvariant())
+                .ToDictionary(g => g.Key, g => g.First().Groups[2].Success ? g.First().Groups[2].Value : g.First().Groups[3].Value);
         }
 
         private static string Md5(string text)

@@ -1,6 +1,7 @@
 // Stand-in for SIPSorcery's SIP message base (SIPSorcery is not served here): headers, body, parsing and building.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -8,7 +9,7 @@ namespace SIPSorcery.SIP
 {
     public abstract class SIPMessage
     {
-        private static readonly Dictionary<string, string> CompactNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        private static readonly Dictionary<string, string> CompactNames = new Dictionary<string, string>
         {
             { "v", "Via" }, { "f", "From" }, { "t", "To" }, { "i", "Call-ID" }, { "m", "Contact" }, { "l", "Content-Length" }, { "c", "Content-Type" }
         };
@@ -19,22 +20,15 @@ namespace SIPSorcery.SIP
 
         protected abstract string StartLine { get; }
 
-        internal string Header(string name)
-        {
-            foreach (var header in Headers)
-            {
-                if (string.Equals(header.Key, name, StringComparison.OrdinalIgnoreCase))
-                {
-                    return header.Value;
-                }
-            }
+        internal string Branch => Param(Header("Via"), "branch");
+        internal int CSeq => int.Parse(Header("CSeq").Split(' ')[0]);
+        internal string CSeqMethod => Header("CSeq").Split(' ').Last();
 
-            return null;
-        }
+        internal string Header(string name) => AllHeaders(name).FirstOrDefault();
 
         internal List<string> AllHeaders(string name)
         {
-            return Headers.FindAll(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)).ConvertAll(h => h.Value);
+            return Headers.Where(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)).Select(h => h.Value).ToList();
         }
 
         internal void Add(string name, string value)
@@ -42,13 +36,7 @@ namespace SIPSorcery.SIP
             Headers.Add(new KeyValuePair<string, string>(name, value));
         }
 
-        internal string Branch => Regex.Match(Header("Via") ?? "", @"branch=([^;,\s]+)").Groups[1].Value;
-        internal int CSeq => int.Parse(Header("CSeq").Split(' ')[0]);
-        internal string CSeqMethod => Header("CSeq").Trim().Split(' ')[^1];
-
-        /// <summary>
-        /// The parameter of a header value, e.g. tag of To or expires of Contact; null when absent.
-        /// </summary>
+        /// <summary>A parameter of a header value (e.g. tag of To, expires of Contact); null when absent.</summary>
         internal static string Param(string value, string name)
         {
             var match = Regex.Match(value ?? "", @"[;,]\s*" + name + @"=""?([^;,""\s>]+)", RegexOptions.IgnoreCase);
@@ -57,63 +45,37 @@ namespace SIPSorcery.SIP
 
         public override string ToString()
         {
-            var text = new StringBuilder(StartLine).Append("\r\n");
-            foreach (var header in Headers)
+            var text = new StringBuilder(StartLine + "\r\n");
+            foreach (var header in Headers.Where(h => h.Key != "Content-Length"))
             {
-                if (!string.Equals(header.Key, "Content-Length", StringComparison.OrdinalIgnoreCase))
-                {
-                    text.Append(header.Key).Append(": ").Append(header.Value).Append("\r\n");
-                }
+                text.Append($"{header.Key}: {header.Value}\r\n");
             }
 
-            return text.Append("Content-Length: ").Append(Encoding.UTF8.GetByteCount(Body ?? "")).Append("\r\n\r\n").Append(Body).ToString();
+            return text.Append($"Content-Length: {Encoding.UTF8.GetByteCount(Body ?? "")}\r\n\r\n{Body}").ToString();
         }
 
-        /// <summary>
-        /// Parses one whole message (a datagram or a frame cut from a stream); null if it is not SIP.
-        /// </summary>
+        /// <summary>Parses one whole message (a datagram or a frame cut from a stream); null if it is not SIP.</summary>
         internal static SIPMessage Parse(byte[] data)
         {
             string text = Encoding.UTF8.GetString(data);
             int end = text.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-            if (end < 0)
-            {
-                return null;
-            }
-
-            string[] lines = Regex.Replace(text.Substring(0, end), @"\r\n[ \t]+", " ").Split("\r\n");
+            string[] lines = Regex.Replace(text.Substring(0, Math.Max(end, 0)), @"\r\n[ \t]+", " ").Split("\r\n");
             string[] start = lines[0].Split(' ', 3);
-            SIPMessage message;
-            if (start[0] == "SIP/2.0")
-            {
-                message = new SIPResponse(int.Parse(start[1]), start.Length > 2 ? start[2] : "");
-            }
-            else if (start.Length == 3 && start[2] == "SIP/2.0")
-            {
-                message = new SIPRequest(start[0], start[1]);
-            }
-            else
+            SIPMessage message = start[0] == "SIP/2.0" ? new SIPResponse(int.Parse(start[1]), start.ElementAtOrDefault(2))
+                : start.Length == 3 && start[2] == "SIP/2.0" ? new SIPRequest(start[0], start[1]) : (SIPMessage)null;
+            if (end < 0 || message == null)
             {
                 return null;
             }
 
-            for (int i = 1; i < lines.Length; i++)
+            foreach (string line in lines.Skip(1).Where(l => l.Contains(':')))
             {
-                int colon = lines[i].IndexOf(':');
-                if (colon > 0)
-                {
-                    string name = lines[i].Substring(0, colon).Trim();
-                    message.Add(CompactNames.TryGetValue(name, out var full) ? full : name, lines[i].Substring(colon + 1).Trim());
-                }
+                string name = line.Substring(0, line.IndexOf(':')).Trim();
+                message.Add(CompactNames.TryGetValue(name, out var full) ? full : name, line.Substring(line.IndexOf(':') + 1).Trim());
             }
 
             int headerBytes = Encoding.UTF8.GetByteCount(text.Substring(0, end + 4));
-            int length = data.Length - headerBytes;
-            if (int.TryParse(message.Header("Content-Length"), out int declared) && declared < length)
-            {
-                length = declared;
-            }
-
+            int length = Math.Min(data.Length - headerBytes, int.TryParse(message.Header("Content-Length"), out int declared) ? declared : int.MaxValue);
             message.Body = length > 0 ? Encoding.UTF8.GetString(data, headerBytes, length) : null;
             return message;
         }

@@ -19,9 +19,7 @@ namespace SIPSorcery.SIP
         {
         }
 
-        /// <summary>
-        /// Opens (once) a connection from an ephemeral local port to remote; the server answers on it.
-        /// </summary>
+        /// <summary>Opens (once) a connection from an ephemeral local port to remote; the server answers on it.</summary>
         internal override IPEndPoint Connect(IPEndPoint remote, string host)
         {
             lock (_connections)
@@ -104,31 +102,18 @@ namespace SIPSorcery.SIP
             }
         }
 
-        /// <summary>
-        /// Takes the first whole message (headers and Content-Length bytes of body) off the buffer, skipping keep-alive line ends.
-        /// </summary>
+        /// <summary>Takes the first whole message (headers and Content-Length bytes of body) off the buffer, skipping keep-alive line ends.</summary>
         private static byte[] CutMessage(byte[] buffer, ref int count)
         {
-            int skip = 0;
-            while (skip < count && (buffer[skip] == '\r' || buffer[skip] == '\n'))
-            {
-                skip++;
-            }
-
-            string text = Encoding.ASCII.GetString(buffer, skip, count - skip);
-            int end = text.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-            var length = Regex.Match(end < 0 ? "" : text.Substring(0, end), @"(?im)^(?:content-length|l)\s*:\s*(\d+)");
+            string text = Encoding.ASCII.GetString(buffer, 0, count);
+            int skip = text.Length - text.TrimStart('\r', '\n').Length;
+            int end = text.IndexOf("\r\n\r\n", skip, StringComparison.Ordinal);
+            var length = Regex.Match(text.Substring(0, Math.Max(end, 0)), @"(?im)^(?:content-length|l)\s*:\s*(\d+)");
             int total = end + 4 + (length.Success ? int.Parse(length.Groups[1].Value) : 0);
-            if (end < 0 || skip + total > count)
-            {
-                Buffer.BlockCopy(buffer, skip, buffer, 0, count - skip);
-                count -= skip;
-                return null;
-            }
-
-            var message = buffer.AsSpan(skip, total).ToArray();
-            count -= skip + total;
-            Buffer.BlockCopy(buffer, skip + total, buffer, 0, count);
+            byte[] message = end < 0 || total > count ? null : buffer.AsSpan(skip, total - skip).ToArray();
+            int taken = message == null ? skip : total;
+            Buffer.BlockCopy(buffer, taken, buffer, 0, count - taken);
+            count -= taken;
             return message;
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery's SIPTransport (SIPSorcery is not served here): its channels, client transactions, and answers to requests from the server.
+// Stand-in for SIPSorcery's SIPTransport (SIPSorcery is not served here): its channels, client transactions, and answers to the server's requests.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -13,12 +13,15 @@ namespace SIPSorcery.SIP
 {
     public class SIPTransport
     {
-        private const int T1 = 500;
-        private const int T2 = 4000;
+        /// <summary>Where requests to a URI go: the channel, the end point, and the host name (for TLS).</summary>
+        internal class Destination
+        {
+            public SIPChannel Channel;
+            public IPEndPoint Remote;
+            public string Host;
+        }
 
-        /// <summary>
-        /// A request waiting for responses, by branch and method (a CANCEL shares its INVITE's branch).
-        /// </summary>
+        /// <summary>A request waiting for responses.</summary>
         private class Transaction
         {
             public Action<SIPResponse> Handler;
@@ -26,6 +29,7 @@ namespace SIPSorcery.SIP
         }
 
         private readonly List<SIPChannel> _channels = new List<SIPChannel>();
+        /// <summary>By branch and method (a CANCEL shares its INVITE's branch).</summary>
         private readonly ConcurrentDictionary<string, Transaction> _transactions = new ConcurrentDictionary<string, Transaction>();
         private bool _traceLogs;
         private bool _shutdown;
@@ -45,20 +49,15 @@ namespace SIPSorcery.SIP
         {
             _shutdown = true;
             _transactions.Clear();
-            foreach (var channel in _channels)
-            {
-                channel.Close();
-            }
+            _channels.ForEach(c => c.Close());
         }
 
         /// <summary>
-        /// The channel and end point a request to uri goes to: sips over TLS, else the transport parameter's
-        /// protocol or UDP; the default port 5061 for TLS, 5060 otherwise.
+        /// sips goes over TLS, else over the transport parameter's protocol or UDP; the default port is 5061 for TLS, else 5060.
         /// </summary>
-        internal SIPChannel Resolve(SIPURI uri, out IPEndPoint remote)
+        internal Destination Resolve(SIPURI uri)
         {
             string protocol = uri.Scheme == SIPSchemesEnum.sips ? "TLS" : (uri.Transport ?? "UDP").ToUpperInvariant();
-            var channel = _channels.FirstOrDefault(c => c.Protocol == protocol) ?? throw new ApplicationException($"No {protocol} channel for {uri}.");
             string host = uri.Host.Trim('[', ']');
             if (!IPAddress.TryParse(host, out var address))
             {
@@ -66,79 +65,60 @@ namespace SIPSorcery.SIP
                 address = addresses.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork) ?? addresses[0];
             }
 
-            remote = new IPEndPoint(address, uri.Port > 0 ? uri.Port : protocol == "TLS" ? 5061 : 5060);
-            return channel;
+            return new Destination
+            {
+                Channel = _channels.FirstOrDefault(c => c.Protocol == protocol) ?? throw new ApplicationException($"No {protocol} channel for {uri}."),
+                Remote = new IPEndPoint(address, uri.Port > 0 ? uri.Port : protocol == "TLS" ? 5061 : 5060),
+                Host = host
+            };
         }
 
         /// <summary>
         /// Sends a request with its Via (and Contact) for the local end point. With a handler it is a client transaction:
-        /// each response goes to the handler, the request is sent again over UDP until a response comes, and a
-        /// 408 made here goes to the handler when none came in 32 s. INVITE transactions stay open, so repeated
-        /// final responses still reach the handler (to be acknowledged again).
+        /// each response goes to the handler; over UDP the request is sent again until a response comes; a 408 made here
+        /// goes to the handler when none came in 32 s. INVITE transactions stay open, so repeated final responses still
+        /// reach the handler (to be acknowledged again).
         /// </summary>
-        internal void SendRequest(SIPChannel channel, IPEndPoint remote, string host, SIPRequest request, Action<SIPResponse> handler)
+        internal void SendRequest(Destination to, SIPRequest request, Action<SIPResponse> handler)
         {
-            var local = channel.Connect(remote, host);
+            var local = to.Channel.Connect(to.Remote, to.Host);
+            string protocol = to.Channel.Protocol;
             request.Headers.RemoveAll(h => h.Key == "Via" || h.Key == "Contact");
-            request.Headers.Insert(0, new KeyValuePair<string, string>("Via", $"SIP/2.0/{channel.Protocol} {local};rport;branch={request.ViaBranch}"));
+            request.Headers.Insert(0, new KeyValuePair<string, string>("Via", $"SIP/2.0/{protocol} {local};rport;branch={request.ViaBranch}"));
             if (request.ContactUser != null)
             {
-                string scheme = channel.Protocol == "TLS" ? "sips" : "sip";
-                request.Add("Contact", $"<{scheme}:{request.ContactUser}@{local}{(channel.Protocol == "TCP" ? ";transport=tcp" : "")}>");
+                request.Add("Contact", $"<{(protocol == "TLS" ? "sips" : "sip")}:{request.ContactUser}@{local}{(protocol == "TCP" ? ";transport=tcp" : "")}>");
             }
 
-            if (handler == null)
+            Send(to.Channel, to.Remote, request);
+            if (handler != null)
             {
-                Send(channel, remote, request);
-                return;
+                var transaction = new Transaction { Handler = handler };
+                _transactions[request.ViaBranch + request.Method] = transaction;
+                Retransmit(to, request, transaction);
             }
-
-            string key = request.ViaBranch + request.Method;
-            var transaction = new Transaction { Handler = handler };
-            _transactions[key] = transaction;
-            Send(channel, remote, request);
-            Retransmit(channel, remote, request, key, transaction);
-        }
-
-        internal void Send(SIPChannel channel, IPEndPoint remote, SIPMessage message)
-        {
-            string text = message.ToString();
-            if (_traceLogs)
-            {
-                Debug.Log($"SIP {channel.Protocol} sent to {remote}:\n{text}");
-            }
-
-            channel.Send(remote, Encoding.UTF8.GetBytes(text));
         }
 
         internal void Receive(SIPChannel channel, IPEndPoint remote, byte[] data)
         {
-            if (_shutdown)
-            {
-                return;
-            }
-
             try
             {
                 var message = SIPMessage.Parse(data);
-                if (_traceLogs && message != null)
+                if (_shutdown || message == null)
                 {
-                    Debug.Log($"SIP {channel.Protocol} received from {remote}:\n{message}");
+                    return;
                 }
 
-                if (message is SIPResponse response)
+                Trace($"received from {channel.Protocol} {remote}", message);
+                if (message is SIPResponse response && _transactions.TryGetValue(response.Branch + response.CSeqMethod, out var transaction))
                 {
-                    string key = response.Branch + response.CSeqMethod;
-                    if (_transactions.TryGetValue(key, out var transaction))
+                    transaction.Responded = true;
+                    if (response.StatusCode >= 200 && response.CSeqMethod != "INVITE")
                     {
-                        transaction.Responded = true;
-                        if (response.StatusCode >= 200 && response.CSeqMethod != "INVITE")
-                        {
-                            _transactions.TryRemove(key, out _);
-                        }
-
-                        transaction.Handler(response);
+                        _transactions.TryRemove(response.Branch + response.CSeqMethod, out _);
                     }
+
+                    transaction.Handler(response);
                 }
                 else if (message is SIPRequest request && request.Method != "ACK")
                 {
@@ -153,33 +133,48 @@ namespace SIPSorcery.SIP
             }
         }
 
-        private async void Retransmit(SIPChannel channel, IPEndPoint remote, SIPRequest request, string key, Transaction transaction)
+        private void Send(SIPChannel channel, IPEndPoint remote, SIPMessage message)
         {
-            int interval = T1;
-            for (int waited = 0; waited < 64 * T1; waited += interval, interval = Math.Min(interval * 2, T2))
+            Trace($"sent to {channel.Protocol} {remote}", message);
+            channel.Send(remote, Encoding.UTF8.GetBytes(message.ToString()));
+        }
+
+        private void Trace(string what, SIPMessage message)
+        {
+            if (_traceLogs)
             {
-                await Task.Delay(interval);
-                if (transaction.Responded || _shutdown || !_transactions.ContainsKey(key))
+                Debug.Log($"SIP {what}:\n{message}");
+            }
+        }
+
+        /// <summary>Timers A/E and B/F of RFC 3261: T1 = 500 ms doubling up to T2 = 4 s, giving up after 64 T1.</summary>
+        private async void Retransmit(Destination to, SIPRequest request, Transaction transaction)
+        {
+            try
+            {
+                int interval = 500;
+                for (int waited = 0; waited < 32000; waited += interval, interval = Math.Min(interval * 2, 4000))
                 {
-                    return;
+                    await Task.Delay(interval);
+                    if (transaction.Responded || _shutdown)
+                    {
+                        return;
+                    }
+
+                    if (to.Channel.Protocol == "UDP")
+                    {
+                        Send(to.Channel, to.Remote, request);
+                    }
                 }
 
-                if (channel.Protocol == "UDP")
+                if (_transactions.TryRemove(request.ViaBranch + request.Method, out _))
                 {
-                    try
-                    {
-                        Send(channel, remote, request);
-                    }
-                    catch (SocketException)
-                    {
-                        // Sent again at the next interval.
-                    }
+                    transaction.Handler(new SIPResponse((int)SIPResponseStatusCodesEnum.RequestTimeout, "Request Timeout"));
                 }
             }
-
-            if (_transactions.TryRemove(key, out _) && !_shutdown)
+            catch (Exception e)
             {
-                transaction.Handler(new SIPResponse((int)SIPResponseStatusCodesEnum.RequestTimeout, "Request Timeout"));
+                Debug.LogError($"SIP {request.Method} to {to.Remote} failed: {e}");
             }
         }
     }

@@ -152,8 +152,8 @@ namespace Servers
         }
 
         /// <summary>
-        /// Handles the first whole message in buffer and returns the bytes it took (keep-alive line
-        /// breaks included), or 0 while the message is still incomplete.
+        /// Handles the first whole message in buffer and returns the bytes it took, keep-alive line
+        /// breaks included; while the message is incomplete, only those line breaks are taken.
         /// </summary>
         private int Take(byte[] buffer, int length, TcpClient connection, Action<byte[]> send)
         {
