@@ -66,9 +66,7 @@ namespace SIPSorceryMedia.Windows
             return _encoder.SupportedFormats;
         }
 
-        /// <summary>
-        /// Opens the devices SIPController's settings name (-1 is the default device).
-        /// </summary>
+        /// <summary>Opens the devices that SIPController's settings name (-1 is the default device).</summary>
         public Task StartAudio()
         {
             var format = new WaveFormat(OpusAudioEncoder.SampleRate, 1);
@@ -78,12 +76,10 @@ namespace SIPSorceryMedia.Windows
                 _playback = new BufferedWaveProvider(format);
                 _waveOut.Init(_playback);
                 _waveOut.Play();
-                SIPController.ActiveOutDeviceIndex = SIPController.SettingsOutDeviceIndex;
 
                 _waveIn = new WaveInEvent { DeviceNumber = SIPController.SettingsInDeviceIndex, WaveFormat = format, BufferMilliseconds = 20 };
                 _waveIn.DataAvailable += OnCaptured;
                 _waveIn.StartRecording();
-                SIPController.ActiveInDeviceIndex = SIPController.SettingsInDeviceIndex;
                 OnRecordingStarted?.Invoke();
             }
             catch (Exception e)
@@ -113,27 +109,23 @@ namespace SIPSorceryMedia.Windows
         public void GotAudioRtp(byte[] payload)
         {
             var playback = _playback;
-            if (_outputMuted || playback == null)
+            if (!_outputMuted && playback != null)
             {
-                return;
+                short[] pcm = _encoder.DecodeAudio(payload);
+                var bytes = new byte[pcm.Length * 2];
+                Buffer.BlockCopy(pcm, 0, bytes, 0, bytes.Length);
+                playback.AddSamples(bytes, 0, bytes.Length);
             }
-
-            short[] pcm = _encoder.DecodeAudio(payload);
-            var bytes = new byte[pcm.Length * 2];
-            Buffer.BlockCopy(pcm, 0, bytes, 0, bytes.Length);
-            playback.AddSamples(bytes, 0, bytes.Length);
         }
 
         private void OnCaptured(object sender, WaveInEventArgs args)
         {
-            if (_micMuted)
+            if (!_micMuted)
             {
-                return;
+                var pcm = new short[args.BytesRecorded / 2];
+                Buffer.BlockCopy(args.Buffer, 0, pcm, 0, args.BytesRecorded);
+                OnAudioSourceEncodedSample?.Invoke((uint)pcm.Length, _encoder.EncodeAudio(pcm));
             }
-
-            var pcm = new short[args.BytesRecorded / 2];
-            Buffer.BlockCopy(args.Buffer, 0, pcm, 0, args.BytesRecorded);
-            OnAudioSourceEncodedSample?.Invoke((uint)pcm.Length, _encoder.EncodeAudio(pcm));
         }
     }
 }

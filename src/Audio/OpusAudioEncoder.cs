@@ -20,9 +20,7 @@ namespace CustomEncoders
 
         public List<AudioFormat> SupportedFormats { get; } = new List<AudioFormat> { new AudioFormat(111, "opus", SampleRate, 2, "useinbandfec=1") };
 
-        /// <summary>
-        /// Encodes one frame of FrameSamples samples.
-        /// </summary>
+        /// <summary>Encodes one frame of FrameSamples samples.</summary>
         public byte[] EncodeAudio(short[] pcm)
         {
             var packet = new byte[MaxPacketBytes];

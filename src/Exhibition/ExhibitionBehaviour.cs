@@ -67,6 +67,12 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
         CommunicationProvider?.OnApplicationQuit();
     }
 
+    protected override void OnDestroy()
+    {
+        Multiplayer.Disconnect();
+        base.OnDestroy();
+    }
+
     /// <summary>
     /// The zones' voice rooms come from the exhibition's stands, so zones register before this.
     /// </summary>
@@ -91,6 +97,7 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
         _worldviewBuilder.enabled = true;
 
         CommunicationProvider = new SIPController();
+        _ui.Initialize(CommunicationProvider);
         if (!await CommunicationProvider.Initialize(profile.CommunicationId, profile.DisplayName))
         {
             Debug.LogError("Voice is off: the SIP registration failed.");
@@ -235,6 +242,7 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
             case Protocols.MessageTypes.SEAT_STATUS:
                 int seatId = stream.ReceiveNextInt();
                 bool occupied = stream.ReceiveNextBool();
+                Debug.Log($"Seat {seatId} {(occupied ? "taken" : "freed")} by visitor {senderId}");
                 if (_seats.TryGetValue(seatId, out SittingPlace seat))
                 {
                     seat.SetActive(!occupied, occupied ? senderId : -1);
@@ -246,6 +254,12 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
                 if (_zones.TryGetValue(stream.ReceiveNextInt(), out Zone zone))
                 {
                     zone.ReceiveContentMessage(type, data);
+                }
+                break;
+            case Protocols.MessageTypes.STAND_CONTENT_LIST_UPDATE:
+                if (_zones.TryGetValue(stream.ReceiveNextInt(), out Zone stand))
+                {
+                    ReloadStandContent(stand);
                 }
                 break;
             default:
@@ -269,6 +283,7 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
         }
 
         RemoteVisitors.Remove(remoteId);
+        Debug.Log($"{visitor.Profile.DisplayName} left");
         visitor.Destroy();
         foreach (SittingPlace seat in _seats.Values)
         {
@@ -287,11 +302,28 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
         profile.InitializeRemote(visitor, remoteId);
         visitor.Initialize(false, profile);
         RemoteVisitors.Add(remoteId, visitor);
+        Debug.Log($"{profile.DisplayName} arrived (network id {remoteId})");
         WorldParticipantsChanged?.Invoke();
+    }
+
+    /// <summary>
+    /// The stand's galleries and podiums are the zone's children.
+    /// </summary>
+    private static void ReloadStandContent(Zone stand)
+    {
+        foreach (StandScreenGalery galery in stand.GetComponentsInChildren<StandScreenGalery>())
+        {
+            galery.ReloadResources();
+        }
+        foreach (ModelPodium podium in stand.GetComponentsInChildren<ModelPodium>())
+        {
+            podium.ReloadResources();
+        }
     }
 
     private void ReceiveCommand(Protocols.MessageTypes type, int senderId, int argument)
     {
+        Debug.Log($"{type} ({argument}) from visitor {senderId}");
         switch (type)
         {
             case Protocols.MessageTypes.MUTE_FOR_ALL:

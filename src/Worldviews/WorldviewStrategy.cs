@@ -2,7 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// One way of seeing the world: it turns input into moves of the camera target owner, and its
-/// camera manager places the camera. The scene sets which worldview a strategy represents.
+/// camera manager places the camera. The scene sets which worldview a strategy represents; photo
+/// mode is an OperatorWorldview set to PhotoMode, flying the camera target alone (the visitor then
+/// moves through VisitorPhotoModeBehaviour).
 /// </summary>
 public abstract class WorldviewStrategy : MonoBehaviour
 {

@@ -10,8 +10,7 @@ using UnityEngine.Events;
 namespace CymaticLabs.Unity3D.Amqp
 {
     /// <summary>
-    /// Connects to the broker named in its fields and consumes queues. Its events and the
-    /// subscriptions' handlers run on the thread that called ConnectToHost or SubscribeToQueue
+    /// Its events and the subscriptions' handlers run on the thread that called ConnectToHost or SubscribeToQueue
     /// (the player loop's), through that thread's SynchronizationContext.
     /// </summary>
     public class AmqpClient : MonoBehaviour
@@ -52,15 +51,8 @@ namespace CymaticLabs.Unity3D.Amqp
         {
             var context = SynchronizationContext.Current;
             var consumer = new EventingBasicConsumer(_channel);
-            consumer.Received += (sender, args) => Post(context, () =>
-            {
-                subscription.Handler(new AmqpQueueReceivedMessage(subscription, args));
-                if (subscription.UseAck)
-                {
-                    _channel.BasicAck(args.DeliveryTag, false);
-                }
-            });
-            subscription.ConsumerTag = _channel.BasicConsume(subscription.QueueName, !subscription.UseAck, consumer);
+            consumer.Received += (sender, args) => Post(context, () => subscription.Handler(new AmqpQueueReceivedMessage(args)));
+            subscription.ConsumerTag = _channel.BasicConsume(subscription.QueueName, true, consumer);
             OnSubscribedToQueue.Invoke(subscription);
         }
 
@@ -76,16 +68,10 @@ namespace CymaticLabs.Unity3D.Amqp
             _connection = null;
         }
 
+        /// <summary>Without a captured context the action goes to the thread pool.</summary>
         private static void Post(SynchronizationContext context, Action action)
         {
-            if (context == null)
-            {
-                action();
-            }
-            else
-            {
-                context.Post(_ => action(), null);
-            }
+            (context ?? new SynchronizationContext()).Post(_ => action(), null);
         }
     }
 }

@@ -5,12 +5,10 @@ namespace CymaticLabs.Unity3D.Amqp
 {
     public class AmqpQueueReceivedMessage
     {
-        public AmqpQueueSubscription Subscription { get; }
         public BasicDeliverEventArgs Message { get; }
 
-        public AmqpQueueReceivedMessage(AmqpQueueSubscription subscription, BasicDeliverEventArgs message)
+        public AmqpQueueReceivedMessage(BasicDeliverEventArgs message)
         {
-            Subscription = subscription;
             Message = message;
         }
     }

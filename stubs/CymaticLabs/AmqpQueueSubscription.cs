@@ -4,19 +4,18 @@ using System;
 namespace CymaticLabs.Unity3D.Amqp
 {
     /// <summary>
-    /// A queue to consume and the handler each received message goes to.
+    /// A queue to consume and the handler each received message goes to. Messages are acknowledged on delivery, so
+    /// useAck is not used.
     /// </summary>
     public class AmqpQueueSubscription
     {
         public string QueueName { get; }
-        public bool UseAck { get; }
         public Action<AmqpQueueReceivedMessage> Handler { get; }
         internal string ConsumerTag;
 
         public AmqpQueueSubscription(string queueName, bool useAck, Action<AmqpQueueReceivedMessage> handler)
         {
             QueueName = queueName;
-            UseAck = useAck;
             Handler = handler;
         }
     }

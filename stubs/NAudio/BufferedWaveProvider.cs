@@ -6,7 +6,6 @@ namespace NAudio.Wave
         private int _bufferedBytes;
 
         public WaveFormat WaveFormat { get; }
-        public int BufferedBytes => _bufferedBytes;
 
         public BufferedWaveProvider(WaveFormat waveFormat)
         {

@@ -14,11 +14,8 @@ namespace NAudio.Wave
         public int BufferMilliseconds { get; set; } = 100;
 
         public event EventHandler<WaveInEventArgs> DataAvailable;
-        public event EventHandler RecordingStopped;
 
-        /// <summary>
-        /// Hands on one buffer of silence every BufferMilliseconds, one after another on a pool thread.
-        /// </summary>
+        /// <summary>Hands on one buffer of silence every BufferMilliseconds, one after another on a pool thread.</summary>
         public void StartRecording()
         {
             WaveInterop.CheckDevice(DeviceNumber, WaveInterop.waveInGetNumDevs(), "waveInOpen");
@@ -26,17 +23,9 @@ namespace NAudio.Wave
             var timer = _timer = new PeriodicTimer(TimeSpan.FromMilliseconds(BufferMilliseconds));
             Task.Run(async () =>
             {
-                try
+                while (await timer.WaitForNextTickAsync())
                 {
-                    while (await timer.WaitForNextTickAsync())
-                    {
-                        DataAvailable?.Invoke(this, new WaveInEventArgs(new byte[bytes], bytes));
-                    }
-                }
-                finally
-                {
-                    timer.Dispose();
-                    RecordingStopped?.Invoke(this, EventArgs.Empty);
+                    DataAvailable?.Invoke(this, new WaveInEventArgs(new byte[bytes], bytes));
                 }
             });
         }

@@ -61,8 +61,12 @@ namespace Servers
 
         public void Stop()
         {
-            _app.StopAsync().GetAwaiter().GetResult();
-            _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
+            // Off the caller's thread: a test calls this on the engine loop's thread, which the stop would wait for.
+            Task.Run(async () =>
+            {
+                await _app.StopAsync();
+                await _app.DisposeAsync();
+            }).Wait();
             Directory.Delete(UploadFolder, true);
         }
 

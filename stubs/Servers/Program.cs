@@ -9,6 +9,7 @@ namespace Servers
         // The ports and broker of src/lanrolin-settings.json.
         private const int CLOUD_API_PORT = 8780;
         private const int SIP_PORT = 5061;
+        private const int MULTIPLAYER_PORT = 8790;
         private const string BROKER_HOST = "localhost";
         private const int BROKER_PORT = 5672;
 
@@ -24,7 +25,8 @@ namespace Servers
             using (BrokerPublisher broker = new BrokerPublisher(BROKER_HOST, BROKER_PORT))
             {
                 ServersHost.StartSip(cloudApi, broker, ServersHost.CertificatePemPath, SIP_PORT);
-                Console.WriteLine($"Cloud API at http://127.0.0.1:{CLOUD_API_PORT}/api/ (admin /admin/site/, catalog /catalog/, files /files/ and /uploads/), SIP (TLS, TCP, UDP) at localhost:{SIP_PORT}, certificate {ServersHost.CertificatePemPath}. Ctrl+C stops.");
+                ServersHost.StartRelay(MULTIPLAYER_PORT);
+                Console.WriteLine($"Cloud API at http://127.0.0.1:{CLOUD_API_PORT}/api/ (admin /admin/site/, catalog /catalog/, files /files/ and /uploads/), SIP (TLS, TCP, UDP) at localhost:{SIP_PORT}, certificate {ServersHost.CertificatePemPath}, multiplayer relay at 127.0.0.1:{MULTIPLAYER_PORT}. Ctrl+C stops.");
                 cloudApi.WaitForShutdown();
                 cloudApi.Stop();
             }

@@ -48,5 +48,15 @@ namespace Servers
             sip.Start(port);
             return sip;
         }
+
+        /// <summary>
+        /// Starts the multiplayer relay on 127.0.0.1:port; port 0 takes a free one (see Port).
+        /// </summary>
+        public static RelayServer StartRelay(int port)
+        {
+            RelayServer relay = new RelayServer(port);
+            relay.Start();
+            return relay;
+        }
     }
 }

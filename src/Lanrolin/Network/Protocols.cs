@@ -10,7 +10,8 @@ namespace Lanrolin.Network
         /// Layouts after the type: VISITOR_PROFILE the sender's compressed profile as UTF-8 to the end;
         /// VISITOR_TRANSFORM position, rotation, sitting; SEAT_STATUS seat id, occupied (bool);
         /// MODEL_TRANSFORM, CONTENT_STATE and CONTENT_MESSAGE zone id, content id, then the content's
-        /// own bytes; the admin commands the target's network id and one int argument.
+        /// own bytes; the admin commands the target's network id and one int argument;
+        /// STAND_CONTENT_LIST_UPDATE the stand id.
         /// </summary>
         public enum MessageTypes
         {
@@ -26,7 +27,8 @@ namespace Lanrolin.Network
             MUTE_STATUS_ANSWER,
             KICK,
             TELEPORT_TO_ADMIN,
-            SIT_ON_SEAT
+            SIT_ON_SEAT,
+            STAND_CONTENT_LIST_UPDATE
         }
     }
 }

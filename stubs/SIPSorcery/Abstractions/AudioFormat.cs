@@ -1,9 +1,7 @@
 // Stand-in for SIPSorceryMedia.Abstractions' AudioFormat (SIPSorcery is not served here).
 namespace SIPSorceryMedia.Abstractions
 {
-    /// <summary>
-    /// One audio format as SDP names it: payload type, codec name, clock rate, channels and fmtp parameters.
-    /// </summary>
+    /// <summary>One audio format as SDP names it: payload type, codec name, clock rate, channels and fmtp parameters.</summary>
     public class AudioFormat
     {
         public int FormatID;

@@ -6,7 +6,7 @@ using SIPSorcery.SIP;
 namespace SIPSorcery.SIP.App
 {
     /// <summary>
-    /// What an outgoing call is made of. routeSet, authUsername, callDirection and mangleIPAddress are taken but not used.
+    /// What an outgoing call is made of. routeSet, customHeaders, authUsername, callDirection and mangleIPAddress are not used.
     /// </summary>
     public class SIPCallDescriptor
     {
@@ -14,7 +14,6 @@ namespace SIPSorcery.SIP.App
         internal readonly string Password;
         internal readonly string Uri;
         internal readonly string From;
-        internal readonly List<string> CustomHeaders;
         internal readonly string ContentType;
         internal readonly string Content;
 
@@ -27,7 +26,6 @@ namespace SIPSorcery.SIP.App
             Uri = uri;
             From = from;
             To = to;
-            CustomHeaders = customHeaders;
             ContentType = contentType;
             Content = content;
         }

@@ -97,11 +97,6 @@ namespace SIPSorcery.SIP.App
                 var d = CallDescriptor;
                 var invite = Request("INVITE", d.Uri, $"<{d.To}>", ++_cseq, null);
                 invite.ContactUser = d.Username;
-                foreach (var header in (d.CustomHeaders ?? new List<string>()).Select(h => h.Split(':', 2)))
-                {
-                    invite.Add(header[0].Trim(), header[1].Trim());
-                }
-
                 if (authorisation.HasValue)
                 {
                     invite.Add(authorisation.Value.Key, authorisation.Value.Value);
@@ -155,10 +150,7 @@ namespace SIPSorcery.SIP.App
             }
         }
 
-        /// <summary>
-        /// Acknowledges a 2xx; true for the first one. The server repeats its 2xx until the ACK arrives. An answer that
-        /// crossed a CANCEL is ended at once.
-        /// </summary>
+        /// <summary>Acknowledges a 2xx (each repeat too); true for the first. An answer that crossed a CANCEL is ended.</summary>
         private bool Answer(SIPRequest invite, SIPResponse response)
         {
             lock (_lock)

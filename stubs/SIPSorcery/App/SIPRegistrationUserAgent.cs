@@ -7,9 +7,6 @@ namespace SIPSorcery.SIP.App
 {
     public class SIPRegistrationUserAgent
     {
-        /// <summary>Seconds before trying again after a temporary failure.</summary>
-        private const int RetryInterval = 30;
-
         private readonly SIPTransport _transport;
         private readonly string _username;
         private readonly string _password;
@@ -59,7 +56,7 @@ namespace SIPSorcery.SIP.App
         {
             try
             {
-                var request = new SIPRequest("REGISTER", new SIPURI { Scheme = _server.Scheme, Host = _server.Host, Port = _server.Port, Parameters = _server.Parameters }.ToString()) { ContactUser = _username };
+                var request = new SIPRequest("REGISTER", _server.ToString()) { ContactUser = _username };
                 request.Add("From", $"<{_addressOfRecord}>;tag={_fromTag}");
                 request.Add("To", $"<{_addressOfRecord}>");
                 request.Add("Call-ID", _callId);
@@ -92,7 +89,7 @@ namespace SIPSorcery.SIP.App
             {
                 if (authorised && !SIPDigest.IsStale(response))
                 {
-                    RegistrationFailed?.Invoke(_addressOfRecord, response, $"Registration failed: {response.StatusCode} {response.ReasonPhrase} (wrong user name or password).");
+                    RegistrationFailed?.Invoke(_addressOfRecord, response, $"{response.StatusCode} {response.ReasonPhrase}: wrong user name or password.");
                     return;
                 }
 
@@ -115,18 +112,18 @@ namespace SIPSorcery.SIP.App
             }
             else if (response.StatusCode == 408 || response.StatusCode >= 500)
             {
-                TemporaryFailure(response, $"Registration temporarily failed: {response.StatusCode} {response.ReasonPhrase}.");
+                TemporaryFailure(response, $"{response.StatusCode} {response.ReasonPhrase}");
             }
             else
             {
-                RegistrationFailed?.Invoke(_addressOfRecord, response, $"Registration failed: {response.StatusCode} {response.ReasonPhrase}.");
+                RegistrationFailed?.Invoke(_addressOfRecord, response, $"{response.StatusCode} {response.ReasonPhrase}");
             }
         }
 
         private void TemporaryFailure(SIPResponse response, string message)
         {
             RegistrationTemporaryFailure?.Invoke(_addressOfRecord, response, message);
-            Later(RetryInterval);
+            Later(30);
         }
 
         private async void Later(int seconds)

@@ -13,8 +13,8 @@ using SIPSorceryMedia.Abstractions;
 namespace SIPSorcery.Media
 {
     /// <summary>
-    /// The offer lists the audio source's formats; the answer picks the first of its formats that the offer has. Once
-    /// started, the source's encoded samples go as RTP to the answer's address and the RTP received goes to the sink.
+    /// The answer picks the first of its formats that the offer has. Once started, the source's samples go as RTP to
+    /// the answer's address and the RTP received goes to the sink.
     /// </summary>
     public class VoIPMediaSession : IDisposable
     {
@@ -137,13 +137,9 @@ namespace SIPSorcery.Media
                         _config.MediaEndPoint.AudioSink.GotAudioRtp(packet.Skip(header).ToArray());
                     }
                 }
-                catch (Exception) when (!_closed)
-                {
-                    // A short packet or an ICMP error: wait for the next one.
-                }
                 catch (Exception)
                 {
-                    return;
+                    // Closed, a short packet or an ICMP error.
                 }
             }
         }

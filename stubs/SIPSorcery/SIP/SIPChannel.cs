@@ -8,15 +8,9 @@ namespace SIPSorcery.SIP
     public abstract class SIPChannel
     {
         internal SIPTransport Transport;
-        protected readonly IPEndPoint ListenEndPoint;
 
         /// <summary>UDP, TCP or TLS, as the Via header names it.</summary>
         internal abstract string Protocol { get; }
-
-        protected SIPChannel(IPEndPoint endPoint)
-        {
-            ListenEndPoint = endPoint;
-        }
 
         /// <summary>
         /// Makes ready to send to remote (host names it, for TLS) and returns the local end point to name in Via and Contact.
@@ -32,9 +26,7 @@ namespace SIPSorcery.SIP
             Transport?.Receive(this, remote, data);
         }
 
-        /// <summary>
-        /// The local address that packets to remote leave from (loopback when there is no route).
-        /// </summary>
+        /// <summary>The local address that packets to remote leave from (loopback when there is no route).</summary>
         internal static IPAddress LocalAddressFor(IPAddress remote)
         {
             try

@@ -15,7 +15,8 @@ namespace SIPSorcery.SIP
 
         internal override string Protocol => "TCP";
 
-        public SIPTCPChannel(IPEndPoint endPoint) : base(endPoint)
+        /// <summary>A client channel: the end point is not used.</summary>
+        public SIPTCPChannel(IPEndPoint endPoint)
         {
         }
 
@@ -46,15 +47,9 @@ namespace SIPSorcery.SIP
 
         internal override void Send(IPEndPoint remote, byte[] data)
         {
-            Stream stream;
             lock (_connections)
             {
-                stream = _connections[remote].Stream;
-            }
-
-            lock (stream)
-            {
-                stream.Write(data, 0, data.Length);
+                _connections[remote].Stream.Write(data, 0, data.Length);
             }
         }
 
@@ -102,7 +97,7 @@ namespace SIPSorcery.SIP
             }
         }
 
-        /// <summary>Takes the first whole message (headers and Content-Length bytes of body) off the buffer, skipping keep-alive line ends.</summary>
+        /// <summary>Cuts the first whole message off the buffer, skipping keep-alive line ends; null until one is whole.</summary>
         private static byte[] CutMessage(byte[] buffer, ref int count)
         {
             string text = Encoding.ASCII.GetString(buffer, 0, count);

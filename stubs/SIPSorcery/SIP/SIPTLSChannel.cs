@@ -13,9 +13,7 @@ namespace SIPSorcery.SIP
 
         internal override string Protocol => "TLS";
 
-        /// <summary>
-        /// A client channel: encryptedOnly and the (server) certificate are not used.
-        /// </summary>
+        /// <summary>A client channel: encryptedOnly and the (server) certificate are not used.</summary>
         public SIPTLSChannel(IPEndPoint endPoint, bool encryptedOnly, X509Certificate2 certificate) : base(endPoint)
         {
         }

@@ -74,10 +74,8 @@ namespace SIPSorcery.SIP
         }
 
         /// <summary>
-        /// Sends a request with its Via (and Contact) for the local end point. With a handler it is a client transaction:
-        /// each response goes to the handler; over UDP the request is sent again until a response comes; a 408 made here
-        /// goes to the handler when none came in 32 s. INVITE transactions stay open, so repeated final responses still
-        /// reach the handler (to be acknowledged again).
+        /// Writes Via (and Contact) for the local end point. With a handler it is a client transaction: responses go to
+        /// the handler, a 408 made here if none came in 32 s. INVITE transactions stay open for repeated final responses.
         /// </summary>
         internal void SendRequest(Destination to, SIPRequest request, Action<SIPResponse> handler)
         {

@@ -12,10 +12,8 @@ namespace SIPSorcery.SIP
 
         internal override string Protocol => "UDP";
 
-        /// <summary>
-        /// Binds the end point at once, so a port already taken fails here.
-        /// </summary>
-        public SIPUDPChannel(IPEndPoint endPoint) : base(endPoint)
+        /// <summary>Binds the end point at once, so a port already taken fails here.</summary>
+        public SIPUDPChannel(IPEndPoint endPoint)
         {
             _socket = new Socket(endPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
             _socket.Bind(endPoint);
@@ -49,13 +47,9 @@ namespace SIPSorcery.SIP
                     var result = await _socket.ReceiveFromAsync(new ArraySegment<byte>(buffer), SocketFlags.None, new IPEndPoint(IPAddress.Any, 0));
                     Received((IPEndPoint)result.RemoteEndPoint, buffer.AsSpan(0, result.ReceivedBytes).ToArray());
                 }
-                catch (Exception) when (!_closed)
-                {
-                    // An ICMP error for an earlier datagram; the socket is still usable.
-                }
                 catch (Exception)
                 {
-                    return;
+                    // Closed, or an ICMP error for an earlier datagram.
                 }
             }
         }

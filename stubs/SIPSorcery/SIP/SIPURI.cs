@@ -15,9 +15,7 @@ namespace SIPSorcery.SIP
 
         internal string Transport => SIPMessage.Param(Parameters, "transport");
 
-        /// <summary>
-        /// Parses a sip: or sips: URI, bare or in angle brackets; a URI without a scheme is taken as sip:.
-        /// </summary>
+        /// <summary>Parses a sip: or sips: URI, bare or in angle brackets; a URI without a scheme is taken as sip:.</summary>
         internal static SIPURI Parse(string uri)
         {
             var match = Regex.Match(uri, @"^\s*<?(?:(sips?):)?(?:([^@>:]+)@)?(\[[^\]]+\]|[^:;>?]+)(?::(\d+))?([^>?]*)");
