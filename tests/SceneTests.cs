@@ -80,6 +80,7 @@ public class SceneTests : IDisposable
         Assert.Equal(Me.transform.position.y + 1.7f, Camera.main.transform.position.y, 3);
         Zoom(-1f, 16);
         Assert.Equal(EWorldviewType.PhotoMode, View);
+        Frames(0.5f);
         Vector3 body = Me.transform.position;
         Move(0f, 1f);
         Frames(0.5f);

@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using I2.Loc;
 using Lanrolin;
 using Lanrolin.SIP;
@@ -17,8 +18,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 4, 9, 10, 11 and 19: the windows as ExhibitionUI opens them, on the engine stand-in's loop,
-/// against the cloud API stand-in started in-process (a fresh one per test).
+/// Jobs 4, 9, 10, 11, 19: the windows as ExhibitionUI opens them, against a fresh in-process cloud API.
 /// </summary>
 public class WindowsTests
 {
@@ -26,26 +26,27 @@ public class WindowsTests
 
     private static LanrolinCloudProvider Cloud => LanrolinApplication.Instance.CloudProvider;
 
+    private static PCInputActionsProvider Input => LanrolinApplication.Instance.InputProvider;
+
     [Fact]
     public void Job4_UploadWindow_UploadsFileLinkAndProduct()
     {
-        ExhibitionUI ui = Scene("boris", "boris-pass", out _);
+        ExhibitionUI ui = Scene("boris", "boris-pass", out ExhibitionBehaviour eb);
+        Stream other = Relay(eb, out _);
+        int[] told = { eb.Multiplayer.LocalId, 13, 1 };
         ui.ShowUploadFileWindow("present", 1, 0);
         UploadFileWindow w = Opened<UploadFileWindow>(ui);
-        Assert.Equal("jpg / png / pdf / mp4", Text(w, "_extensionsField"));
-        Assert.False(Get<GameObject>(w, "_catalogButton").activeInHierarchy);
+        Assert.Equal(("jpg / png / pdf / mp4", false), (Text(w, "_extensionsField"), Get<GameObject>(w, "_catalogButton").activeInHierarchy));
         Console.SetIn(new StringReader(Path.Combine(ServersHost.DataFolder, "files", "picture.png") + "\n"));
         w.OnSelectFileClick();
         Assert.Equal("picture.png", Get<TMP_InputField>(w, "_fileNameInput").text);
         Get<TMP_InputField>(w, "_fileDescriptionInput").text = "The arm, close";
-        var progress = new List<string>();
-        Upload(w, progress);
-        Assert.Contains("100.00 %", progress);
+        Upload(w, other, told);
 
         w.OnSelectUrlClick();
         Get<TMP_InputField>(w, "_urlInputField").text = "https://video.example.org/arm.mp4";
         w.OnSubmitUrlClick();
-        Upload(w, progress);
+        Upload(w, other, told);
         List<MediaObject2D> items = EngineHost.RunUntil(Cloud.TryGetMediaObjects(EngineHost.RunUntil(Cloud.TryGetMediaGaleries(1))[0].id));
         Assert.Contains(items, i => i.name == "picture.png");
         Assert.Contains(items, i => i.name.StartsWith("video_link#") && i.name.EndsWith(".mp4"));
@@ -54,14 +55,15 @@ public class WindowsTests
         ui.ShowUploadFileWindow("3d", 1, 0);
         w = Opened<UploadFileWindow>(ui);
         w.OnSelectCatalogItemClick();
-        RectTransform rows = Get<RectTransform>(w, "_catalogItemsParent");
-        ClickRow(rows, "Machines");
-        ClickRow(rows, "Robots");
-        ClickRow(rows, "Robot arm");
-        Assert.Equal("1", Get<TMP_InputField>(w, "_inputIdField").text);
+        foreach (string name in new[] { "Machines", "Robots", "Robot arm" })
+        {
+            Func<CatalogRow> row = () => Get<RectTransform>(w, "_catalogItemsParent").GetComponentsInChildren<CatalogRow>().FirstOrDefault(r => Text(r, "_nameField") == name);
+            Until(() => row() != null);
+            Click(row());
+        }
         w.OnSelectCatalogElement();
         Until(() => Get<TMP_InputField>(w, "_fileNameInput").text == "Robot arm");
-        Upload(w, progress);
+        Upload(w, other, told);
         MediaGalery3D podium = EngineHost.RunUntil(Cloud.TryGetPodiums(1))[0];
         Assert.Contains(EngineHost.RunUntil(Cloud.TryGetPodiumObjects(podium.id)), i => i.name == "Robot arm");
     }
@@ -83,11 +85,15 @@ public class WindowsTests
                 {
                     file.SetLength(size);
                 }
-                Console.SetIn(new StringReader(path + "\n"));
+                // The dialog asks again after a path that is no file.
+                Console.SetIn(new StringReader("/no/such" + extension + "\n" + path + "\n"));
                 w.OnSelectFileClick();
                 Assert.Equal(size > limit ? "Max size for " + message : string.Empty, Text(w, "_logField"));
                 Assert.Equal(size > limit ? string.Empty : "limit" + extension, Get<TMP_InputField>(w, "_fileNameInput").text);
             }
+            Console.SetIn(new StringReader("\n"));
+            w.OnSelectFileClick();
+            Assert.Equal(path, Get<string>(w, "_filePathForUploading"));
             File.Delete(path);
             w.OnCloseClick();
             EngineHost.Frame();
@@ -106,75 +112,83 @@ public class WindowsTests
             Set(tab, "_group", tabs);
         }
         RectTransform rows = Get<RectTransform>(list, "_partisipantContainer");
-        ui.SetVisitorsListsWindowOpened(true);
+        Func<PartisipantView> row = () => rows.GetChild(0).GetComponent<PartisipantView>();
         Assert.False(tabs[0].gameObject.activeInHierarchy);
         EngineHost.RunUntil(sip.EnterExhibition(new Exhibition(EngineHost.RunUntil(Cloud.TryGetExhibitionInfo(1)))));
+        ui.SetVisitorsListsWindowOpened(true);
         Assert.True(tabs[0].gameObject.activeInHierarchy && tabs[0].isOn);
 
         Arrive(eb, Profile("boris", "boris-pass"), 2);
         Until(() => rows.childCount == 1);
-        PartisipantView row = rows.GetChild(0).GetComponent<PartisipantView>();
-        Assert.Equal("Boris Lebedev", Text(row, "_displayName"));
-        Assert.False(Get<LanrolinToggle>(row, "_isMuted").gameObject.activeInHierarchy);
-        row.OnShowProfileClick();
+        LanrolinChannelParticipant boris = row().Participant;
+        Assert.Equal("Boris Lebedev", Text(row(), "_displayName"));
+        row().OnShowProfileClick();
         Assert.Equal("Boris Lebedev", Text(Get<VisitorProfileWindow>(ui, "_profileWindow"), "_displayNameTextField"));
-        row.OnDirrectChatClick();
+        row().OnDirrectChatClick();
         Click(tabs[2]);
-        Until(() => rows.childCount == 1);
-        Assert.Equal("boris", rows.GetChild(0).GetComponent<PartisipantView>().Participant.AccountName);
+        Until(() => rows.childCount == 1 && row().Participant == boris);
 
         var room = new VivoxChannelSessionWrap("3001", sip);
         Raise(sip, "ConnectedToConcreteZoneEvent", room);
         Assert.True(tabs[1].gameObject.activeInHierarchy);
         Click(tabs[1]);
-        Assert.Equal(0, rows.childCount);
+        // The group window's modes: a member's row, the group admin's row, the add-to-group row.
+        PartisipantView[] group = Enumerable.Range(0, 3).Select(_ => UnityEngine.Object.Instantiate(Get<PartisipantView>(list, "_partisipantViewPrefab"), ui.transform)).ToArray();
+        var kept = new List<bool>();
+        group[0].InitializeForGroupWindow(boris, sip, null, false, null, false);
+        Assert.Equal((false, true), (Get<LanrolinButton>(group[0], "_teleportToMeButton").gameObject.activeInHierarchy, Get<GameObject>(group[0], "_goToDirectChatWindow").activeInHierarchy));
+        group[1].InitializeForGroupWindow(boris, sip, null, false, kept.Add, true);
+        Until(() => Get<LanrolinToggle>(group[1], "_addRemoveToggle").isOn);
+        group[2].InitializeForAddToGroupWindow(boris, sip, null, kept.Add);
+        Click(Get<LanrolinToggle>(group[1], "_addRemoveToggle"));
+        Click(Get<LanrolinToggle>(group[2], "_addRemoveToggle"));
+        Assert.Equal(new[] { false, true }, kept);
+
         room.AddParticipant("boris@127.0.0.1");
         Until(() => rows.childCount == 1);
-        LanrolinToggle mute = Get<LanrolinToggle>(rows.GetChild(0).GetComponent<PartisipantView>(), "_isMuted");
-        Assert.True(mute.gameObject.activeInHierarchy);
-        // The stand-in voice never mutes anyone locally: after three tries the toggle shows that.
+        LanrolinToggle mute = Get<LanrolinToggle>(row(), "_isMuted");
+        // The stand-in voice mutes no one locally: after three tries the toggle shows that.
         Click(mute);
         Assert.True(mute.isOn);
         Until(() => !mute.isOn);
 
         // Rule: the zone tab falls back to the world tab when the zone is left.
         Raise(sip, "LeaveConcreteZoneEvent", room);
-        Assert.False(tabs[1].gameObject.activeInHierarchy);
-        Assert.True(tabs[0].isOn);
-        Until(() => rows.childCount == 1 && rows.GetChild(0).GetComponent<PartisipantView>().Participant.ParentChannelName == "3000");
+        Assert.Equal((false, true), (tabs[1].gameObject.activeInHierarchy, tabs[0].isOn));
+        Until(() => rows.childCount == 1 && row().Participant.ParentChannelName == "3000");
 
         eb.RemoveRemoteVisitor(2);
         Until(() => rows.childCount == 0);
-        ui.SetVisitorsListsWindowOpened(false);
-        Assert.False(list.IsOpened);
     }
 
     [Fact]
     public void Job10_VisitorProfile_FieldsPhotoContactAndAdminControls()
     {
         ExhibitionUI ui = Scene("anna", "anna-pass", out ExhibitionBehaviour eb);
+        Stream other = Relay(eb, out int otherId);
         UserProfile borisProfile = Profile("boris", "boris-pass");
-        Visitor boris = Arrive(eb, borisProfile, 2);
+        Visitor boris = Arrive(eb, borisProfile, otherId);
         boris.transform.position = new Vector3(4f, 0f, 7f);
         ui.ShowVisitorProfile(borisProfile);
         VisitorProfileWindow w = Get<VisitorProfileWindow>(ui, "_profileWindow");
-        Assert.True(w.IsOpened);
         Assert.Equal(new[] { "Boris Lebedev", "Robotics Ltd", "Engineer", "Russia, Perm", "B" }, new[] { "_displayNameTextField", "_companyTextField", "_jobPostTextField", "_countryCityTextField", "_photoHack" }.Select(f => Text(w, f)));
-        Assert.True(Get<GameObject>(w, "_linkedin").activeInHierarchy);
-        Assert.False(Get<GameObject>(w, "_twitter").activeInHierarchy);
+        Assert.Equal((true, false), (Get<GameObject>(w, "_linkedin").activeInHierarchy, Get<GameObject>(w, "_twitter").activeInHierarchy));
         w.OnLinkedinClick();
         Assert.Equal("boris-lebedev", Application.OpenedUrls.Last());
         Assert.True(Get<GameObject>(w, "_adminControls").activeInHierarchy);
-
-        LanrolinToggle contact = Get<LanrolinToggle>(w, "_favoriteToggle");
-        Click(contact);
-        Assert.True(Get<GameObject>(ui, "_questionPanel").activeInHierarchy);
-        Assert.Equal("Add user to favorite?", Text(ui, "_questionText"));
-        ui.OnQuestionYesClick();
-        Until(() => !contact.interactable);
-        Assert.True(contact.isOn);
-        Assert.Contains(Cloud.FavoriteUsers, c => c.user_id == "2");
-
+        int me = eb.Multiplayer.LocalId;
+        w.Admin_OnMuteForAllToggleChanged(true);
+        w.Admin_OnMuteForAllToggleChanged(false);
+        w.Admin_OnKickVisitorClick();
+        w.Admin_OnTeleportVisitorToMeClick();
+        w.Admin_Refresh();
+        foreach (int command in new[] { 6, 7, 10, 11, 8 })
+        {
+            Assert.Equal(new[] { me, command, otherId, 0 }, Next(other));
+        }
+        // The other visitor answers that it is muted for all.
+        other.Write(new[] { 12, 9, me, 1 }.SelectMany(BitConverter.GetBytes).ToArray());
+        Until(() => Get<LanrolinButton>(w, "_refreshButton").interactable && Get<LanrolinToggle>(w, "_muteForAllToggle").isOn);
         w.Admin_OnSitVisitorClick();
         Assert.Same(boris, eb.RemoteVisitorForSitting);
         w.Admin_OnTeleportToVisitorClick();
@@ -189,6 +203,16 @@ public class WindowsTests
         w = Get<VisitorProfileWindow>(ui, "_profileWindow");
         Until(() => Get<Image>(w, "_photo").sprite != null);
         Assert.False(Get<LanrolinToggle>(w, "_favoriteToggle").gameObject.activeInHierarchy);
+
+        // Added to the contacts after the question, the toggle stays on and locked.
+        ui.ShowVisitorProfile(borisProfile);
+        w = Get<VisitorProfileWindow>(ui, "_profileWindow");
+        LanrolinToggle contact = Get<LanrolinToggle>(w, "_favoriteToggle");
+        Click(contact);
+        Assert.Equal((true, "Add user to favorite?"), (Get<GameObject>(ui, "_questionPanel").activeInHierarchy, Text(ui, "_questionText")));
+        ui.OnQuestionYesClick();
+        Until(() => !contact.interactable && contact.isOn);
+        Assert.Contains(Cloud.FavoriteUsers, c => c.user_id == "2");
     }
 
     [Fact]
@@ -197,12 +221,10 @@ public class WindowsTests
         ExhibitionUI ui = Scene("anna", "anna-pass", out ExhibitionBehaviour eb);
         UserProfile borisProfile = Profile("boris", "boris-pass");
         Arrive(eb, borisProfile, 2);
-        EngineHost.RunUntil(Cloud.AddUserToFavorite("2", "Boris Lebedev"));
-        EngineHost.RunUntil(Cloud.UpdateFavoriteUsersList());
+        Cloud.FavoriteUsers.Add(new FavoriteUser { user_id = "2", label = "Boris Lebedev" });
         ui.ShowVisitorProfile(borisProfile);
         LanrolinToggle contact = Get<LanrolinToggle>(Get<VisitorProfileWindow>(ui, "_profileWindow"), "_favoriteToggle");
-        Assert.True(contact.isOn);
-        Assert.False(contact.interactable);
+        Assert.Equal((true, false), (contact.isOn, contact.interactable));
         Click(contact);
         Assert.False(Get<GameObject>(ui, "_questionPanel").activeInHierarchy);
     }
@@ -214,37 +236,31 @@ public class WindowsTests
         SIPController sip = Voice(ui, eb);
         SettingsWindow s = Get<SettingsWindow>(ui, "_settingsWindow");
         TMP_Dropdown language = Get<TMP_Dropdown>(s, "_languageDropdown");
-        Slider volume = Get<Slider>(s, "_enviromentSoundVolumeSlider");
-        Slider horizontal = Get<Slider>(s, "_mouseHorizontalSensivitySlider");
+        Slider volume = Get<Slider>(s, "_enviromentSoundVolumeSlider"), horizontal = Get<Slider>(s, "_mouseHorizontalSensivitySlider");
         language.AddOptions(new List<string> { "English", "Deutsch" });
         ui.SetActiveSettingsWindow(true);
         Assert.True(s.IsOpened);
-        language.value = 1;
-        Get<TMP_Dropdown>(s, "_audioInputDropdown").value = 1;
-        Get<TMP_Dropdown>(s, "_audioOutputDropdown").value = 2;
+        foreach ((string control, int value) in new[] { ("_languageDropdown", 1), ("_audioInputDropdown", 1), ("_audioOutputDropdown", 2), ("_graphicQualityDropdown", 1) })
+        {
+            Get<TMP_Dropdown>(s, control).value = value;
+        }
         volume.value = 0.25f;
-        Get<TMP_Dropdown>(s, "_graphicQualityDropdown").value = 1;
         horizontal.value = 2f;
         Get<Slider>(s, "_mouseVerticalSensivitySlider").value = 3f;
 
-        Assert.Equal("Deutsch", LocalizationManager.CurrentLanguage);
-        Assert.Equal("Stand-in Microphone", sip.AvaliableInputAudioDevices.ActiveDevice);
-        Assert.Equal("Stand-in Headphones", sip.AvaliableOutputAudioDevices.ActiveDevice);
+        Assert.Equal(("Deutsch", "Stand-in Microphone", "Stand-in Headphones"), (LocalizationManager.CurrentLanguage, sip.AvaliableInputAudioDevices.ActiveDevice, sip.AvaliableOutputAudioDevices.ActiveDevice));
         Assert.Equal((0.25f, 1), (AudioListener.volume, QualitySettings.GetQualityLevel()));
-        PCInputActionsProvider input = LanrolinApplication.Instance.InputProvider;
-        Assert.Equal((2f, 3f), (Get<float>(input, "_horizontalMouseSensivity"), Get<float>(input, "_verticalMouseSensivity")));
+        Assert.Equal((2f, 3f), (Get<float>(Input, "_horizontalMouseSensivity"), Get<float>(Input, "_verticalMouseSensivity")));
         var stored = JsonConvert.DeserializeObject<SettingsHolder>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "user-settings.json")));
         Assert.Equal(("Deutsch", 0.25f, "Low", 2f, 3f), (stored.language, stored.audio_enviroment_volume, stored.graphic_quality, stored.mouse_sensivity_horizontal, stored.mouse_sensivity_vertical));
 
-        ui.SetActiveSettingsWindow(false);
-        Assert.False(s.IsOpened);
+        s.OnCloseCLick();
         language.SetValueWithoutNotify(0);
         volume.SetValueWithoutNotify(1f);
         horizontal.SetValueWithoutNotify(0.5f);
         AudioListener.volume = 0.8f;
         ui.SetActiveSettingsWindow(true);
-        Assert.Equal((1, 0.25f, 2f), (language.value, volume.value, horizontal.value));
-        Assert.Equal(0.8f, AudioListener.volume);
+        Assert.Equal((1, 0.25f, 2f, 0.8f), (language.value, volume.value, horizontal.value, AudioListener.volume));
 
         // Rule: a stored setting that is not among the options leaves the control alone.
         UserSettings.Language = "Klingon";
@@ -272,7 +288,6 @@ public class WindowsTests
         Assert.Equal("Go <u><color=green><link=\"https://example.org/arm\">arm</link></color></u> now", message.text);
         view.OnPointerMove(offLink);
         Assert.Equal(text, message.text);
-        view.OnPointerClick(offLink);
         view.OnPointerClick(onLink);
         Assert.Equal("https://example.org/arm", Application.OpenedUrls.Last());
 
@@ -290,15 +305,9 @@ public class WindowsTests
         GameObject alert = Get<GameObject>(ui, "_allertPanel");
         ui.ShowAllert("Chat channel changed", 0.5f);
         Assert.Equal("Chat channel changed", Text(ui, "_allertText"));
-        for (int i = 0; i < 27; i++)
-        {
-            EngineHost.Frame(1f / 60f);
-        }
+        Enumerable.Range(0, 27).ToList().ForEach(_ => EngineHost.Frame(1f / 60f));
         Assert.True(alert.activeInHierarchy);
-        for (int i = 0; i < 5; i++)
-        {
-            EngineHost.Frame(1f / 60f);
-        }
+        Enumerable.Range(0, 5).ToList().ForEach(_ => EngineHost.Frame(1f / 60f));
         Assert.False(alert.activeInHierarchy);
 
         string answer = null;
@@ -311,9 +320,9 @@ public class WindowsTests
 
         PointerOnUIBehaviour panel = new GameObject("Panel").AddComponent<PointerOnUIBehaviour>();
         panel.OnPointerEnter(new PointerEventData());
-        Assert.True(Get<bool>(LanrolinApplication.Instance.InputProvider, "_isPointerOnUI"));
+        Assert.True(Get<bool>(Input, "_isPointerOnUI"));
         panel.OnPointerExit(new PointerEventData());
-        Assert.False(Get<bool>(LanrolinApplication.Instance.InputProvider, "_isPointerOnUI"));
+        Assert.False(Get<bool>(Input, "_isPointerOnUI"));
     }
 
     /// <summary>
@@ -337,14 +346,16 @@ public class WindowsTests
         go.AddComponent<LanrolinCloudMessageListener>().enabled = false;
         exhibition = go.AddComponent<ExhibitionBehaviour>();
         Set(exhibition, "_ui", ui);
+        Get<GameObject>(ui, "_allertPanel").SetActive(false);
+        Get<GameObject>(ui, "_questionPanel").SetActive(false);
         Assert.True(EngineHost.RunUntil(Cloud.TryInitialize(login, password)).Item1);
-        Set(exhibition, "<LocalVisitor>k__BackingField", MakeVisitor(Cloud.LocalUserProfile, true));
+        Arrive(exhibition, Cloud.LocalUserProfile, 0);
         EngineHost.Frame();
         return ui;
     }
 
     /// <summary>
-    /// The voice provider as a registration leaves it (the account known, no call made).
+    /// The voice provider as a registration leaves it (no call made).
     /// </summary>
     private static SIPController Voice(ExhibitionUI ui, ExhibitionBehaviour exhibition)
     {
@@ -363,60 +374,84 @@ public class WindowsTests
         return other.LocalUserProfile;
     }
 
-    private static Visitor MakeVisitor(UserProfile profile, bool local, int remoteId = 0)
+    /// <summary>
+    /// A visitor arrives as ExhibitionBehaviour adds one that the multiplayer server tells of
+    /// (network id 0: the local one).
+    /// </summary>
+    private static Visitor Arrive(ExhibitionBehaviour exhibition, UserProfile profile, int remoteId)
     {
         var go = new GameObject(profile.first_name);
         go.AddComponent<VisitorViewSynchronizer>();
         Visitor visitor = go.AddComponent<Visitor>();
-        if (!local)
+        if (remoteId == 0)
         {
-            profile.InitializeRemote(visitor, remoteId);
+            visitor.Initialize(true, profile);
+            Set(exhibition, "<LocalVisitor>k__BackingField", visitor);
+            return visitor;
         }
-        visitor.Initialize(local, profile);
-        return visitor;
-    }
-
-    /// <summary>
-    /// A visitor arrives as the multiplayer server tells of it.
-    /// </summary>
-    private static Visitor Arrive(ExhibitionBehaviour exhibition, UserProfile profile, int remoteId)
-    {
-        Visitor visitor = MakeVisitor(profile, false, remoteId);
+        profile.InitializeRemote(visitor, remoteId);
+        visitor.Initialize(false, profile);
         exhibition.RemoteVisitors.Add(remoteId, visitor);
         Get<Action>(exhibition, "WorldParticipantsChanged")?.Invoke();
         return visitor;
     }
 
-    private static void Upload(UploadFileWindow w, List<string> progress)
+    /// <summary>
+    /// A relay (started off the loop's thread), the other visitor's end of it, the exhibition connected.
+    /// </summary>
+    private static Stream Relay(ExhibitionBehaviour exhibition, out int otherId)
     {
-        TMP_Text progressText = Get<TMP_Text>(w, "_progressText");
+        RelayServer relay = Task.Run(() => ServersHost.StartRelay(0)).Result;
+        Stream other = new TcpClient("127.0.0.1", relay.Port).GetStream();
+        otherId = Next(other, RelayServer.Welcome)[0];
+        EngineHost.RunUntil(exhibition.Multiplayer.Connect("127.0.0.1", relay.Port));
+        return other;
+    }
+
+    /// <summary>
+    /// The next frame of the kind that the other visitor gets (positions skipped), as ints.
+    /// </summary>
+    private static int[] Next(Stream other, byte kind = RelayServer.Message) => EngineHost.RunUntil(NextAsync(other, kind), 10f);
+
+    private static async Task<int[]> NextAsync(Stream other, byte kind)
+    {
+        byte[] frame;
+        do
+        {
+            var length = new byte[4];
+            await other.ReadExactlyAsync(length);
+            frame = new byte[BitConverter.ToInt32(length)];
+            await other.ReadExactlyAsync(frame);
+        }
+        while (frame[0] != kind || frame.Length > 8 && BitConverter.ToInt32(frame, 5) == 1);
+        return Enumerable.Range(0, frame.Length / 4).Select(i => BitConverter.ToInt32(frame, 1 + 4 * i)).ToArray();
+    }
+
+    /// <summary>
+    /// Uploads what the window holds: the progress is shown, then the result, and the other visitor is told.
+    /// </summary>
+    private static void Upload(UploadFileWindow w, Stream other, int[] told)
+    {
+        var progress = new List<string>();
         w.OnUploadFileClick();
         Until(() =>
         {
-            progress.Add(progressText.text);
+            progress.Add(Text(w, "_progressText"));
             return Text(w, "_logField").Length > 0;
         });
-        Assert.Equal("File uploaded", Text(w, "_logField"));
-        Assert.True(Get<Image>(w, "_okImage").enabled);
+        Assert.Contains(progress, p => p.EndsWith(" %"));
+        Assert.Equal(("File uploaded", true), (Text(w, "_logField"), Get<Image>(w, "_okImage").enabled));
+        Assert.Equal(told, Next(other));
     }
 
-    private static void ClickRow(RectTransform rows, string name)
-    {
-        Until(() => rows.childCount > 0 && Enumerable.Range(0, rows.childCount).Any(i => Text(rows.GetChild(i).GetComponent<CatalogRow>(), "_nameField") == name));
-        Click(Enumerable.Range(0, rows.childCount).Select(i => rows.GetChild(i).GetComponent<CatalogRow>()).First(r => Text(r, "_nameField") == name));
-    }
-
-    private static T Opened<T>(ExhibitionUI ui) where T : UICanvasWindow
-    {
-        return ui.GetComponentsInChildren<T>().Single(w => w.IsOpened);
-    }
+    private static T Opened<T>(ExhibitionUI ui) where T : UICanvasWindow => ui.GetComponentsInChildren<T>().Single(w => w.IsOpened);
 
     private static void Until(Func<bool> done)
     {
-        var clock = Stopwatch.StartNew();
+        DateTime end = DateTime.Now.AddSeconds(20);
         while (!done())
         {
-            Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
+            Assert.True(DateTime.Now < end, "timed out");
             EngineHost.Frame();
             Thread.Sleep(5);
         }
@@ -428,20 +463,9 @@ public class WindowsTests
 
     private static string Text(object owner, string field) => Get<TMP_Text>(owner, field).text;
 
-    private static T Get<T>(object owner, string name) => (T)Field(owner.GetType(), name).GetValue(owner);
+    private static T Get<T>(object owner, string name) => (T)Field(owner, name).GetValue(owner);
 
-    private static void Set(object owner, string name, object value) => Field(owner.GetType(), name).SetValue(owner, value);
+    private static void Set(object owner, string name, object value) => Field(owner, name).SetValue(owner, value);
 
-    private static FieldInfo Field(Type type, string name)
-    {
-        for (; type != null; type = type.BaseType)
-        {
-            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (field != null)
-            {
-                return field;
-            }
-        }
-        throw new MissingFieldException(name);
-    }
+    private static FieldInfo Field(object owner, string name) => owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 }

@@ -51,13 +51,14 @@ public class ExhibitionUI : MonoBehaviour
     }
 
     /// <summary>
-    /// One profile window at a time: showing another profile replaces the open one.
+    /// One profile window at a time: showing another profile closes the open one as its close
+    /// button does.
     /// </summary>
     public void ShowVisitorProfile(UserProfile profile)
     {
         if (_profileWindow != null)
         {
-            Destroy(_profileWindow.gameObject);
+            _profileWindow.OnCloseClick();
         }
 
         VisitorProfileWindow window = Instantiate(_visitorProfileWindowPrefab, transform);
