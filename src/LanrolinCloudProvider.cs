@@ -370,11 +370,11 @@ public class LanrolinCloudProvider : MonoBehaviour
     }
 
     #region//favorites
-    /// <summary>
-    /// Returns the in-memory list without making any request.
-    /// </summary>
     public async Task<List<FavoriteUser>> UpdateFavoriteUsersList()
     {
+        var apiResponce = await GetApiRequest<FavoriteUsersResponce>(LanrolinApplication.CLOUD_API_LINK + $"usercontacts/?access-token={_cloudApiAccesToken}");
+        if (apiResponce != null && apiResponce.status == true)
+            FavoriteUsers = apiResponce.data;
         return FavoriteUsers;
     }
 

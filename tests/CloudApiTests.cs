@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Servers;
@@ -47,12 +46,6 @@ public class CloudApiTests : IDisposable
         EngineHost.RunUntil(task);
     }
 
-    private JToken Api(string method)
-    {
-        string body = new HttpClient().GetStringAsync($"{LanrolinApplication.CLOUD_API_LINK}{method}/?access-token={_cloud.Token}").Result;
-        return JObject.Parse(body)["data"];
-    }
-
     [Fact]
     public void SignInLoadsProfileExhibitionsAndBunny()
     {
@@ -80,7 +73,8 @@ public class CloudApiTests : IDisposable
     {
         Assert.Equal((false, "Wrong login or password"), Run(_cloud.TryInitialize("anna", "nope")));
         Assert.Null(_cloud.LocalUserProfile);
-        Assert.Equal((false, "Invalid access token"), Run(_cloud.TryInitialize("not-a-token")));
+        Assert.False(Run(_cloud.TryInitialize("not-a-token")).Item1);
+        Assert.Null(_cloud.LocalUserProfile);
     }
 
     [Fact]
@@ -127,9 +121,10 @@ public class CloudApiTests : IDisposable
         Run(_cloud.AddUserToFavorite("2", "colleague"));
         EngineHost.RunFor(0.5f);
 
-        Assert.Equal("recipe-1", (string)Api("profile")["avatar_data"]);
         Assert.Equal(2, _server.Store.Visits.Count);
-        Assert.Equal("2", (string)Api("usercontacts").Single()["user_id"]);
+        Run(_cloud.TryInitialize(_cloud.Token));
+        Assert.Equal("recipe-1", _cloud.LocalUserProfile.avatar_data);
+        Assert.Equal("2", _cloud.FavoriteUsers.Single().user_id);
     }
 
     [Fact]

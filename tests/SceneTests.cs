@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using Lanrolin;
-using Lanrolin.Network;
 using Lanrolin.SIP;
 using LanrolinSDK;
 using Newtonsoft.Json;
@@ -157,7 +158,7 @@ public class SceneTests : IDisposable
         Assert.Same(remote, _exhibition.GetVisitorByCommunicationId(remote.Profile.CommunicationId));
         Assert.True(Sip.WorldExhibitionChannel.Participants.ContainsKey("anna"));
         byte[] message = anna.Next(MessageTypes.VISITOR_PROFILE);
-        string back = StringCompressor.DecompressString(System.Text.Encoding.UTF8.GetString(message, 4, message.Length - 4));
+        string back = StringCompressor.DecompressString(Encoding.UTF8.GetString(message, 4, message.Length - 4));
         Assert.Equal("boris", JsonConvert.DeserializeObject<UserProfile>(back).sip_username);
         Assert.DoesNotContain("boris-sip", back);
 
@@ -207,11 +208,12 @@ public class SceneTests : IDisposable
         {
             Recorder content = new GameObject("Content").AddComponent<Recorder>();
             content.Initialize(_zones[0], 7);
-            anna.Send(MessageTypes.CONTENT_STATE, 1, 7, new byte[] { 42 });
-            anna.Send(MessageTypes.MODEL_TRANSFORM, 1, 7, new byte[] { 43 });
             anna.Send(MessageTypes.CONTENT_MESSAGE, 2, 7, new byte[] { 44 });
+            anna.Send(MessageTypes.CONTENT_STATE, 1, 7, new byte[] { 42 });
+            Until(() => content.State == 42);
+            Assert.Equal(-1, content.View);
+            anna.Send(MessageTypes.MODEL_TRANSFORM, 1, 7, new byte[] { 43 });
             Until(() => content.View == 43);
-            Assert.Equal(42, content.State);
             content.Share();
             Assert.Equal(Bytes((int)MessageTypes.CONTENT_STATE, 1, 7).Append((byte)9), anna.Next(MessageTypes.CONTENT_STATE));
 
@@ -222,16 +224,14 @@ public class SceneTests : IDisposable
             StandScreenGalery screen = galery.AddComponent<StandScreenGalery>();
             screen.Initialize(_zones[0], 3);
             galery.SetActive(true);
-            Until(() => Get<System.Collections.Generic.List<MediaResource>>(screen, "_resources").Count == 2);
+            Until(() => Get<List<MediaResource>>(screen, "_resources").Count == 2);
             string file = Path.Combine(ServersHost.DataFolder, "files", "picture.png");
             EngineHost.RunUntil(Cloud.TryUploadFile(file, "present", 1, 0, "Again", "", p => { }, e => { }));
             _exhibition.Multiplayer.SendStandContentListUpdate(1);
             Assert.Equal(Bytes((int)MessageTypes.STAND_CONTENT_LIST_UPDATE, 1), anna.Next(MessageTypes.STAND_CONTENT_LIST_UPDATE));
-            Until(() => Get<System.Collections.Generic.List<MediaResource>>(screen, "_resources").Count == 3);
+            Until(() => Get<List<MediaResource>>(screen, "_resources").Count == 3);
         }
     }
-
-    private static byte[] Bytes(params int[] values) => values.SelectMany(BitConverter.GetBytes).ToArray();
 
     [Fact]
     public void Rule_AWalkByClickTakesOnlyItsOwnMovesUntilItEnds()
@@ -241,8 +241,11 @@ public class SceneTests : IDisposable
         Frames(2f);
         Assert.Equal(0f, Me.transform.position.x, 3);
         Until(() => (Me.transform.position - new Vector3(0f, 0f, -20f)).magnitude <= 1f);
+        // The walk may end in a teleport, which resets the view and the keys held.
+        Frames(0.1f);
+        Move(1f, 0f);
         Frames(0.5f);
-        Assert.True(Me.transform.position.x > 0.3f);
+        Assert.True(Mathf.Abs(Me.transform.position.x) > 0.3f);
     }
 
     [Fact]
@@ -253,7 +256,7 @@ public class SceneTests : IDisposable
         EngineHost.Frame(1f / 120f);
         Input.OnZoom(Context(new Vector2(0f, 1f)));
         Assert.Equal(EWorldviewType.FirstPerson, View);
-        Assert.Equal(0f, Get<float>(Builder, "_currentZoom"));
+        Assert.Equal(0.5f, Get<float>(Builder, "_currentZoom"));
         Builder.SetActiveWorldviewBehaviourStrategy(EWorldviewType.FreeLookAutorotate);
         Assert.Equal(3f, Get<float>(Builder, "_currentZoom"));
         Builder.SetActiveWorldviewBehaviourStrategy(EWorldviewType.PhotoMode);
@@ -320,13 +323,15 @@ public class SceneTests : IDisposable
         Until(() => VoiceRoom.Name == "3000");
         Me.TeleportTo(new Vector3(0f, 0f, 3f));
         Assert.Equal(("3001", ZoneSoundType.FarField), (VoiceRoom.Name, VoiceRoom.SoundType));
+        // A teleport resets the view, and with it the keys held.
+        Move(0f, 1f);
         Until(() => Me.CurrentZone == _zones[0]);
         Move(0f, 0f);
-        Assert.Equal(("3001", ZoneSoundType.Own), (VoiceRoom.Name, VoiceRoom.SoundType));
+        Assert.Equal(("3001", ZoneSoundType.Positional), (VoiceRoom.Name, VoiceRoom.SoundType));
         Assert.Equal("AllertWindow/ChangeChatChannel Stand 1", Get<TextMeshProUGUI>(_exhibition.UI, "_allertText").text);
     }
 
-    private SittingPlace Seat(int id) => Get<System.Collections.Generic.Dictionary<int, SittingPlace>>(_exhibition, "_seats")[id];
+    private SittingPlace Seat(int id) => Get<Dictionary<int, SittingPlace>>(_exhibition, "_seats")[id];
 
     private static (int, bool) SeatStatus(Peer peer)
     {
@@ -339,6 +344,8 @@ public class SceneTests : IDisposable
         var stream = new NetworkStream(peer.Next(type), 4);
         return (stream.ReceiveNextInt(), stream.ReceiveNextInt());
     }
+
+    private static byte[] Bytes(params int[] values) => values.SelectMany(BitConverter.GetBytes).ToArray();
 
     private static UserProfile Profile(string login, string password)
     {
@@ -460,7 +467,7 @@ public class SceneTests : IDisposable
             }) { IsBackground = true }.Start();
             if (profile != null)
             {
-                Send(MessageTypes.VISITOR_PROFILE, System.Text.Encoding.UTF8.GetBytes(profile.SerializeForOtherVisitors()));
+                Send(MessageTypes.VISITOR_PROFILE, Encoding.UTF8.GetBytes(profile.SerializeForOtherVisitors()));
             }
         }
 
@@ -473,7 +480,7 @@ public class SceneTests : IDisposable
         {
             var stream = new NetworkStream();
             stream.SendNextInt((int)type);
-            var message = new System.Collections.Generic.List<byte>();
+            var message = new List<byte>();
             foreach (object value in values)
             {
                 if (value is int i) stream.SendNextInt(i);

@@ -37,7 +37,8 @@ namespace Servers
         public void Start()
         {
             _listener.Start();
-            _ = AcceptAsync();
+            // On the pool: a caller's synchronization context (a test's player loop) must not hold it.
+            Task.Run(AcceptAsync);
         }
 
         private async Task AcceptAsync()
