@@ -46,6 +46,8 @@ internal static class Program
         {
             EngineHost.RunUntil(exhibition.LeaveExhibition(), 30f);
         }
+        // Quitting destroys the scene, which closes the broker's connection.
+        EngineHost.Reset();
         return 0;
     }
 }

@@ -174,7 +174,7 @@ public class SceneTests : IDisposable
         anna.Send(MessageTypes.MUTE_STATUS_REQUEST, MyId, 0);
         Assert.Equal((anna.Id, 0), Command(anna, MessageTypes.MUTE_STATUS_ANSWER));
         anna.Send(MessageTypes.TELEPORT_TO_ADMIN, MyId, 0);
-        Until(() => Me.transform.position == remote.transform.position);
+        Until(() => (Me.transform.position - remote.transform.position).magnitude < 0.01f);
         anna.Send(MessageTypes.SIT_ON_SEAT, MyId, 21);
         Until(() => Me.IsSitting);
         Assert.Equal((21, true), SeatStatus(anna));

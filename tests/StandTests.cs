@@ -48,10 +48,12 @@ public class StandTests : IDisposable
 
     private static LanrolinCloudProvider Cloud => LanrolinApplication.Instance.CloudProvider;
 
+    // The loop's context goes with the test's pool thread, or other work on that thread would wait for frames.
     public void Dispose()
     {
         EngineHost.Reset();
         _server.Stop();
+        SynchronizationContext.SetSynchronizationContext(null);
     }
 
     [Fact]
@@ -391,8 +393,12 @@ public class StandTests : IDisposable
     // This scene's client joins the relay; a plain connection beside it plays another visitor.
     private Peer Connect()
     {
-        // Started off the loop's thread, whose context would otherwise carry the relay's awaits.
-        s_relay = s_relay ?? System.Threading.Tasks.Task.Run(() => ServersHost.StartRelay(0)).Result;
+        // Started with no context, which its awaits would otherwise keep (a pool thread may still hold the loop's).
+        s_relay = s_relay ?? System.Threading.Tasks.Task.Run(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+            return ServersHost.StartRelay(0);
+        }).Result;
         EngineHost.RunUntil(_exhibition.Multiplayer.Connect("127.0.0.1", s_relay.Port));
         return new Peer(s_relay.Port);
     }
