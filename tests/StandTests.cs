@@ -48,12 +48,13 @@ public class StandTests : IDisposable
 
     private static LanrolinCloudProvider Cloud => LanrolinApplication.Instance.CloudProvider;
 
-    // The loop's context goes with the test's pool thread, or other work on that thread would wait for frames.
+    // The loop's context leaves the test's pool thread first: work run there (the stop, inlined by its
+    // wait; later work once the thread is back in the pool) would otherwise wait for frames.
     public void Dispose()
     {
         EngineHost.Reset();
-        _server.Stop();
         SynchronizationContext.SetSynchronizationContext(null);
+        _server.Stop();
     }
 
     [Fact]
