@@ -48,8 +48,7 @@ public class StandTests : IDisposable
 
     private static LanrolinCloudProvider Cloud => LanrolinApplication.Instance.CloudProvider;
 
-    // The loop's context leaves the test's pool thread first: work run there (the stop, inlined by its
-    // wait; later work once the thread is back in the pool) would otherwise wait for frames.
+    // The loop's context leaves this pool thread first, or work run on it later would wait for frames.
     public void Dispose()
     {
         EngineHost.Reset();
@@ -73,8 +72,7 @@ public class StandTests : IDisposable
         Assert.Equal(new[] { "Poster", "Brochure" }, rows.Select(r => Get<TextMeshProUGUI>(r, "_nameField").text));
         Toggle(rows[1]).OnPointerClick(null);
         Until(() => pdf.IsDocumentLoaded);
-        Assert.True(pdf.IsOpened && !photo.IsOpened && Toggle(rows[1]).isOn && !Toggle(rows[0]).isOn);
-        Assert.Equal(3, pdf.PageCount);
+        Assert.True(pdf.IsOpened && !photo.IsOpened && Toggle(rows[1]).isOn && !Toggle(rows[0]).isOn && pdf.PageCount == 3);
         pdf.OnNextPage();
         Assert.True(pdf.PageIndex == 1 && Get<Paroxe.PdfRenderer.PDFViewer>(pdf, "Viewer").CurrentPageIndex == 1);
 
@@ -178,10 +176,10 @@ public class StandTests : IDisposable
         Assert.Equal(16, view.sprite.texture.width);
         WhiteboardTab[] tab = tabs.GetComponentsInChildren<WhiteboardTab>();
         Assert.Equal(new[] { "New page", "picture" }, tab.Select(t => Get<TMP_Text>(t, "_nameField").text));
-        Assert.Equal(new[] { false, true }, tab.Select(t => Get<LanrolinToggle>(t, "_toggle").isOn));
+        Func<bool[]> selected = () => tab.Select(t => Get<LanrolinToggle>(t, "_toggle").isOn).ToArray();
+        Assert.Equal(new[] { false, true }, selected());
         tab[0].OnSelectChangeClick(true);
-        Assert.Equal(new[] { true, false }, tab.Select(t => Get<LanrolinToggle>(t, "_toggle").isOn));
-        Assert.Equal(1920, view.sprite.texture.width);
+        Assert.True(selected()[0] && !selected()[1] && view.sprite.texture.width == 1920);
         tab[0].OnDeleteClick();
         Get<ExhibitionUI>(_exhibition, "_ui").OnQuestionYesClick();
         EngineHost.Frame();
@@ -394,7 +392,7 @@ public class StandTests : IDisposable
     // This scene's client joins the relay; a plain connection beside it plays another visitor.
     private Peer Connect()
     {
-        // Started with no context, which its awaits would otherwise keep (a pool thread may still hold the loop's).
+        // Started with no context, which its awaits would keep.
         s_relay = s_relay ?? System.Threading.Tasks.Task.Run(() =>
         {
             SynchronizationContext.SetSynchronizationContext(null);
@@ -411,7 +409,7 @@ public class StandTests : IDisposable
         public Peer(int port)
         {
             _stream = new TcpClient("127.0.0.1", port) { ReceiveTimeout = 10000 }.GetStream();
-            Read();
+            Receive();
         }
 
         public void Send(byte[] message)
@@ -424,13 +422,16 @@ public class StandTests : IDisposable
         {
             while (true)
             {
-                byte[] frame = Read();
+                byte[] frame = Receive();
                 if (frame[0] == RelayServer.Message && BitConverter.ToInt32(frame, 5) == type)
                 {
                     return frame.Skip(5).ToArray();
                 }
             }
         }
+
+        // Frames run meanwhile: the relay's awaits may have taken the loop's context from a pool thread.
+        private byte[] Receive() => EngineHost.RunUntil(System.Threading.Tasks.Task.Run(Read));
 
         private byte[] Read()
         {

@@ -64,8 +64,8 @@ namespace Servers
             // Off the caller's thread: a test calls this on the engine loop's thread, which the stop would wait for.
             Task.Run(async () =>
             {
-                await _app.StopAsync();
-                await _app.DisposeAsync();
+                await _app.StopAsync().ConfigureAwait(false);
+                await _app.DisposeAsync().ConfigureAwait(false);
             }).Wait();
             Directory.Delete(UploadFolder, true);
         }

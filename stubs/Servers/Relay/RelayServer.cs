@@ -45,7 +45,7 @@ namespace Servers
         {
             while (true)
             {
-                _ = ServeAsync(await _listener.AcceptTcpClientAsync());
+                _ = ServeAsync(await _listener.AcceptTcpClientAsync().ConfigureAwait(false));
             }
         }
 
@@ -67,9 +67,9 @@ namespace Servers
                 var length = new byte[4];
                 while (true)
                 {
-                    await stream.ReadExactlyAsync(length, 0, 4);
+                    await stream.ReadExactlyAsync(length, 0, 4).ConfigureAwait(false);
                     var message = new byte[BitConverter.ToInt32(length, 0)];
-                    await stream.ReadExactlyAsync(message, 0, message.Length);
+                    await stream.ReadExactlyAsync(message, 0, message.Length).ConfigureAwait(false);
                     lock (_clients)
                     {
                         SendToOthers(Message, id, message);
