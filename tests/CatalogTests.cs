@@ -42,7 +42,7 @@ public class CatalogTests : IDisposable
         EngineHost.RunUntil(MirovikCatalogHolder.LoadProductsFast(robots));
         Assert.Equal(new[] { 1, 5 }, robots.products.Select(product => product.id).OrderBy(id => id));
 
-        Assert.Equal(robots.products[0].header, EngineHost.RunUntil(MirovikCatalogHolder.GetProduct(1)).header);
+        Assert.Equal(robots.products.Single(product => product.id == 1).header, EngineHost.RunUntil(MirovikCatalogHolder.GetProduct(1)).header);
         Assert.Null(EngineHost.RunUntil(MirovikCatalogHolder.GetProduct(99)));
     }
 }
