@@ -29,7 +29,10 @@ internal static class Program
 
         // The first as the data file lists them, so that every user meets in the same one.
         ExhibitionData first = cloud.AvaliableExhibitions.OrderBy(e => e.Id).First();
-        ExampleScene.AddZones(first);
+        foreach (Zone zone in ExampleScene.AddZones(first))
+        {
+            ExampleScene.AddStandContents(zone);
+        }
         EngineHost.Frame();
         EngineHost.RunUntil(exhibition.EnterExhibition(first.Id), 120f);
         Debug.Log($"In exhibition {first.Id} as {cloud.LocalUserProfile.DisplayName}; closing standard input leaves.");

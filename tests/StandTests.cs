@@ -59,7 +59,7 @@ public class StandTests : IDisposable
     [Fact]
     public void Job16_Gallery_PictureThenPdfPagesSettingsFullscreenAndUploadWindow()
     {
-        StandScreenGalery galery = AddGalery();
+        StandScreenGalery galery = ExampleScene.AddGalery(_zone);
         var photo = Get<StandGaleryPhotoPlayer>(galery, "_photoPlayer");
         var pdf = Get<StandGaleryPDFPlayer>(galery, "_pdfPlayer");
         Until(() => Get<Image>(photo, "_screen").sprite != null);
@@ -91,7 +91,7 @@ public class StandTests : IDisposable
     [Fact]
     public void Job17_Podium_ChosenModelAnimationsViewerAndAFileThatCantBeRead()
     {
-        ModelPodium podium = AddPodium();
+        ModelPodium podium = ExampleScene.AddPodium(_zone);
         Until(() => Resources(podium).Count == 1);
         EngineHost.RunUntil(Cloud.TryUploadFile(AnimatedModel(), "3d", 1, 0, "Arm"));
         EngineHost.RunUntil(podium.ReloadResources());
@@ -155,7 +155,7 @@ public class StandTests : IDisposable
     [Fact]
     public void Job18_Whiteboard_ColourAndPicturePagesTabsDeletionAndHover()
     {
-        GalleryController board = AddContent<GalleryController>(3);
+        GalleryController board = ExampleScene.AddContent<GalleryController>(_zone, 3);
         EngineHost.Frame();
         var panel = Get<WhiteboardPageCreatePanel>(board, "_createPanel");
         Image view = Get<Image>(board, "_pageView");
@@ -219,7 +219,7 @@ public class StandTests : IDisposable
     public void Rule_PdfPagesWrapBothWaysAndTurnForEveryoneWhileSharing()
     {
         Peer anna = Connect();
-        StandScreenGalery galery = AddGalery();
+        StandScreenGalery galery = ExampleScene.AddGalery(_zone);
         var pdf = Get<StandGaleryPDFPlayer>(galery, "_pdfPlayer");
         Until(() => Resources(galery).Count == 2);
         galery.OnChangeShareModeClick(true);
@@ -245,7 +245,7 @@ public class StandTests : IDisposable
     public void Rule_OneNavigatorAtATimeByTheEarliestTimestampUntilItsRelease()
     {
         Peer anna = Connect();
-        ModelPodium podium = AddPodium();
+        ModelPodium podium = ExampleScene.AddPodium(_zone);
         Until(() => Resources(podium).Count == 1);
         podium.OnChangeShareModeClick(true);
         Resources(podium)[0].SetSelectStatus(true);
@@ -277,7 +277,7 @@ public class StandTests : IDisposable
         string clip = Path.Combine(Path.GetTempPath(), "clip.mp4");
         File.WriteAllText(clip, "not played here");
         EngineHost.RunUntil(Cloud.TryUploadFile(clip, "present", 1, 0, "Clip"));
-        StandScreenGalery galery = AddGalery();
+        StandScreenGalery galery = ExampleScene.AddGalery(_zone);
         Until(() => Resources(galery).Count == 2);
         Assert.True(Resources(galery).Select(r => r.GetType()).SequenceEqual(new[] { typeof(ImageResource), typeof(PDFResource) }));
     }
@@ -286,7 +286,7 @@ public class StandTests : IDisposable
     public void Rule_WhiteboardChangesReachTheOthersAndADeletedPagesTabGoes()
     {
         Peer anna = Connect();
-        GalleryController board = AddContent<GalleryController>(3);
+        GalleryController board = ExampleScene.AddContent<GalleryController>(_zone, 3);
         EngineHost.Frame();
         Transform tabs = Get<Transform>(board, "_tabsContainer");
         var panel = Get<WhiteboardPageCreatePanel>(board, "_createPanel");
@@ -308,36 +308,6 @@ public class StandTests : IDisposable
         Until(() => tabs.childCount == 0);
     }
 
-    private StandScreenGalery AddGalery()
-    {
-        StandScreenGalery galery = AddContent<StandScreenGalery>(1);
-        var pdf = Get<StandGaleryPDFPlayer>(galery, "_pdfPlayer");
-        Get<StandScreenGalery>(pdf, "_parentGalery").gameObject.SetActive(false);
-        Set(pdf, "_parentGalery", galery);
-        var photo = Get<StandGaleryPhotoPlayer>(galery, "_photoPlayer");
-        Set(galery, "_playersViews", new[] { photo.gameObject.AddComponent<RectTransform>(), pdf.gameObject.AddComponent<RectTransform>() });
-        var window = Get<StandGalerySettingsWindow>(galery, "_settingsWindowPrefab");
-        window.gameObject.SetActive(false);
-        return galery;
-    }
-
-    /// <summary>
-    /// The row prefab's hidden parts hidden and the viewer's input set, as in the scene.
-    /// </summary>
-    private ModelPodium AddPodium()
-    {
-        ModelPodium podium = AddContent<ModelPodium>(2);
-        var window = Get<PodiumSettingsWindow>(podium, "_settingsWindowPrefab");
-        window.gameObject.SetActive(false);
-        var row = Get<PodiumResourceView>(window, "_resourceViewPrefab");
-        Get<GameObject>(row, "_loadingAnimation").SetActive(false);
-        Get<GameObject>(row, "_animationButton").SetActive(false);
-        var viewer = Get<ModelViewerWindow>(podium, "_modelViewer");
-        Get<GameObject>(viewer, "_animationWindow").AddComponent<PointerOnUIBehaviour_ModelView>();
-        Set(viewer, "HandlableInputActions", new[] { EInputActionType.RawLookDelta, EInputActionType.ScrollDelta });
-        return podium;
-    }
-
     /// <summary>
     /// A GLB holding a 2 m box's corners and two animations, "Spin" and "Wave".
     /// </summary>
@@ -356,15 +326,6 @@ public class StandTests : IDisposable
         string path = Path.Combine(Path.GetTempPath(), "arm.glb");
         model.SaveGLB(path);
         return path;
-    }
-
-    // A content of stand 1's zone, registered with it as the zone's contents are.
-    private T AddContent<T>(int id) where T : NetworkContent
-    {
-        T content = new GameObject(typeof(T).Name).AddComponent<T>();
-        content.transform.SetParent(_zone.transform, false);
-        content.Initialize(_zone, id);
-        return content;
     }
 
     private static LanrolinToggle Toggle(Component row) => Get<LanrolinToggle>(row, "_selectedToggle");
