@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using Lanrolin;
@@ -16,6 +15,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static TestSupport;
 using MessageTypes = Lanrolin.Network.Protocols.MessageTypes;
 using NetworkStream = Lanrolin.Network.NetworkStream;
 
@@ -394,29 +394,6 @@ public class SceneTests : IDisposable
         for (int i = 0; i < (int)Math.Round(seconds * 60f); i++)
         {
             EngineHost.Frame();
-        }
-    }
-
-    private static void Until(Func<bool> condition)
-    {
-        DateTime end = DateTime.Now.AddSeconds(20);
-        while (!condition())
-        {
-            Assert.True(DateTime.Now < end, "Timed out.");
-            Thread.Sleep(2);
-            EngineHost.Frame();
-        }
-    }
-
-    private static T Get<T>(object target, string name)
-    {
-        for (Type t = target.GetType(); ; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                return (T)f.GetValue(target);
-            }
         }
     }
 

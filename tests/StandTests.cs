@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using InteractiveWhiteboard;
 using Lanrolin.Network;
@@ -13,6 +12,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
+using static TestSupport;
 using Gltf = SharpGLTF.Schema2;
 using N = System.Numerics;
 
@@ -404,30 +404,4 @@ public class StandTests : IDisposable
         }
     }
 
-    private static void Until(Func<bool> condition)
-    {
-        DateTime end = DateTime.Now.AddSeconds(20);
-        while (!condition())
-        {
-            Assert.True(DateTime.Now < end, "Timed out.");
-            Thread.Sleep(5);
-            EngineHost.Frame();
-        }
-    }
-
-    private static T Get<T>(object target, string name) => (T)Field(target, name).GetValue(target);
-
-    private static void Set(object target, string name, object value) => Field(target, name).SetValue(target, value);
-
-    private static FieldInfo Field(object target, string name)
-    {
-        for (Type t = target.GetType(); ; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                return f;
-            }
-        }
-    }
 }

@@ -19,6 +19,7 @@ using SIPSorceryMedia.Abstractions;
 using SIPSorceryMedia.Windows;
 using UnityEngine;
 using Xunit;
+using static TestSupport;
 
 /// <summary>
 /// Jobs 6, 7 and 8, then the rules they rest on: the scene as example/ builds it, signed in as anna and in
@@ -288,16 +289,6 @@ public class VoiceTests : IDisposable
     private static T Run<T>(System.Threading.Tasks.Task<T> task) => EngineHost.RunUntil(task, 60f);
 
     private static void Run(System.Threading.Tasks.Task task) => EngineHost.RunUntil(task, 60f);
-
-    private static void Until(Func<bool> condition, float seconds = 20f)
-    {
-        float end = Time.time + seconds;
-        while (!condition())
-        {
-            Assert.True(Time.time < end, "Timed out waiting.");
-            EngineHost.RunFor(0.02f);
-        }
-    }
 
     /// <summary>
     /// The scene, signed in as anna, with a zone for each stand of exhibition 1.

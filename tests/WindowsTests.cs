@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using I2.Loc;
 using Lanrolin;
@@ -16,6 +15,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static TestSupport;
 
 /// <summary>
 /// Jobs 4, 9, 10, 11, 19: the windows as ExhibitionUI opens them, against a fresh in-process cloud API.
@@ -446,26 +446,9 @@ public class WindowsTests
 
     private static T Opened<T>(ExhibitionUI ui) where T : UICanvasWindow => ui.GetComponentsInChildren<T>().Single(w => w.IsOpened);
 
-    private static void Until(Func<bool> done)
-    {
-        DateTime end = DateTime.Now.AddSeconds(20);
-        while (!done())
-        {
-            Assert.True(DateTime.Now < end, "timed out");
-            EngineHost.Frame();
-            Thread.Sleep(5);
-        }
-    }
-
     private static void Click(Component target) => ((IPointerClickHandler)target).OnPointerClick(new PointerEventData());
 
     private static void Raise(SIPController sip, string name, ILanrolinChannelSession channel) => Get<Action<ILanrolinChannelSession>>(sip, name)?.Invoke(channel);
 
     private static string Text(object owner, string field) => Get<TMP_Text>(owner, field).text;
-
-    private static T Get<T>(object owner, string name) => (T)Field(owner, name).GetValue(owner);
-
-    private static void Set(object owner, string name, object value) => Field(owner, name).SetValue(owner, value);
-
-    private static FieldInfo Field(object owner, string name) => owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 }
