@@ -353,12 +353,7 @@ public class StandTests : IDisposable
     // This scene's client joins the relay; a plain connection beside it plays another visitor.
     private Peer Connect()
     {
-        // Started with no context, which its awaits would keep.
-        s_relay = s_relay ?? System.Threading.Tasks.Task.Run(() =>
-        {
-            SynchronizationContext.SetSynchronizationContext(null);
-            return ServersHost.StartRelay(0);
-        }).Result;
+        s_relay = s_relay ?? ServersHost.StartRelay(0);
         EngineHost.RunUntil(_exhibition.Multiplayer.Connect("127.0.0.1", s_relay.Port));
         return new Peer(s_relay.Port);
     }
@@ -391,7 +386,7 @@ public class StandTests : IDisposable
             }
         }
 
-        // Frames run meanwhile: the relay's awaits may have taken the loop's context from a pool thread.
+        // Frames run meanwhile, so that the scene goes on and sends what is awaited.
         private byte[] Receive() => EngineHost.RunUntil(System.Threading.Tasks.Task.Run(Read));
 
         private byte[] Read()
