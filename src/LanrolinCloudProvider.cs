@@ -53,7 +53,7 @@ public class LanrolinCloudProvider : MonoBehaviour
             if (!profileSuccess) hasAccess = false;
             bool exhSuccess = await TryGetExhibitions();
             if (!exhSuccess) hasAccess = false;
-            await UpdateFavoriteUsersList();
+            if (hasAccess) await UpdateFavoriteUsersList();
         }
         return (hasAccess, _errorMessage);
     }
@@ -72,7 +72,7 @@ public class LanrolinCloudProvider : MonoBehaviour
         {
             bool profileSuccess = await TryGetProfile();
             if (!profileSuccess) hasAccess = false;
-            await UpdateFavoriteUsersList();
+            if (hasAccess) await UpdateFavoriteUsersList();
         }
         return (hasAccess, _errorMessage);
     }

@@ -114,7 +114,7 @@ public class PodiumModelViewSynchronizer
             _localNavigatingNow = false;
             _currentIteractor?.SetInteractiveBlock(true);
         }
-        else
+        else if (timestamp > _sharingNavigatingTimestamp)
             return;
         _nextRemoteRotation = stream.ReceiveNextQuaternion();
     }

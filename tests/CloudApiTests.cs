@@ -60,6 +60,8 @@ public class CloudApiTests : IDisposable
         Assert.All(exhibitions, exhibition => Assert.NotEmpty(exhibition.Locations));
 
         _cloud.PickUpBunny();
+        // PickUpBunny does not wait for its request, so it is given time to arrive first.
+        EngineHost.RunFor(0.5f);
         Assert.True(Run(_cloud.HasBunny()));
 
         LanrolinCloudProvider again = new GameObject("Again").AddComponent<LanrolinCloudProvider>();
@@ -73,7 +75,7 @@ public class CloudApiTests : IDisposable
     {
         Assert.Equal((false, "Wrong login or password"), Run(_cloud.TryInitialize("anna", "nope")));
         Assert.Null(_cloud.LocalUserProfile);
-        Assert.False(Run(_cloud.TryInitialize("not-a-token")).Item1);
+        Assert.Equal((false, "Invalid access token"), Run(_cloud.TryInitialize("not-a-token")));
         Assert.Null(_cloud.LocalUserProfile);
     }
 

@@ -256,7 +256,11 @@ public class StandTests : IDisposable
         long timestamp = BitConverter.ToInt64(mine, 12);
         Assert.True(mine.Take(12).SequenceEqual(Ints(Transform, 1, 2)) && timestamp > 0);
         // Another visitor's turn to 90 degrees: the zone, the podium, the timestamp, the rotation.
-        byte[] Turn(long t) => Ints(Transform, 1, 2).Concat(BitConverter.GetBytes(t)).Concat(new[] { 0f, 0.70710677f, 0f, 0.70710677f }.SelectMany(BitConverter.GetBytes)).ToArray();
+        byte[] Turn(long t, float angle = 90f)
+        {
+            Quaternion turn = Quaternion.Euler(0f, angle, 0f);
+            return Ints(Transform, 1, 2).Concat(BitConverter.GetBytes(t)).Concat(new[] { turn.x, turn.y, turn.z, turn.w }.SelectMany(BitConverter.GetBytes)).ToArray();
+        }
         anna.Send(Turn(timestamp + 1000));
         EngineHost.RunFor(0.3f);
         Assert.False(Get<bool>(model, "_blocked"));
@@ -264,6 +268,9 @@ public class StandTests : IDisposable
         Until(() => Get<bool>(model, "_blocked"));
         model.OnNavigationEnd();
         Until(() => Quaternion.Angle(model.transform.localRotation, Quaternion.Euler(0f, 90f, 0f)) < 60f);
+        // The navigator's next turns carry its same timestamp and are followed during the drag.
+        anna.Send(Turn(timestamp - 1000, 180f));
+        Until(() => Quaternion.Angle(model.transform.localRotation, Quaternion.Euler(0f, 180f, 0f)) < 60f);
         anna.Send(Turn(0L));
         Until(() => !Get<bool>(model, "_blocked"));
         model.OnNavigationStart();

@@ -16,7 +16,7 @@ namespace UnityEngine
         }
 
         // Kept between runs, in the user's configuration folder.
-        public static string persistentDataPath => Directory.CreateDirectory(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "lanrolin")).FullName;
+        public static string persistentDataPath => Directory.CreateDirectory(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create), "lanrolin")).FullName;
 
         public static string temporaryCachePath => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lanrolin-cache")).FullName;
     }

@@ -88,11 +88,16 @@ namespace SIPSorcery.SIP
                 request.Add("Contact", $"<{(protocol == "TLS" ? "sips" : "sip")}:{request.ContactUser}@{local}{(protocol == "TCP" ? ";transport=tcp" : "")}>");
             }
 
-            Send(to.Channel, to.Remote, request);
+            // The transaction is recorded first, so a reply that comes back at once finds it.
+            Transaction transaction = null;
             if (handler != null)
             {
-                var transaction = new Transaction { Handler = handler };
+                transaction = new Transaction { Handler = handler };
                 _transactions[request.ViaBranch + request.Method] = transaction;
+            }
+            Send(to.Channel, to.Remote, request);
+            if (transaction != null)
+            {
                 Retransmit(to, request, transaction);
             }
         }
