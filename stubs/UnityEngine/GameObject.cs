@@ -10,6 +10,8 @@ namespace UnityEngine
         internal readonly List<Component> _components = new List<Component>();
         internal Transform _transform;
         internal bool _activeSelf = true;
+        // A prefab asset: not in the scene, so neither it nor its children wake; its clones do.
+        internal bool _isAsset;
 
         public GameObject(string name) : this(name, typeof(Transform))
         {
@@ -27,7 +29,7 @@ namespace UnityEngine
         public Transform transform => _transform;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool activeInHierarchy => _activeSelf && (_transform._parent == null || _transform._parent._gameObject.activeInHierarchy);
+        public bool activeInHierarchy => !_isAsset && _activeSelf && (_transform._parent == null || _transform._parent._gameObject.activeInHierarchy);
 
         public void SetActive(bool value)
         {

@@ -70,7 +70,8 @@ namespace UnityEngine
                     map[c] = copy;
                 }
             }
-            foreach (Transform child in st._children)
+            // A prefab asset that the scene keeps under an object is not copied: the clone's references keep pointing at it.
+            foreach (Transform child in st._children.FindAll(c => !c._gameObject._isAsset))
             {
                 Transform ct = CreateTree(child._gameObject, map)._transform;
                 ct._parent = dt;
