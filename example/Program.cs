@@ -49,8 +49,8 @@ internal static class Program
         {
             EngineHost.RunUntil(exhibition.LeaveExhibition(), 30f);
         }
-        // Quitting destroys the scene, which closes the broker's connection.
-        EngineHost.Reset();
+        // Quitting tells the scripts, then destroys the scene, which closes the broker's connection.
+        EngineHost.Quit();
         return 0;
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -130,20 +131,26 @@ public class SceneTests : IDisposable
     {
         Move(0f, 1f);
         Until(() => Me.CurrentZone == _zones[0]);
+        Move(0f, 0f);
         Assert.Equal(("3001", 11), VoiceRoom.ConnectData);
         Assert.True(Get<GameObject>(_zones[0], "_localVisitorInsideView").activeInHierarchy);
+        Until(() => Sip.CurrentConcreteZoneChannel?.ChannelName == "3001");
         Move(0f, -1f);
         Until(() => Me.CurrentZone == null);
         Move(0f, 0f);
         Assert.False(Get<GameObject>(_zones[0], "_localVisitorInsideView").activeInHierarchy);
         Assert.Null(Get<Zone>(_exhibition, "_voiceZone"));
+        Until(() => !Sip.IsInCall && Sip.CurrentConcreteZoneChannel == null);
 
+        // Teleporting out leaves the room on the SIP server too (zone 2's room is this test's alone).
         Me.TeleportTo(new Vector3(ExampleScene.ZONE_SPACING, 0f, ExampleScene.ZONE_SPACING));
         Frames(0.1f);
         Assert.Equal(("3002", 12), VoiceRoom.ConnectData);
+        Until(() => InRoom("3002") && Sip.IsInCall);
         Me.TeleportTo(Vector3.zero);
         Assert.Null(Me.CurrentZone);
         Assert.Null(Get<Zone>(_exhibition, "_voiceZone"));
+        Until(() => !InRoom("3002") && !Sip.IsInCall);
     }
 
     [Fact]
@@ -328,7 +335,16 @@ public class SceneTests : IDisposable
         Until(() => Me.CurrentZone == _zones[0]);
         Move(0f, 0f);
         Assert.Equal(("3001", ZoneSoundType.Positional), (VoiceRoom.Name, VoiceRoom.SoundType));
+        Until(() => Sip.CurrentConcreteZoneChannel?.ChannelName == "3001");
         Assert.Equal("AllertWindow/ChangeChatChannel Stand 1", Get<TextMeshProUGUI>(_exhibition.UI, "_allertText").text);
+    }
+
+    private static bool InRoom(string room)
+    {
+        lock (Get<object>(s_sip, "_sync"))
+        {
+            return Get<IDictionary>(s_sip, "_calls").Values.Cast<object>().Any(call => Get<string>(call, "Room") == room);
+        }
     }
 
     private SittingPlace Seat(int id) => Get<Dictionary<int, SittingPlace>>(_exhibition, "_seats")[id];

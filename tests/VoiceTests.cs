@@ -129,11 +129,10 @@ public class VoiceTests : IDisposable
         Sip.MuteOutput(true);
         Assert.Equal(new[] { "mic off", "mic on", "output off" }, muting);
 
-        // The first choice is only taken down; a change later restarts the call on the new device.
+        // The stored device was taken down on entering, so the player's first pick restarts the call on it.
         int recordings = 0;
         Sip.OnRecordingStarted += () => recordings++;
         Assert.Contains("Stand-in Line In", Sip.AvaliableInputAudioDevices.AvailableDevices.Select(d => d.Name));
-        UserSettings.AudioInput = "Stand-in Microphone";
         UserSettings.AudioInput = "Stand-in Line In";
         Until(() => _joined.Count == 3);
         Assert.Equal(new[] { "3001", "3002" }, _left);

@@ -97,6 +97,9 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
         _worldviewBuilder.enabled = true;
 
         CommunicationProvider = new SIPController();
+        // The stored devices are taken down first, so that the player's first pick restarts the call.
+        CommunicationProvider.SetAudioInputDevice(UserSettings.AudioInput);
+        CommunicationProvider.SetAudioOutputDevice(UserSettings.AudioOutput);
         _ui.Initialize(CommunicationProvider);
         if (!await CommunicationProvider.Initialize(profile.CommunicationId, profile.DisplayName))
         {

@@ -44,6 +44,13 @@ namespace UnityEngine
 
         public static void Reset() => EngineLoop.Reset();
 
+        // What the player does when it quits: every script is told, then the scene goes.
+        public static void Quit()
+        {
+            EngineLoop.SendAll("OnApplicationQuit");
+            Reset();
+        }
+
         // One frame whose delta time is the real time since the previous one, so game time keeps up with timers.
         private static void RealTimeFrame()
         {

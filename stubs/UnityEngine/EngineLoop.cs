@@ -113,7 +113,7 @@ namespace UnityEngine
             }
         }
 
-        private static void SendAll(string message)
+        internal static void SendAll(string message)
         {
             foreach (MonoBehaviour mb in s_behaviours.ToArray())
             {

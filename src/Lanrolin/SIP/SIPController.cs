@@ -1044,9 +1044,16 @@ namespace Lanrolin.SIP
             return true;
         }
 
+        /// <summary>
+        /// Ends the call to the zone's room and forgets the room. A join meanwhile calls only once
+        /// this EndCall has finished.
+        /// </summary>
         public void LeaveConcreteZoneChannel()
         {
             Log(this, $"ICommunicationProvider::LeaveConcreteZoneChannel");
+            _lastPotentialConferenceRoomConfig = ChannelConfig.Empty;
+            _currentProcessedChannelConfig = ChannelConfig.Empty;
+            _endingCall = EndCall();
         }
 
         public void LeaveTextOnlyChannel(string channelIdToLeave)
@@ -1125,6 +1132,7 @@ namespace Lanrolin.SIP
 
         private bool _inputDeviceInitialised = false;
         private bool _outputDeviceInitialised = false;
+        private Task _endingCall = Task.CompletedTask;
 
         /// <summary>
         /// Always stores the requested room first, so a pending debounce or a mismatched answer can
@@ -1151,10 +1159,13 @@ namespace Lanrolin.SIP
             if (Singleton<ExhibitionBehaviour>.Instance.GroupManager.Group != null && Singleton<ExhibitionBehaviour>.Instance.GroupManager.Group.ChatInfo != potentialChannel)
                 return;
 
-            // With no room joined yet, it calls at once with no debounce.
+            // With no room joined yet, it calls at once with no debounce, once a leave's EndCall has
+            // finished and unless a call is being placed: that call's answer rejoins the last room.
             if (_currentProcessedChannelConfig.IsEmpty)
             {
-                StartCall(potentialChannel.Item1);
+                await _endingCall;
+                if (!IsCalling && _lastPotentialConferenceRoomConfig.ConnectData == potentialChannel)
+                    StartCall(potentialChannel.Item1);
                 return;
             }
 
