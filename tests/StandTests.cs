@@ -361,6 +361,8 @@ public class StandTests : IDisposable
     private Peer Connect()
     {
         s_relay = s_relay ?? ServersHost.StartRelay(0);
+        // The loop's context first, as the program connects on it: xunit's own would wait for the receive loop.
+        EngineHost.Frame();
         EngineHost.RunUntil(_exhibition.Multiplayer.Connect("127.0.0.1", s_relay.Port));
         return new Peer(s_relay.Port);
     }

@@ -79,9 +79,10 @@ namespace Servers
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, Port));
             _media = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-            _ = AcceptAsync();
-            _ = ReceiveAsync(_udp, true);
-            _ = ReceiveAsync(_media, false);
+            // On the pool: a caller's synchronization context (a test's player loop) must not hold the server's awaits.
+            Task.Run(AcceptAsync);
+            Task.Run(() => ReceiveAsync(_udp, true));
+            Task.Run(() => ReceiveAsync(_media, false));
             _expiryTimer = new Timer(_ => DropExpiredRegistrations(), null, 5000, 5000);
         }
 
