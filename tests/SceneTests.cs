@@ -147,6 +147,13 @@ public class SceneTests : IDisposable
         Frames(0.1f);
         Assert.Equal(("3002", 12), VoiceRoom.ConnectData);
         Until(() => InRoom("3002") && Sip.IsInCall);
+        // Out to zone 1 and back within a second: the two leaves' teardowns spare the new call to 3002.
+        Me.TeleportTo(new Vector3(0f, 0f, ExampleScene.ZONE_SPACING));
+        EngineHost.RunFor(0.5f);
+        Me.TeleportTo(new Vector3(ExampleScene.ZONE_SPACING, 0f, ExampleScene.ZONE_SPACING));
+        Until(() => InRoom("3002") && Sip.CurrentConcreteZoneChannel?.ChannelName == "3002");
+        EngineHost.RunFor(2f);
+        Assert.True(InRoom("3002") && Sip.CurrentConcreteZoneChannel?.ChannelName == "3002");
         Me.TeleportTo(Vector3.zero);
         Assert.Null(Me.CurrentZone);
         Assert.Null(Get<Zone>(_exhibition, "_voiceZone"));

@@ -99,6 +99,8 @@ public class VoiceTests : IDisposable
         Assert.All(new[] { 10, 11, 12 }, group => Assert.True(s_cloud.Store.RoomMembers[group]["101"]));
         Assert.True(s_cloud.Store.SipReloads > 0);
 
+        // A device picked outside any room calls no room, and the first zone's room is still joined.
+        UserSettings.AudioInput = "Stand-in Microphone";
         _log.Clear();
         JoinZone1();
         Assert.True(Sip.IsInCall);

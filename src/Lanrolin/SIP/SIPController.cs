@@ -118,6 +118,8 @@ namespace Lanrolin.SIP
                 cancelActionHolder.CancelAction += async (bool closeConnection) =>
                 {
                     Log(this, "Ending the call.");
+                    // The call transport of this cancel. A call placed while it waits below has its own.
+                    var transport = _transport;
 
                     // The audio endpoint is closed before the media session and the SIP dialog, so
                     // capture and playback stop first.
@@ -154,12 +156,13 @@ namespace Lanrolin.SIP
                         _controller.OnConnectionStopped?.Invoke();
                     }
 
-                    if (_transport != null)
+                    if (transport != null)
                     {
                         Log(this, "Shutting down SIP transport...");
-                        _transport.Shutdown();
+                        transport.Shutdown();
 
-                        _transport = null;
+                        if (_transport == transport)
+                            _transport = null;
                     }
 
                     // Only a closing cancel (true) stops registration. It also sets _stopped,
@@ -752,13 +755,14 @@ namespace Lanrolin.SIP
         }
 
         /// <summary>
-        /// Redials the last requested room, not the connected one. It is used after an audio device
-        /// change so the new device is opened.
+        /// Redials the last requested room, not the connected one, if there is one. It is used after an
+        /// audio device change so the new device is opened.
         /// </summary>
         public async Task ResetCall()
         {
             await EndCall();
-            StartCall(_lastPotentialConferenceRoomConfig.Name);
+            if (!_lastPotentialConferenceRoomConfig.IsEmpty)
+                StartCall(_lastPotentialConferenceRoomConfig.Name);
         }
 
         public void Process(float deltaTime) { }
