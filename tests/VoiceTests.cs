@@ -142,7 +142,14 @@ public class VoiceTests : IDisposable
         Assert.Equal(1, SIPController.SettingsInDeviceIndex);
         Assert.Equal(1, recordings);
 
-        Run(Sip.EndCall());
+        // Two endings at once, a device pick's restart among them, and the visitor leaves before they are over:
+        // each returns once the call it ended is down, and no call is placed after the leave.
+        System.Threading.Tasks.Task[] endings = { Sip.ResetCall(), Sip.EndCall() };
+        _log.Clear();
+        Run(_exhibition.LeaveExhibition());
+        EngineHost.RunUntil(System.Threading.Tasks.Task.WhenAll(endings), 5f);
+        EngineHost.RunFor(1.5f);
+        Assert.DoesNotContain("Called to conference", _log.ToString());
         Assert.Null(Zone);
         Assert.False(Sip.IsInCall);
         Assert.Equal(3, _left.Count);

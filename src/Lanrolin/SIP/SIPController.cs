@@ -80,10 +80,11 @@ namespace Lanrolin.SIP
             private string ServerURI => $"{_SIPScheme}:{_serverDNS}:{_destinationPort}";
             private string DestinationRoom => $"{_SIPScheme}:{_conferenceID}@{_serverDNS}";
             /// <summary>
-            /// EndCall polls this to learn that the cancel handler has finished. The handler nulls
-            /// _transport only after the hangup and its 1 s wait.
+            /// EndCall polls CallTransport to learn that the cancel handler has finished. The handler
+            /// nulls _transport only after the hangup and its 1 s wait, and only if no call was placed since.
             /// </summary>
             public bool IsCallTransportActive => _transport != null;
+            public SIPTransport CallTransport => _transport;
             public string Login => _clientLogin;
             public string ServerDNS => _serverDNS;
 
@@ -114,7 +115,7 @@ namespace Lanrolin.SIP
             public void Initialize(ActionHolder cancelActionHolder)
             {
                 // The handler is async void, so Invoke returns at the first await. Callers that
-                // need the teardown finished must wait on IsCallTransportActive.
+                // need the teardown finished must wait until CallTransport is no longer the one it ended.
                 cancelActionHolder.CancelAction += async (bool closeConnection) =>
                 {
                     Log(this, "Ending the call.");
@@ -685,6 +686,10 @@ namespace Lanrolin.SIP
         /// </summary>
         public async void StartCall(string roomID)
         {
+            // None after Uninitialize, and none while another call is placed.
+            if (!_callRegistered || _sipClient.IsCallTransportActive)
+                return;
+
             _isCalling = true;
 
             var cancelled = false;
@@ -730,18 +735,23 @@ namespace Lanrolin.SIP
 
         /// <summary>
         /// Fires a non-closing cancel, so registration stays up. It then polls until the cancel
-        /// handler has released the call transport.
+        /// handler has released the call transport that this cancel ended.
         /// </summary>
         public async Task EndCall()
         {
-            // With no client registered the cancel handler list is empty. IsCallTransportActive
-            // below is then read on a null client.
+            // With no client registered the cancel handler list is empty. CallTransport is then
+            // read on a null client.
+            var transport = _sipClient.CallTransport;
             _actionHolder.CancelAction?.Invoke(false);
 
-            while (_sipClient.IsCallTransportActive)
+            while (transport != null && _sipClient.CallTransport == transport)
             {
                 await Task.Delay(100);
             }
+
+            // Another waiter of the same teardown has placed a call already: it is not this one's to end.
+            if (_sipClient.IsCallTransportActive)
+                return;
 
             // Raises LeaveConcreteZoneEvent only if a zone was actually joined.
             if (_activeSipChannel != null)
