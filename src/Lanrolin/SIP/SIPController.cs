@@ -80,10 +80,13 @@ namespace Lanrolin.SIP
             private string ServerURI => $"{_SIPScheme}:{_serverDNS}:{_destinationPort}";
             private string DestinationRoom => $"{_SIPScheme}:{_conferenceID}@{_serverDNS}";
             /// <summary>
-            /// EndCall polls CallTransport to learn that the cancel handler has finished. The handler
-            /// nulls _transport only after the hangup and its 1 s wait, and only if no call was placed since.
+            /// True from ActivateUserAgent until a cancel handler has shut the call transport down.
             /// </summary>
             public bool IsCallTransportActive => _transport != null;
+            /// <summary>
+            /// EndCall polls this to learn that the cancel handler has finished. The handler nulls
+            /// _transport only after the hangup and its 1 s wait, and only if no call was placed since.
+            /// </summary>
             public SIPTransport CallTransport => _transport;
             public string Login => _clientLogin;
             public string ServerDNS => _serverDNS;
