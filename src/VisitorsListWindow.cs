@@ -25,6 +25,8 @@ public class VisitorsListWindow : UICanvasResizableWindow
     private ExhibitionUI _parentUI;
     private ILanrolinChannelSession _worldChannel;
     private ILanrolinChannelSession _concreteZoneChannel;
+    // Bumped by ClearWall, so a row still waiting for its visitor is dropped once the list is cleared.
+    private int _wallVersion;
 
     #endregion
 
@@ -61,6 +63,10 @@ public class VisitorsListWindow : UICanvasResizableWindow
         AfterOpen -= VisitorsListWindow_AfterOpen;
         AfterClose -= VisitorsListWindow_AfterClose;
 
+        if (_worldChannel != null)
+            BindChannelSessionHandlers(false, _worldChannel);
+        if (_concreteZoneChannel != null)
+            BindChannelSessionHandlers(false, _concreteZoneChannel);
     }
 
     private void VisitorsListWindow_AfterClose()
@@ -70,13 +76,14 @@ public class VisitorsListWindow : UICanvasResizableWindow
 
     /// <summary>
     /// With no tab chosen yet, switching on the world tab triggers its click handler, which draws
-    /// the list.
+    /// the list; before the world channel connects, its connection does that.
     /// </summary>
     private void VisitorsListWindow_AfterOpen()
     {
         if (_currentActiveTab == null)
         {
-            _globalChannelToggle.isOn = true;
+            if (_worldChannel != null)
+                _globalChannelToggle.isOn = true;
             return;
         }
         if (_currentActiveTab == _globalChannelToggle)
@@ -253,8 +260,11 @@ public class VisitorsListWindow : UICanvasResizableWindow
 
         if (_concreteZoneChannel != null && participant.ParentChannelName.Contains(_concreteZoneChannel.ChannelName) && _currentActiveTab != null && _currentActiveTab == _concreteZoneChannelToggle)
         {
-            while (_concreteZoneChannel.Participants.ContainsKey(participant.ParticipantId))
+            // Leaving the zone meanwhile clears the field and ends the wait.
+            while (_concreteZoneChannel != null && _concreteZoneChannel.Participants.ContainsKey(participant.ParticipantId))
                 await Task.Delay(100);
+            if (_concreteZoneChannel == null)
+                return;
 
             ClearWall();
             PrintAllChannelParticipants(_concreteZoneChannel);
@@ -292,11 +302,12 @@ public class VisitorsListWindow : UICanvasResizableWindow
 
     /// <summary>
     /// Waits up to 10 s, checking every 100 ms, for the participant's visitor object; nothing is
-    /// drawn if it never appears or the participant leaves.
+    /// drawn if it never appears, the participant leaves or the list is cleared meanwhile.
     /// </summary>
     private async void PrintParticipantInternal(LanrolinChannelParticipant participant)
     {
         Debug.Log("VLW: PrintParticipantInternal");
+        int wallVersion = _wallVersion;
         int timeout = 10000;
         Visitor visitor = null;
         int timer = 0;
@@ -307,7 +318,7 @@ public class VisitorsListWindow : UICanvasResizableWindow
             timer += 100;
         }
 
-        if (!participant.IsAlive || timer >= timeout) return;
+        if (!participant.IsAlive || timer >= timeout || wallVersion != _wallVersion) return;
 
         // The local visitor is never listed, matched by SIP username.
         if (visitor.Profile.sip_username == Singleton<ExhibitionBehaviour>.Instance.LocalVisitor.Profile.sip_username) return;
@@ -373,6 +384,7 @@ public class VisitorsListWindow : UICanvasResizableWindow
     private void ClearWall()
     {
         Debug.Log("VLW: ClearWall");
+        _wallVersion++;
         // Destroy is deferred to the end of the frame, so the children are detached to let the new
         // rows be counted correctly at once.
         for (int i = 0; i < _partisipantContainer.childCount; i++)

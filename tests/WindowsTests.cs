@@ -113,12 +113,18 @@ public class WindowsTests
         }
         RectTransform rows = Get<RectTransform>(list, "_partisipantContainer");
         Func<PartisipantView> row = () => rows.GetChild(0).GetComponent<PartisipantView>();
+        // Rule: opened before the world channel connects, the window shows the world tab once it does.
+        ui.SetVisitorsListsWindowOpened(true);
         Assert.False(tabs[0].gameObject.activeInHierarchy);
         EngineHost.RunUntil(sip.EnterExhibition(new Exhibition(EngineHost.RunUntil(Cloud.TryGetExhibitionInfo(1)))));
-        ui.SetVisitorsListsWindowOpened(true);
         Assert.True(tabs[0].gameObject.activeInHierarchy && tabs[0].isOn);
 
+        // Rule: a row still waiting for its visitor when the window closes is not added.
         Arrive(eb, Profile("boris", "boris-pass"), 2);
+        ui.SetVisitorsListsWindowOpened(false);
+        EngineHost.RunFor(0.3f);
+        Assert.Equal(0, rows.childCount);
+        ui.SetVisitorsListsWindowOpened(true);
         Until(() => rows.childCount == 1);
         LanrolinChannelParticipant boris = row().Participant;
         Assert.Equal("Boris Lebedev", Text(row(), "_displayName"));
@@ -152,10 +158,17 @@ public class WindowsTests
         Assert.True(mute.isOn);
         Until(() => !mute.isOn);
 
-        // Rule: the zone tab falls back to the world tab when the zone is left.
+        // Rule: the zone tab falls back to the world tab when the zone is left, also while a row's removal waits.
+        var log = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(log);
+        room.RemoveParticipant("boris");
         Raise(sip, "LeaveConcreteZoneEvent", room);
         Assert.Equal((false, true), (tabs[1].gameObject.activeInHierarchy, tabs[0].isOn));
         Until(() => rows.childCount == 1 && row().Participant.ParentChannelName == "3000");
+        EngineHost.RunFor(0.3f);
+        Console.SetOut(console);
+        Assert.DoesNotContain("Exception", log.ToString());
 
         eb.RemoveRemoteVisitor(2);
         Until(() => rows.childCount == 0);
