@@ -90,18 +90,20 @@ public class PartisipantView : MonoBehaviour
         {
             _addRemoveToggle.onValueChanged.AddListener(addRemoveCallback);
             // The group admin view swaps the local mute behaviour for mute-for-all; the listener
-            // added here is on onValueChanged, so any earlier listener there stays.
+            // added below, once the visitor is found, is on onValueChanged, so any earlier listener
+            // there stays.
             _isMuted.onToggleValueChanged.RemoveAllListeners();
-            _isMuted.onValueChanged.AddListener(OnMuteForAllInGroupChangeClick);
 
-            // Polls every 100 ms until the visitor for this account exists; with no such visitor
-            // this never ends.
+            // Polls every 100 ms until the visitor for this account exists, or the view is destroyed.
             while (_visitor == null)
             {
+                if (this == null)
+                    return;
                 _visitor = ExhibitionBehaviour.Instance.GetVisitorByCommunicationId(_participant.AccountName);
                 await Task.Delay(100);
             }
 
+            _isMuted.onValueChanged.AddListener(OnMuteForAllInGroupChangeClick);
             _teleportToMeButton.onClick.AddListener(() => ExhibitionBehaviour.Instance.SendTeleportToAdmin(_visitor.Profile.RemoteId));
 
             UpdateViewForGroup();
