@@ -216,9 +216,8 @@ public class VisitorProfileWindow : UICanvasResizableWindow
         m_refreshing = true;
 
         Singleton<ExhibitionBehaviour>.Instance.UpdateMuteStatus(_profile.RemoteId, delegate (bool muted) {
-            // Setting isOn fires the toggle's change handler, which may send mute or unmute for
-            // everyone again.
-            _muteForAllToggle.isOn = muted;
+            // Only shown: the toggle's change handler would send mute or unmute for everyone again.
+            _muteForAllToggle.SetIsOnWithoutNotify(muted);
             m_refreshing = false;
         });
 
