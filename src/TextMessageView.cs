@@ -53,7 +53,9 @@ public class TextMessageView : MonoBehaviour, IPointerClickHandler, IPointerMove
         
         var mousePosition = new Vector3(eventData.position.x, eventData.position.y, 0);
         int linkIndex = TMP_TextUtilities.FindIntersectingLink(_messageField, mousePosition, null);
-        if (linkIndex != -1)
+        // Moving straight onto another link first resets the underlined one, so each wrapper caches
+        // the plain text.
+        if (linkIndex != -1 && (_lastHoveredLinkInfoID == -1 || _lastHoveredLinkInfoID == linkIndex))
         {
             var linkInfo = _messageField.textInfo.linkInfo[linkIndex];
             // The wrapper is cached per link index so the default and hovered texts are computed
