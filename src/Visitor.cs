@@ -179,10 +179,10 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
             _currentMoveStrategy.ApplyTurn(Quaternion.Euler(0, m_ClampAngle(deltaAngle.y, -360f, 360f), 0), 100);
             yield return new WaitForEndOfFrame();
             sqrDistance = Vector3.SqrMagnitude(_transform.position - _autoMoveTargetPoint);
-            // A frame counts as stuck when the squared distance changes by less than 0.25. Stuck
-            // time adds up over the whole walk, and past 1 second the visitor is teleported to the
-            // target.
-            if(Math.Abs(previousSqrDistance - sqrDistance) < 0.25f)
+            // A frame counts as stuck when the distance changes slower than 0.25 units a second.
+            // Stuck time adds up over the whole walk, and past 1 second the visitor is teleported to
+            // the target.
+            if(Math.Abs(Math.Sqrt(previousSqrDistance) - Math.Sqrt(sqrDistance)) < 0.25f * Time.deltaTime)
             {
                 notChangedDistanceTime += Time.deltaTime;
             }
@@ -259,8 +259,7 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
         {
             case EWorldviewType.FirstPerson:
                 _worldviewSettings.CameraTargetResetOffsetY = 1.7f;
-                // The renderer switch waits 300 or 500 ms. A later call can finish before an
-                // earlier one if its delay is shorter.
+                // The renderer switch waits 300 or 500 ms; only the latest call's switch is made.
                 SetVisiblity(false, 300);
                 _currentMoveStrategy = new VisitorGroundMoveBehaviour(_transform, _characterController, _animator);
                 ResetCameraTarget();
@@ -330,12 +329,20 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
         }
     }
 
+    private int _visibilityCallCount;
+
     /// <summary>
     /// Async void: callers cannot await it, and an exception here is not passed back to the caller.
+    /// A call made while an earlier one waits drops the earlier one's switch.
     /// </summary>
     public async void SetVisiblity(bool isVisible, int delayMs = 0)
     {
+        int call = ++_visibilityCallCount;
         await Task.Delay(delayMs);
+        if (call != _visibilityCallCount)
+        {
+            return;
+        }
 
         foreach (var renderer in GetComponentsInChildren<SkinnedMeshRenderer>())
         {

@@ -282,6 +282,23 @@ public class SceneTests : IDisposable
     }
 
     [Fact]
+    public void Rule_TheAvatarIsShownAsTheLastViewSwitchAsks()
+    {
+        // Into first person within half a second of free look, then into the operator's view.
+        Zoom(1f, 3);
+        Zoom(-1f, 1);
+        Assert.Equal(EWorldviewType.FreeLookAutorotate, View);
+        Zoom(1f, 1);
+        Assert.Equal(EWorldviewType.FirstPerson, View);
+        EngineHost.RunFor(0.7f);
+        Assert.False(Me.IsVisible);
+        Me.OnWorldviewChanged(EWorldviewType.ThirdPerson);
+        Me.OnWorldviewChanged(EWorldviewType.Operator);
+        EngineHost.RunFor(0.7f);
+        Assert.False(Me.IsVisible);
+    }
+
+    [Fact]
     public void Rule_StandingUpOnMoveOrJumpAndTheSeatFreedWhenSittingElsewhere()
     {
         using (var anna = new Peer(Profile("anna", "anna-pass")))
@@ -306,8 +323,20 @@ public class SceneTests : IDisposable
     }
 
     [Fact]
-    public void Rule_AStuckWalkEndsInATeleport()
+    public void Rule_AWalkOfAFewUnitsWalksAndAStuckWalkEndsInATeleport()
     {
+        // At 60 or 120 frames a second, the walk ends within a unit of the point, not on it.
+        foreach (float rate in new[] { 60f, 120f })
+        {
+            Me.TeleportTo(Vector3.zero);
+            Click(new Vector3(0f, 0f, -5f), true);
+            for (int i = 0; i < 3 * rate; i++)
+            {
+                EngineHost.Frame(1f / rate);
+            }
+            Assert.InRange(Me.transform.position.z, -4.1f, -3.9f);
+        }
+
         Click(new Vector3(0f, 0f, -20f), true);
         Frames(0.2f);
         // A new worldview's move behaviour takes the default key only, so the walk's moves stop.
