@@ -48,6 +48,10 @@ public class PodiumSettingsWindow : UICanvasResizableWindow
     protected void OnDestroy()
     {
         _parentPodium.ResourceChangedEvent -= Resource_Changed;
+        if (_currentAnimations != null)
+        {
+            _currentAnimations.StateChangedEvent -= ActiveAnimation_StateChangedEvent;
+        }
     }
 
     /// <summary>
@@ -57,6 +61,10 @@ public class PodiumSettingsWindow : UICanvasResizableWindow
     private void Resource_Changed(MediaResource resource, AnimationExtension animations)
     {
         CleareAnimationList();
+        if (_currentAnimations != null)
+        {
+            _currentAnimations.StateChangedEvent -= ActiveAnimation_StateChangedEvent;
+        }
         _currentAnimations = null;
         _playSwitchToggle.SetIsOnWithoutNotify(false);
         if (animations == null)
@@ -66,7 +74,6 @@ public class PodiumSettingsWindow : UICanvasResizableWindow
 
         _currentAnimations = animations;
 
-        // The previous animation set keeps this handler, since it is never removed.
         _currentAnimations.StateChangedEvent += ActiveAnimation_StateChangedEvent;
 
         // Throws if no row matches the resource.

@@ -110,9 +110,16 @@ public class StandTests : IDisposable
         RectTransform clips = Get<RectTransform>(window, "_animationsContainer");
         Func<bool[]> highlights = () => Enumerable.Range(0, clips.childCount).Select(i => Get<GameObject>(clips.GetChild(i).GetComponent<AnimationRow>(), "_highlight").activeInHierarchy).ToArray();
         Assert.Equal(new[] { true, false }, highlights());
+        // Reopened, the window is a new one, and the one it replaced hears no more of the clips.
+        PodiumSettingsWindow old = window;
+        podium.OnSettingsClick();
+        EngineHost.Frame();
+        window = Get<PodiumSettingsWindow>(podium, "_settingsWindow");
+        clips = Get<RectTransform>(window, "_animationsContainer");
 
         window.OnPlayingAnimationStateSwitch(true);
         Assert.True(animation["Spin"].enabled && animation["Spin"].speed == 1f && Get<LanrolinToggle>(window, "_playSwitchToggle").isOn);
+        Assert.False(Get<LanrolinToggle>(old, "_playSwitchToggle").isOn);
         window.OnPlayingAnimationStateSwitch(false);
         Assert.True(animation["Spin"].enabled && animation["Spin"].speed == 0f && !Get<LanrolinToggle>(window, "_playSwitchToggle").isOn);
         clips.GetChild(1).GetComponent<AnimationRow>().OnPointerClick(null);
