@@ -109,17 +109,19 @@ public class ModelViewerWindow : UICanvasWindow
         if (_armamentWindow != null)
         {
             _armamentWindow.SetLayerOrder(800);
-            // A new handler is added each time this is called with the same page, so its events
-            // may fire from several handlers.
-            PointerOnUIBehaviour_ModelView pointerOnUIBehaviour = this._armamentWindow.gameObject.AddComponent<PointerOnUIBehaviour_ModelView>();
-            pointerOnUIBehaviour.PointerEnter += () =>
+            // The page gets its handler on the first call only, as models share it.
+            if (this._armamentWindow.GetComponent<PointerOnUIBehaviour_ModelView>() == null)
             {
-                _pointerOnUi = true;
-            };
-            pointerOnUIBehaviour.PointerExit += () =>
-            {
-                _pointerOnUi = false;
-            };
+                PointerOnUIBehaviour_ModelView pointerOnUIBehaviour = this._armamentWindow.gameObject.AddComponent<PointerOnUIBehaviour_ModelView>();
+                pointerOnUIBehaviour.PointerEnter += () =>
+                {
+                    _pointerOnUi = true;
+                };
+                pointerOnUIBehaviour.PointerExit += () =>
+                {
+                    _pointerOnUi = false;
+                };
+            }
         }
 
         CleareAnimationList();

@@ -38,9 +38,8 @@ public class OperatorWorldview : FirstPersonWorldview
 
     public override void ApplyLookChange(Vector2 value)
     {
-        float currentVerticalAngle = _verticalAngle + value.y * (_invertY ? -1 : 1);
-        // The vertical delta is built from _verticalAngle, which this view never changes, so it
-        // equals the scaled look y of the latest event.
+        // Pitch deltas accumulate between frames, as yaw deltas do.
+        float currentVerticalAngle = _accumulatedVerticalAngleDelta + value.y * (_invertY ? -1 : 1);
         _accumulatedVerticalAngleDelta = ClampAngle(currentVerticalAngle, -360f, 360f);
 
         float newAccumulatedHorizontalAngle = _accumulatedHorizontalAngleDelta + value.x;

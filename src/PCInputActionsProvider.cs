@@ -122,8 +122,7 @@ public sealed class PCInputActionsProvider : InputActionsProvider, IPointerHover
 
         if (!_isLookInteractable)
         {
-            // Hover detection only runs when not dragging and reaches 10 units; a miss leaves the
-            // current look object unchanged.
+            // Hover detection only runs when not dragging and reaches 10 units.
             if(Physics.Raycast(Camera.main.ScreenPointToRay(_currentMousePosition), out RaycastHit hit, 10f, _raycastMask))
             {
                 if (hit.collider.gameObject.TryGetComponent(out ILookObject lookObject))
@@ -144,13 +143,13 @@ public sealed class PCInputActionsProvider : InputActionsProvider, IPointerHover
                     _currentLookObject.OnLocalUserStartLook();
                     return;
                 }
+            }
 
-                // The ray hit something without ILookObject, so the previous look ends.
-                if(_currentLookObject != null)
-                {
-                    _currentLookObject.OnLocalUserEndLook();
-                    _currentLookObject = null;
-                }
+            // The ray hit nothing or something without ILookObject, so the previous look ends.
+            if(_currentLookObject != null)
+            {
+                _currentLookObject.OnLocalUserEndLook();
+                _currentLookObject = null;
             }
         }
     }

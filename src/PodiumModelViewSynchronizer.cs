@@ -81,7 +81,7 @@ public class PodiumModelViewSynchronizer
 
         _timer += Time.deltaTime;
 
-        var delta = _transform.rotation * Quaternion.Inverse(_nextRemoteRotation);
+        var delta = _transform.localRotation * Quaternion.Inverse(_nextRemoteRotation);
         delta.ToAngleAxis(out float resultingAngle, out Vector3 axis);
 
         // Converge on the remote rotation when it is more than 3 degrees away, or always while

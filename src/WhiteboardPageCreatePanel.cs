@@ -83,6 +83,7 @@ public class WhiteboardPageCreatePanel : MonoBehaviour
                     return;
                 }
 
+                DestroyPickedPreview();
                 _filePath = path[0];
                 _nameInput.text = Path.GetFileNameWithoutExtension(path[0]);
                 _whiteColorToggle.isOn = true;
@@ -98,6 +99,7 @@ public class WhiteboardPageCreatePanel : MonoBehaviour
             else
             {
                 // A cancelled picker clears any earlier choice and resets the name.
+                DestroyPickedPreview();
                 _backgroundImagePreview.sprite = null;
                 _filePath = string.Empty;
                 _nameInput.text = "New page";
@@ -154,9 +156,22 @@ public class WhiteboardPageCreatePanel : MonoBehaviour
 
     private void ResetPage()
     {
+        DestroyPickedPreview();
         _nameInput.text = "New page";
         _backgroundImagePreview.sprite = null;
         _filePath = string.Empty;
+    }
+
+    /// <summary>
+    /// The preview of a picked image (shown while a file path is kept) is the panel's own.
+    /// </summary>
+    private void DestroyPickedPreview()
+    {
+        if (_filePath != string.Empty)
+        {
+            Destroy(_backgroundImagePreview.sprite.texture);
+            Destroy(_backgroundImagePreview.sprite);
+        }
     }
 
     #endregion
