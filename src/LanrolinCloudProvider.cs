@@ -109,13 +109,16 @@ public class LanrolinCloudProvider : MonoBehaviour
 
     #region// вспомогательные методы
     /// <summary>
-    /// Login and password are escaped and sent in the query string of a GET request. A null or
-    /// unparseable response is reported as no response.
+    /// Login and password are sent in the form body of a POST request. A null or unparseable
+    /// response is reported as no response.
     /// </summary>
     private async Task<bool> TryAuthorization(string login, string password)
     {
-        string uri = LanrolinApplication.CLOUD_API_LINK + $"token/?username={UnityWebRequest.EscapeURL(login)}&password={UnityWebRequest.EscapeURL(password)}";
-        AuthorizationResponce apiResponce = await GetApiRequest<AuthorizationResponce>(uri);
+        string uri = LanrolinApplication.CLOUD_API_LINK + "token/";
+        WWWForm form = new();
+        form.AddField("username", login);
+        form.AddField("password", password);
+        AuthorizationResponce apiResponce = await GetApiRequest<AuthorizationResponce>(uri, form);
 
         if (apiResponce == null)
         {
@@ -138,15 +141,14 @@ public class LanrolinCloudProvider : MonoBehaviour
         string uri = LanrolinApplication.CLOUD_API_LINK + $"profile/?access-token={_cloudApiAccesToken}";
         var apiResponce = await GetApiRequest<ProfileResponce>(uri);
 
-        // A null response, such as invalid JSON, throws here instead of returning false.
-        if (apiResponce.status == true)
+        if (apiResponce?.status == true)
         {
             _userProfile = apiResponce.data;
             _userProfile.Initialize(_cloudApiAccesToken);
             return true;
         }
 
-        _errorMessage = apiResponce.message;
+        _errorMessage = apiResponce?.message ?? "No responce from the server";
         return false;
     }
 
@@ -159,7 +161,7 @@ public class LanrolinCloudProvider : MonoBehaviour
         _avaliableExhibitions.Clear();
         string uri = LanrolinApplication.CLOUD_API_LINK + $"exhibitions/?access-token={_cloudApiAccesToken}";
         DemoUserExhibitionsResponce apiResponce = await GetApiRequest<DemoUserExhibitionsResponce>(uri);
-        if (apiResponce.status == true)
+        if (apiResponce?.status == true)
         {
             // Counts down once per exhibition through the callback. Each call invokes the callback
             // on success and on failure, so the wait below ends even if some details fail to load.
@@ -195,7 +197,7 @@ public class LanrolinCloudProvider : MonoBehaviour
                 count--;
             }
         }
-        _errorMessage = apiResponce.message;
+        _errorMessage = apiResponce?.message ?? "No responce from the server";
         return false;
     }
 
@@ -225,14 +227,14 @@ public class LanrolinCloudProvider : MonoBehaviour
     {
         string uri = $"{LanrolinApplication.CLOUD_API_LINK}exhibitiondata/?access-token={_cloudApiAccesToken}&id={id}";
         var apiResponce = await GetApiRequest<ExhibitionInfoResponce>(uri);
-        if (apiResponce.status == true)
+        if (apiResponce?.status == true)
         {
             // Side effect: each detail lookup overwrites the holding role on the local profile
             // with this exhibition's values.
             LocalUserProfile.SetHoldingRole(apiResponce.data.exhibition_holding_id, apiResponce.data.current_user_holding_id, apiResponce.data.current_user_role);
             return apiResponce.data;
         }
-        _errorMessage = apiResponce.message;
+        _errorMessage = apiResponce?.message;
         return null;
     }
 
@@ -260,11 +262,11 @@ public class LanrolinCloudProvider : MonoBehaviour
     {
         string uri = $"{LanrolinApplication.CLOUD_API_LINK}locationdata/?access-token={_cloudApiAccesToken}&id={locId}";
         LocationInfoResponce apiResponce = await GetApiRequest<LocationInfoResponce>(uri);
-        if (apiResponce.status == true)
+        if (apiResponce?.status == true)
         {
             return apiResponce.data;
         }
-        _errorMessage = apiResponce.message;
+        _errorMessage = apiResponce?.message;
         return null;
     }
 
@@ -275,13 +277,13 @@ public class LanrolinCloudProvider : MonoBehaviour
     {
         string uri = $"{LanrolinApplication.CLOUD_API_LINK}locationspots/?access-token={_cloudApiAccesToken}&id={locId}";
         LocationSpotsResponce apiResponce = await GetApiRequest<LocationSpotsResponce>(uri);
-        if (apiResponce.status == true)
+        if (apiResponce?.status == true)
         {
             foreach (var item in apiResponce.data)
                 foundedSpots.Add(item.id);
             return true;
         }
-        _errorMessage = apiResponce.message;
+        _errorMessage = apiResponce?.message;
         return false;
     }
 
@@ -289,11 +291,11 @@ public class LanrolinCloudProvider : MonoBehaviour
     {
         string uri = $"{LanrolinApplication.CLOUD_API_LINK}spotdata/?access-token={_cloudApiAccesToken}&id={spotId}";
         SpotDataResponce apiResponce = await GetApiRequest<SpotDataResponce>(uri);
-        if (apiResponce.status == true)
+        if (apiResponce?.status == true)
         {
             return apiResponce.data;
         }
-        _errorMessage = apiResponce.message;
+        _errorMessage = apiResponce?.message;
         return null;
     }
 
@@ -301,12 +303,12 @@ public class LanrolinCloudProvider : MonoBehaviour
     {
         string uri = $"{LanrolinApplication.CLOUD_API_LINK}spotstands/?access-token={_cloudApiAccesToken}&id={spot}";
         SpotStandsResponce apiResponce = await GetApiRequest<SpotStandsResponce>(uri);
-        if (apiResponce.status == true)
+        if (apiResponce?.status == true)
         {
             foundedStands.AddRange(apiResponce.data);
             return true;
         }
-        _errorMessage = apiResponce.message;
+        _errorMessage = apiResponce?.message;
         return false;
     }
 
@@ -314,11 +316,11 @@ public class LanrolinCloudProvider : MonoBehaviour
     {
         string uri = $"{LanrolinApplication.CLOUD_API_LINK}standdata/?access-token={_cloudApiAccesToken}&id={standId}";
         StandDataResponce apiResponce = await GetApiRequest<StandDataResponce>(uri);
-        if (apiResponce.status == true)
+        if (apiResponce?.status == true)
         {
             return apiResponce.data;
         }
-        _errorMessage = apiResponce.message;
+        _errorMessage = apiResponce?.message;
         return null;
     }
 
@@ -329,7 +331,7 @@ public class LanrolinCloudProvider : MonoBehaviour
     {
         string uri = $"{LanrolinApplication.CLOUD_API_LINK}standgallerylist/?access-token={_cloudApiAccesToken}&id={standId}";
         MediaGaleryListResponce apiResponce = await GetApiRequest<MediaGaleryListResponce>(uri);
-        if (apiResponce.status == true)
+        if (apiResponce?.status == true)
         {
             return apiResponce.data;
         }
@@ -340,7 +342,7 @@ public class LanrolinCloudProvider : MonoBehaviour
     {
         string uri = $"{LanrolinApplication.CLOUD_API_LINK}standgallery/?access-token={_cloudApiAccesToken}&id={galeryId}";
         MediaGaleryDataResponce apiResponce = await GetApiRequest<MediaGaleryDataResponce>(uri);
-        if (apiResponce.status == true)
+        if (apiResponce?.status == true)
         {
             return apiResponce.data;
         }
@@ -351,7 +353,7 @@ public class LanrolinCloudProvider : MonoBehaviour
     {
         string uri = $"{LanrolinApplication.CLOUD_API_LINK}standpodiumlist/?access-token={_cloudApiAccesToken}&id={standId}";
         PodiumsListResponce apiResponce = await GetApiRequest<PodiumsListResponce>(uri);
-        if (apiResponce.status == true)
+        if (apiResponce?.status == true)
         {
             return apiResponce.data;
         }
@@ -362,7 +364,7 @@ public class LanrolinCloudProvider : MonoBehaviour
     {
         string uri = $"{LanrolinApplication.CLOUD_API_LINK}standpodium/?access-token={_cloudApiAccesToken}&id={podiumId}";
         PodiumDataResponce apiResponce = await GetApiRequest<PodiumDataResponce>(uri);
-        if (apiResponce.status == true)
+        if (apiResponce?.status == true)
         {
             return apiResponce.data;
         }
@@ -437,7 +439,7 @@ public class LanrolinCloudProvider : MonoBehaviour
     {
         string uri = LanrolinApplication.CLOUD_API_LINK + $"inventory/?access-token={_cloudApiAccesToken}";
         var apiResponce = await GetApiRequest<InventoryResponce>(uri);
-        if (apiResponce.status == true)
+        if (apiResponce?.status == true)
         {
             if (apiResponce.data.Count > 0)
             {
@@ -482,18 +484,19 @@ public class LanrolinCloudProvider : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns null on any parse failure and on an empty body. The log line drops the query string
-    /// so the token does not appear in it.
+    /// Returns null on any parse failure and on an empty body. With a form, the request is a POST
+    /// that carries it. The log line drops the query string and the body, so neither the token
+    /// sent nor one received appears in it.
     /// </summary>
-    private async Task<T> GetApiRequest<T>(string uri) where T : class
+    private async Task<T> GetApiRequest<T>(string uri, WWWForm form = null) where T : class
     {
         // Every call resets the shared error text, so concurrent requests can clear each other's
         // messages.
         _errorMessage = string.Empty;
-        var getRequest = UnityWebRequest.Get(uri);//проба через стороннюю библиотеку
+        var getRequest = form == null ? UnityWebRequest.Get(uri) : UnityWebRequest.Post(uri, form);//проба через стороннюю библиотеку
         getRequest.certificateHandler = new AcceptAllCertificatesSignedWithASpecificPublicKey();
         await getRequest.SendWebRequest();
-        Debug.Log("GET: " + uri.Split('?')[0] + $"|{getRequest.responseCode}|" + "\n" + getRequest.downloadHandler.text);
+        Debug.Log((form == null ? "GET: " : "POST: ") + uri.Split('?')[0] + $"|{getRequest.responseCode}|");
         T responce = null;
         try
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -49,9 +50,14 @@ public class CloudApiTests : IDisposable
     [Fact]
     public void SignInLoadsProfileExhibitionsAndBunny()
     {
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
         (bool ok, string error) = Run(_cloud.TryInitialize("anna", "anna-pass"));
+        Console.SetOut(console);
 
         Assert.True(ok, error);
+        Assert.DoesNotContain(_cloud.Token, log.ToString());
         Assert.Equal("anna", _cloud.LocalUserProfile.CommunicationId);
         Assert.True(_cloud.LocalUserProfile.IsExhibitionAdmin);
         List<ExhibitionData> exhibitions = _cloud.AvaliableExhibitions;
