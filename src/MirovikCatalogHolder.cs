@@ -116,10 +116,16 @@ public static class MirovikCatalogHolder
 
         async void LoadSingleProduct(int productId)
         {
-            var response = await RequestExecuter.RunApiRequest<ProductResponse>(requestFabric.GetProductRequest(productId), _progressView);
-            
-            responses.Add(response);
-            prodCount--;
+            try
+            {
+                var response = await RequestExecuter.RunApiRequest<ProductResponse>(requestFabric.GetProductRequest(productId), _progressView);
+
+                responses.Add(response);
+            }
+            finally
+            {
+                prodCount--;
+            }
         }
     }
 

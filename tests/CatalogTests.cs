@@ -44,5 +44,10 @@ public class CatalogTests : IDisposable
 
         Assert.Equal(robots.products.Single(product => product.id == 1).header, EngineHost.RunUntil(MirovikCatalogHolder.GetProduct(1)).header);
         Assert.Null(EngineHost.RunUntil(MirovikCatalogHolder.GetProduct(99)));
+
+        // With no catalog to answer, every product request throws, and the fast load still ends.
+        LanrolinApplication.Settings.CatalogApiLink = "http://127.0.0.1:1/catalog/";
+        EngineHost.RunUntil(MirovikCatalogHolder.LoadProductsFast(robots), 5);
+        Assert.Empty(robots.products);
     }
 }
