@@ -24,6 +24,11 @@ public class ImageResource : MediaResource
             await Load();
         }
 
+        // Another caller may have made the sprite while this one awaited the load.
+        if (CachedPlayable != null) {
+            return CachedPlayable;
+        }
+
         if (RawData == null || RawData.Length == 0) {
             return null;
         }

@@ -78,7 +78,8 @@ public abstract class MediaResource : INetworkFile, IDisposable
         await request.SendWebRequest();
 
         if (string.IsNullOrEmpty(request.downloadHandler.error)) {
-            RawData = request.downloadHandler.data;
+            // An error status's body is no file, so the resource stays unloaded.
+            RawData = string.IsNullOrEmpty(request.error) ? request.downloadHandler.data : null;
         }
         else {
             // Failure throws, so RawData stays null and IsLoaded stays false.

@@ -287,6 +287,10 @@ public class StandTests : IDisposable
         StandScreenGalery galery = ExampleScene.AddGalery(_zone);
         Until(() => Resources(galery).Count == 2);
         Assert.True(Resources(galery).Select(r => r.GetType()).SequenceEqual(new[] { typeof(ImageResource), typeof(PDFResource) }));
+        var gone = new ImageResource();
+        gone.Initialize($"http://127.0.0.1:{_server.Port}/nothing/gone.png");
+        EngineHost.RunUntil(gone.Load());
+        Assert.False(gone.IsLoaded);
     }
 
     [Fact]
