@@ -79,7 +79,7 @@ public class UserProfile
         {
             if(current_user_holding_id == 0 && exhibition_holding_id == 0)
                 return false;
-            return current_user_holding_id == exhibition_holding_id;
+            return current_user_holding_id == exhibition_holding_id && DemocenterAccessRole >= DemocenterExhibitionAccessRole.HoldingAdmin;
         }
     }
 
