@@ -485,8 +485,8 @@ public class LanrolinCloudProvider : MonoBehaviour
 
     /// <summary>
     /// Returns null on any parse failure and on an empty body. With a form, the request is a POST
-    /// that carries it. The log line drops the query string and the body, so neither the token
-    /// sent nor one received appears in it.
+    /// that carries it. The log line drops the query string so the token sent does not appear in
+    /// it, and the body of the form request, the sign-in, so the token received does not either.
     /// </summary>
     private async Task<T> GetApiRequest<T>(string uri, WWWForm form = null) where T : class
     {
@@ -496,7 +496,7 @@ public class LanrolinCloudProvider : MonoBehaviour
         var getRequest = form == null ? UnityWebRequest.Get(uri) : UnityWebRequest.Post(uri, form);//проба через стороннюю библиотеку
         getRequest.certificateHandler = new AcceptAllCertificatesSignedWithASpecificPublicKey();
         await getRequest.SendWebRequest();
-        Debug.Log((form == null ? "GET: " : "POST: ") + uri.Split('?')[0] + $"|{getRequest.responseCode}|");
+        Debug.Log((form == null ? "GET: " : "POST: ") + uri.Split('?')[0] + $"|{getRequest.responseCode}|" + "\n" + (form == null ? getRequest.downloadHandler.text : string.Empty));
         T responce = null;
         try
         {
