@@ -213,6 +213,13 @@ public class StandTests : IDisposable
         changer.From.sharedMaterial = new Material(changer.To.material);
         changer.Change();
         Assert.True(changer.To.enabled && changer.To.sharedMesh == changer.From.sharedMesh && changer.To.sharedMaterial == changer.From.sharedMaterial);
+
+        // NetworkStream: a block longer than 255 bytes, and the field after it.
+        var stream = new Lanrolin.Network.NetworkStream();
+        stream.SendNext(new byte[300]);
+        stream.SendNextInt(7);
+        stream = new Lanrolin.Network.NetworkStream(stream.ToArray(), 0);
+        Assert.Equal((300, 7), (stream.ReceiveNext().Length, stream.ReceiveNextInt()));
     }
 
     [Fact]

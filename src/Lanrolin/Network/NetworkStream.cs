@@ -25,9 +25,8 @@ namespace Lanrolin.Network
 
         public byte[] ReceiveNext()
         {
-            // Length prefix is one byte, so a block holds at most 255 bytes; at end of stream
-            // ReadByte returns -1, which casts to 255.
-            byte length = (byte)_internalStream.ReadByte();
+            // Length prefix is a 4-byte int; at end of stream it reads as 0.
+            int length = ReceiveNextInt();
             byte[] data = new byte[length];
             // A short read leaves the remaining bytes zero; no check is made on the count
             // returned.
@@ -65,9 +64,7 @@ namespace Lanrolin.Network
 
         public void SendNext(byte[] v)
         {
-            // Length is cast to a byte, so arrays longer than 255 bytes get a wrapped prefix, e.g.
-            // 300 is written as 44, and the reader then falls out of step.
-            _internalStream.WriteByte((byte)v.Length);
+            SendNextInt(v.Length);
             _internalStream.Write(v, 0, v.Length);
         }
 
