@@ -104,6 +104,8 @@ public class VoiceTests : IDisposable
         _log.Clear();
         JoinZone1();
         Assert.True(Sip.IsInCall);
+        // The SRTP keys of the offer and the answer stay out of the controller's own log lines.
+        Assert.DoesNotContain(Regex.Split(_log.ToString(), @"\n(?=(?:Warning: |Error: )?<color|SIP )"), entry => entry.Contains("[LanrolinSIP]") && entry.Contains("inline:"));
         Assert.Contains("\"Robotics\"", Reply("getchatgroup"));
         Assert.Contains("kept in history", Reply("getmessagehistory"));
         // The first call of an exhibition starts muted; the server's add-member comes through the broker.

@@ -298,7 +298,7 @@ namespace Lanrolin.SIP
                 // The offer is built once per ActivateUserAgent and reused as the body of
                 // whichever call follows.
                 _offerSDP = _srtpSession.CreateOffer(IPAddress.Any);
-                Log(this, $"SDP: \n {_offerSDP.ToString()}");
+                Log(this, "SDP offer created.");
 
                 _userAgent = new SIPClientUserAgent(_transport);
 
@@ -344,7 +344,7 @@ namespace Lanrolin.SIP
 
                         if (resp.Body != null)
                         {
-                            Log(this, "ANSWER_SDP: \n " + resp.Body);
+                            Log(this, "Answer SDP received.");
                             if (_srtpSession.SetRemoteDescription(SdpType.answer, SDP.ParseSDPDescription(resp.Body)) == SetDescriptionResultEnum.OK)
                             {
                                 await _srtpSession.Start();
