@@ -179,6 +179,12 @@ public class VoiceTests : IDisposable
         Until(() => !borisVisitor._displaySpeakingAnimator.GetBool("Speaking"));
         s_broker.PublishEvent("del-member", "3001", "boris");
         Until(() => !Zone.Participants.ContainsKey("boris"));
+        // The same with the domain part.
+        s_broker.PublishEvent("add-member", "3001", "boris@localhost");
+        s_broker.PublishEvent("start-talking", "3001", "boris@localhost");
+        Until(() => borisVisitor._displaySpeakingAnimator.GetBool("Speaking"));
+        s_broker.PublishEvent("del-member", "3001", "boris@localhost");
+        Until(() => !Zone.Participants.ContainsKey("boris"));
 
         var roomMessages = new List<string>();
         Zone.OnAfterMessageReceived += (name, text) => roomMessages.Add($"{name}: {text}");

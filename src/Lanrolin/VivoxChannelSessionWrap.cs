@@ -130,6 +130,12 @@ namespace Lanrolin
 
         public void RemoveParticipant(string id)
         {
+            // Keys are stored without the domain part, as AddParticipant stores them.
+            if (id.Contains('@'))
+            {
+                id = id.Substring(0, id.IndexOf('@'));
+            }
+
             if (_participants.TryGetValue(id, out var participant))
             {
                 // Order matters: handlers see the participant before it is marked removed and

@@ -557,10 +557,10 @@ namespace Lanrolin.SIP
                 case SipEventType.DelMember:
                     _activeSipChannel.RemoveParticipant(sipEvent.caller);
                     break;
-                // A talking event for someone not yet in Participants is dropped.
+                // A talking event for someone not yet in Participants is dropped. Keys have no domain part.
                 case SipEventType.StartTalking:
                 case SipEventType.StopTalking:
-                    if (_activeSipChannel.Participants.TryGetValue(sipEvent.caller, out var participant))
+                    if (_activeSipChannel.Participants.TryGetValue(sipEvent.caller.Split('@')[0], out var participant))
                     {
                         _activeSipChannel.ChangeParticipantProperty(participant, sipEvent.Action);
                     }
