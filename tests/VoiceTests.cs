@@ -158,6 +158,22 @@ public class VoiceTests : IDisposable
     }
 
     [Fact]
+    public void Rule_AfterARoomTurnsTheCallDownZonesAreCalledAndACallLeftRingingIsCancelled()
+    {
+        Build();
+        Enter();
+        // Exhibition 2's room, which anna hasn't entered.
+        Run(Sip.JoinToChannel(("3100", 20)));
+        Until(() => !Sip.IsCalling);
+        // Zone 2 walked through while its room's call rings: the call is cancelled; then zone 1's room is called.
+        _exhibition.OnLocalVisitorSwitchZoneState("2", true);
+        _exhibition.OnLocalVisitorSwitchZoneState("2", false);
+        EngineHost.RunFor(1.2f);
+        Assert.Contains("Cancelling call to sips:3002@", _log.ToString());
+        JoinZone1();
+    }
+
+    [Fact]
     public void Job7_BrokerEvents_ReachTheZoneChannelTheSpeakingSignAndTheChatChannels()
     {
         Build();

@@ -268,6 +268,7 @@ namespace Lanrolin.SIP
             /// </summary>
             public void ActivateUserAgent()
             {
+                _hasCallFailed = false;
                 _transport = new SIPTransport();
                 // Uses localPort + 1 to stay off the registration channels. With Initialize's
                 // range of 1001..64999, this reaches at most 65000.
@@ -519,6 +520,7 @@ namespace Lanrolin.SIP
             _isCalling = false;
             _isInCall = false;
             _isRecording = false;
+            OnCallFailed += EndFailedCall;
 
             RefreshDeviceLists();
 
@@ -685,7 +687,7 @@ namespace Lanrolin.SIP
 
         /// <summary>
         /// async void, so JoinToChannel and ResetCall cannot await it. _isCalling stays true until
-        /// a call connects or EndCall runs.
+        /// a call connects or EndCall runs, which a failed call runs too.
         /// </summary>
         public async void StartCall(string roomID)
         {
@@ -765,6 +767,16 @@ namespace Lanrolin.SIP
 
             _isCalling = false;
             _isInCall = false;
+        }
+
+        /// <summary>
+        /// A failed call is ended on the player loop as a left zone's is, so that a later join calls again.
+        /// </summary>
+        private async void EndFailedCall()
+        {
+            await UniTask.NextFrame();
+            _currentProcessedChannelConfig = ChannelConfig.Empty;
+            _endingCall = EndCall();
         }
 
         /// <summary>
