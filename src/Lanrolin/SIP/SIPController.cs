@@ -698,14 +698,15 @@ namespace Lanrolin.SIP
             _isCalling = true;
 
             var cancelled = false;
-            // This handler is added on every StartCall and never removed. Its flag is only read
-            // once, right after ActivateUserAgent.
-            _actionHolder.CancelAction += (closeConnection) =>
+            // This handler is only wanted while ActivateUserAgent runs: its flag is read once, right after.
+            Action<bool> cancel = (closeConnection) =>
             {
                 cancelled = true;
             };
+            _actionHolder.CancelAction += cancel;
 
             _sipClient.ActivateUserAgent();
+            _actionHolder.CancelAction -= cancel;
 
             // A cancel fired before this point stops the call from being dialled.
             if (cancelled)
@@ -744,9 +745,8 @@ namespace Lanrolin.SIP
         /// </summary>
         public async Task EndCall()
         {
-            // With no client registered the cancel handler list is empty. CallTransport is then
-            // read on a null client.
-            var transport = _sipClient.CallTransport;
+            // With no client registered the cancel handler list is empty and there is no call transport.
+            var transport = _sipClient?.CallTransport;
             _actionHolder.CancelAction?.Invoke(false);
 
             while (transport != null && _sipClient.CallTransport == transport)
@@ -755,7 +755,7 @@ namespace Lanrolin.SIP
             }
 
             // Another waiter of the same teardown has placed a call already: it is not this one's to end.
-            if (_sipClient.IsCallTransportActive)
+            if (_sipClient != null && _sipClient.IsCallTransportActive)
                 return;
 
             // Raises LeaveConcreteZoneEvent only if a zone was actually joined.
@@ -1022,6 +1022,7 @@ namespace Lanrolin.SIP
             _sipClient.ConnectedToConferenceCallEvent -= OnConnectedToConferenceCall;
             Singleton<ExhibitionBehaviour>.Instance.SipEventReceived -= SipMessageListener_SipEventReceived;
             Singleton<ExhibitionBehaviour>.Instance.SipMessageReceived -= SipMessageListener_SipMessageReceived;
+            Singleton<ExhibitionBehaviour>.Instance.WorldParticipantsChanged -= OnWorldParticipantsChanged;
             _actionHolder.CancelAction?.Invoke(true);
 
             _isInCall = false;
@@ -1062,9 +1063,8 @@ namespace Lanrolin.SIP
             _world = new VivoxChannelSessionWrap(exhibition.Data.Sip_number, this);
             _worldChannel = _world;
 
-            // Throws if this exhibition's number is already in _channels, so entering the same
-            // exhibition twice fails here.
-            _channels.Add(exhibition.Data.Sip_number, _world);
+            // Entering the same exhibition again replaces its world channel.
+            _channels[exhibition.Data.Sip_number] = _world;
             ConnectedToWorldEvent?.Invoke(_world);
 
             // Resets the mute-on-first-call behaviour for each exhibition entered.
