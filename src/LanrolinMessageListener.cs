@@ -29,6 +29,7 @@ public class LanrolinCloudMessageListener : MonoBehaviour
         // events.
         _rabbitClient.OnConnected.RemoveAllListeners();
         _rabbitClient.OnSubscribedToQueue.RemoveAllListeners();
+        _rabbitClient.OnUnsubscribedFromQueue.RemoveAllListeners();
     }
 
     public void StartListenMessages()
