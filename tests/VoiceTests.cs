@@ -104,6 +104,8 @@ public class VoiceTests : IDisposable
         _log.Clear();
         JoinZone1();
         Assert.True(Sip.IsInCall);
+        // The SRTP keys of the offer and the answer stay out of the controller's own log lines.
+        Assert.DoesNotContain(Regex.Split(_log.ToString(), @"\n(?=(?:Warning: |Error: )?<color|SIP )"), entry => entry.Contains("[LanrolinSIP]") && entry.Contains("inline:"));
         Assert.Contains("\"Robotics\"", Reply("getchatgroup"));
         Assert.Contains("kept in history", Reply("getmessagehistory"));
         // The first call of an exhibition starts muted; the server's add-member comes through the broker.
@@ -156,6 +158,22 @@ public class VoiceTests : IDisposable
     }
 
     [Fact]
+    public void Rule_AfterARoomTurnsTheCallDownZonesAreCalledAndACallLeftRingingIsCancelled()
+    {
+        Build();
+        Enter();
+        // Exhibition 2's room, which anna hasn't entered.
+        Run(Sip.JoinToChannel(("3100", 20)));
+        Until(() => !Sip.IsCalling);
+        // Zone 2 walked through while its room's call rings: the call is cancelled; then zone 1's room is called.
+        _exhibition.OnLocalVisitorSwitchZoneState("2", true);
+        _exhibition.OnLocalVisitorSwitchZoneState("2", false);
+        EngineHost.RunFor(1.2f);
+        Assert.Contains("Cancelling call to sips:3002@", _log.ToString());
+        JoinZone1();
+    }
+
+    [Fact]
     public void Job7_BrokerEvents_ReachTheZoneChannelTheSpeakingSignAndTheChatChannels()
     {
         Build();
@@ -176,6 +194,12 @@ public class VoiceTests : IDisposable
         s_broker.PublishEvent("stop-talking", "3001", "boris");
         Until(() => !borisVisitor._displaySpeakingAnimator.GetBool("Speaking"));
         s_broker.PublishEvent("del-member", "3001", "boris");
+        Until(() => !Zone.Participants.ContainsKey("boris"));
+        // The same with the domain part.
+        s_broker.PublishEvent("add-member", "3001", "boris@localhost");
+        s_broker.PublishEvent("start-talking", "3001", "boris@localhost");
+        Until(() => borisVisitor._displaySpeakingAnimator.GetBool("Speaking"));
+        s_broker.PublishEvent("del-member", "3001", "boris@localhost");
         Until(() => !Zone.Participants.ContainsKey("boris"));
 
         var roomMessages = new List<string>();

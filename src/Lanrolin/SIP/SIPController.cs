@@ -268,6 +268,7 @@ namespace Lanrolin.SIP
             /// </summary>
             public void ActivateUserAgent()
             {
+                _hasCallFailed = false;
                 _transport = new SIPTransport();
                 // Uses localPort + 1 to stay off the registration channels. With Initialize's
                 // range of 1001..64999, this reaches at most 65000.
@@ -298,7 +299,7 @@ namespace Lanrolin.SIP
                 // The offer is built once per ActivateUserAgent and reused as the body of
                 // whichever call follows.
                 _offerSDP = _srtpSession.CreateOffer(IPAddress.Any);
-                Log(this, $"SDP: \n {_offerSDP.ToString()}");
+                Log(this, "SDP offer created.");
 
                 _userAgent = new SIPClientUserAgent(_transport);
 
@@ -344,7 +345,7 @@ namespace Lanrolin.SIP
 
                         if (resp.Body != null)
                         {
-                            Log(this, "ANSWER_SDP: \n " + resp.Body);
+                            Log(this, "Answer SDP received.");
                             if (_srtpSession.SetRemoteDescription(SdpType.answer, SDP.ParseSDPDescription(resp.Body)) == SetDescriptionResultEnum.OK)
                             {
                                 await _srtpSession.Start();
@@ -519,6 +520,7 @@ namespace Lanrolin.SIP
             _isCalling = false;
             _isInCall = false;
             _isRecording = false;
+            OnCallFailed += EndFailedCall;
 
             RefreshDeviceLists();
 
@@ -557,10 +559,10 @@ namespace Lanrolin.SIP
                 case SipEventType.DelMember:
                     _activeSipChannel.RemoveParticipant(sipEvent.caller);
                     break;
-                // A talking event for someone not yet in Participants is dropped.
+                // A talking event for someone not yet in Participants is dropped. Keys have no domain part.
                 case SipEventType.StartTalking:
                 case SipEventType.StopTalking:
-                    if (_activeSipChannel.Participants.TryGetValue(sipEvent.caller, out var participant))
+                    if (_activeSipChannel.Participants.TryGetValue(sipEvent.caller.Split('@')[0], out var participant))
                     {
                         _activeSipChannel.ChangeParticipantProperty(participant, sipEvent.Action);
                     }
@@ -685,7 +687,7 @@ namespace Lanrolin.SIP
 
         /// <summary>
         /// async void, so JoinToChannel and ResetCall cannot await it. _isCalling stays true until
-        /// a call connects or EndCall runs.
+        /// a call connects or EndCall runs, which a failed call runs too.
         /// </summary>
         public async void StartCall(string roomID)
         {
@@ -696,14 +698,15 @@ namespace Lanrolin.SIP
             _isCalling = true;
 
             var cancelled = false;
-            // This handler is added on every StartCall and never removed. Its flag is only read
-            // once, right after ActivateUserAgent.
-            _actionHolder.CancelAction += (closeConnection) =>
+            // This handler is only wanted while ActivateUserAgent runs: its flag is read once, right after.
+            Action<bool> cancel = (closeConnection) =>
             {
                 cancelled = true;
             };
+            _actionHolder.CancelAction += cancel;
 
             _sipClient.ActivateUserAgent();
+            _actionHolder.CancelAction -= cancel;
 
             // A cancel fired before this point stops the call from being dialled.
             if (cancelled)
@@ -742,9 +745,8 @@ namespace Lanrolin.SIP
         /// </summary>
         public async Task EndCall()
         {
-            // With no client registered the cancel handler list is empty. CallTransport is then
-            // read on a null client.
-            var transport = _sipClient.CallTransport;
+            // With no client registered the cancel handler list is empty and there is no call transport.
+            var transport = _sipClient?.CallTransport;
             _actionHolder.CancelAction?.Invoke(false);
 
             while (transport != null && _sipClient.CallTransport == transport)
@@ -753,7 +755,7 @@ namespace Lanrolin.SIP
             }
 
             // Another waiter of the same teardown has placed a call already: it is not this one's to end.
-            if (_sipClient.IsCallTransportActive)
+            if (_sipClient != null && _sipClient.IsCallTransportActive)
                 return;
 
             // Raises LeaveConcreteZoneEvent only if a zone was actually joined.
@@ -765,6 +767,16 @@ namespace Lanrolin.SIP
 
             _isCalling = false;
             _isInCall = false;
+        }
+
+        /// <summary>
+        /// A failed call is ended on the player loop as a left zone's is, so that a later join calls again.
+        /// </summary>
+        private async void EndFailedCall()
+        {
+            await UniTask.NextFrame();
+            _currentProcessedChannelConfig = ChannelConfig.Empty;
+            _endingCall = EndCall();
         }
 
         /// <summary>
@@ -1010,6 +1022,7 @@ namespace Lanrolin.SIP
             _sipClient.ConnectedToConferenceCallEvent -= OnConnectedToConferenceCall;
             Singleton<ExhibitionBehaviour>.Instance.SipEventReceived -= SipMessageListener_SipEventReceived;
             Singleton<ExhibitionBehaviour>.Instance.SipMessageReceived -= SipMessageListener_SipMessageReceived;
+            Singleton<ExhibitionBehaviour>.Instance.WorldParticipantsChanged -= OnWorldParticipantsChanged;
             _actionHolder.CancelAction?.Invoke(true);
 
             _isInCall = false;
@@ -1050,9 +1063,8 @@ namespace Lanrolin.SIP
             _world = new VivoxChannelSessionWrap(exhibition.Data.Sip_number, this);
             _worldChannel = _world;
 
-            // Throws if this exhibition's number is already in _channels, so entering the same
-            // exhibition twice fails here.
-            _channels.Add(exhibition.Data.Sip_number, _world);
+            // Entering the same exhibition again replaces its world channel.
+            _channels[exhibition.Data.Sip_number] = _world;
             ConnectedToWorldEvent?.Invoke(_world);
 
             // Resets the mute-on-first-call behaviour for each exhibition entered.
