@@ -252,6 +252,9 @@ public class VisitorsListWindow : UICanvasResizableWindow
             // participant is gone from the channel.
             while (_worldChannel.Participants.ContainsKey(participant.ParticipantId))
                 await Task.Delay(100);
+            // Another tab chosen meanwhile has drawn its own list.
+            if (_currentActiveTab != _globalChannelToggle)
+                return;
 
             ClearWall();
             PrintAllChannelParticipants(_worldChannel);
@@ -260,10 +263,11 @@ public class VisitorsListWindow : UICanvasResizableWindow
 
         if (_concreteZoneChannel != null && participant.ParentChannelName.Contains(_concreteZoneChannel.ChannelName) && _currentActiveTab != null && _currentActiveTab == _concreteZoneChannelToggle)
         {
-            // Leaving the zone meanwhile clears the field and ends the wait.
+            // Leaving the zone meanwhile clears the field and ends the wait; another tab chosen
+            // meanwhile has drawn its own list.
             while (_concreteZoneChannel != null && _concreteZoneChannel.Participants.ContainsKey(participant.ParticipantId))
                 await Task.Delay(100);
-            if (_concreteZoneChannel == null)
+            if (_concreteZoneChannel == null || _currentActiveTab != _concreteZoneChannelToggle)
                 return;
 
             ClearWall();
