@@ -78,10 +78,10 @@ public interface ICommunicationProvider
     Task Uninitialize();
     Task<bool> EnterExhibition(Exhibition exhibition);                                          
     /// <summary>
-    /// The channel is given as an id and priority pair; by default it is unmuted, has no paired
+    /// The channel is given as a name and id pair; by default it is unmuted, has no paired
     /// text-only channels and uses positional sound.
     /// </summary>
-    Task JoinToChannel((string channelID, int channelPriority) potentialChannelID, bool isChannelMutedByDefault = false, string[] pairedTextOnlyChannels = null, LanrolinSDK.ZoneSoundType soundType = LanrolinSDK.ZoneSoundType.Positional);
+    Task JoinToChannel((string channelName, int channelId) potentialChannel, bool isChannelMutedByDefault = false, string[] pairedTextOnlyChannels = null, LanrolinSDK.ZoneSoundType soundType = LanrolinSDK.ZoneSoundType.Positional);
     Task LeaveExhibition();
 
     /// <summary>

@@ -33,7 +33,7 @@ namespace Lanrolin.SIP
             return device != null ? device.Id : -1;
         }
 
-        public void SetActiveDeviceName(int deviceId)
+        public void SetActiveDeviceId(int deviceId)
         {
             _activeDeviceId = deviceId;
         }

@@ -383,7 +383,7 @@ namespace Lanrolin.SIP
             /// </summary>
             public void CallToConference()
             {
-                // The request URI includes the port. The To URI from line 311 leaves it out.
+                // The request URI includes the port. The To URI below leaves it out.
                 var dest = $"{_SIPScheme}:{_conferenceID}@{_serverDNS}:{_destinationPort}";
                 var callDescriptor = new SIPCallDescriptor(
                     _clientLogin,
@@ -536,15 +536,15 @@ namespace Lanrolin.SIP
             if (sipEvent.Action == SipEventType.ConferenceCreate || sipEvent.Action == SipEventType.ConferenceDestroy)
                 return;
 
-            float gWaitTimeoutMs = 5000;
-            while (_activeSipChannel == null && gWaitTimeoutMs > 0)
+            float waitTimeoutMs = 5000;
+            while (_activeSipChannel == null && waitTimeoutMs > 0)
             {
                 Log(this, $"Event {sipEvent.Action} will not handle. _activeSipChannel == null");
                 await Task.Delay(100);
-                gWaitTimeoutMs -= 100;
+                waitTimeoutMs -= 100;
             }
 
-            if (_activeSipChannel == null || gWaitTimeoutMs <= 0)
+            if (_activeSipChannel == null || waitTimeoutMs <= 0)
                 return;
 
             // A mismatched callee is logged but still applied to the active channel.
@@ -584,19 +584,19 @@ namespace Lanrolin.SIP
             }
             else
             {
-                DirectMessageChannel remviteUserChannel = null;
+                DirectMessageChannel remoteUserChannel = null;
                 // Tries the sender first, then the recipient. This way a message this account sent
                 // reaches the existing channel of the person it was sent to.
-                if(!DirrectChannels.TryGetValue(sipMessage.from, out remviteUserChannel)
-                    && !DirrectChannels.TryGetValue(sipMessage.to, out remviteUserChannel))
+                if(!DirrectChannels.TryGetValue(sipMessage.from, out remoteUserChannel)
+                    && !DirrectChannels.TryGetValue(sipMessage.to, out remoteUserChannel))
                 {
                     // Keyed by the sender. If both lookups failed this cannot collide with an
                     // existing key.
-                    remviteUserChannel = CreateDirrectChannel(sipMessage.from);
-                    DirrectChannelActivated?.Invoke(remviteUserChannel);
+                    remoteUserChannel = CreateDirrectChannel(sipMessage.from);
+                    DirrectChannelActivated?.Invoke(remoteUserChannel);
                 }
 
-                remviteUserChannel.OnChannelMessageReceived(sipMessage.displayName, sipMessage.text);
+                remoteUserChannel.OnChannelMessageReceived(sipMessage.displayName, sipMessage.text);
             }
         }
 
@@ -890,10 +890,10 @@ namespace Lanrolin.SIP
         /// </summary>
         private WaveInCapabilities GetWaveInCapabilities(int devNumber)
         {
-            WaveInCapabilities waveOutCaps = default(WaveInCapabilities);
-            int structSize = Marshal.SizeOf(waveOutCaps);
-            MmException.Try(WaveInterop.waveInGetDevCaps((IntPtr)devNumber, out waveOutCaps, structSize), "waveInGetDevCaps");
-            return waveOutCaps;
+            WaveInCapabilities caps = default(WaveInCapabilities);
+            int structSize = Marshal.SizeOf(caps);
+            MmException.Try(WaveInterop.waveInGetDevCaps((IntPtr)devNumber, out caps, structSize), "waveInGetDevCaps");
+            return caps;
         }
 
         /// <summary>
@@ -1059,13 +1059,12 @@ namespace Lanrolin.SIP
 
             Singleton<ExhibitionBehaviour>.Instance.WorldParticipantsChanged += OnWorldParticipantsChanged;
 
-            VivoxChannelSessionWrap _world = null;
-            _world = new VivoxChannelSessionWrap(exhibition.Data.Sip_number, this);
-            _worldChannel = _world;
+            VivoxChannelSessionWrap world = new VivoxChannelSessionWrap(exhibition.Data.Sip_number, this);
+            _worldChannel = world;
 
             // Entering the same exhibition again replaces its world channel.
-            _channels[exhibition.Data.Sip_number] = _world;
-            ConnectedToWorldEvent?.Invoke(_world);
+            _channels[exhibition.Data.Sip_number] = world;
+            ConnectedToWorldEvent?.Invoke(world);
 
             // Resets the mute-on-first-call behaviour for each exhibition entered.
             _firstCall = true;
@@ -1141,7 +1140,7 @@ namespace Lanrolin.SIP
             SettingsInDeviceIndex = GetDeviceIdByName(_inputDevices, deviceName);
             Log(this, $"ICommunicationProvider::SetAudioInputDevice ({deviceName}): SettingsInDeviceIndex = {SettingsInDeviceIndex}");
 
-            _inputDevices.SetActiveDeviceName(SettingsInDeviceIndex);
+            _inputDevices.SetActiveDeviceId(SettingsInDeviceIndex);
             if (_inputDeviceInitialised)
                 ResetCall();
             _inputDeviceInitialised = true;
@@ -1153,7 +1152,7 @@ namespace Lanrolin.SIP
             SettingsOutDeviceIndex = GetDeviceIdByName(_outputDevices, deviceName);
             Log(this, $"ICommunicationProvider::SetAudioOutputDevice ({deviceName}): SettingsOutDeviceIndex = {SettingsOutDeviceIndex}");
 
-            _outputDevices.SetActiveDeviceName(SettingsOutDeviceIndex);
+            _outputDevices.SetActiveDeviceId(SettingsOutDeviceIndex);
             if (_outputDeviceInitialised)
                 ResetCall();
             _outputDeviceInitialised = true;
