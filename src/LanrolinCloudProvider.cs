@@ -167,8 +167,7 @@ public class LanrolinCloudProvider : MonoBehaviour
             // on success and on failure, so the wait below ends even if some details fail to load.
             int count = apiResponce.data.Count;
 
-            var requests = new Task[apiResponce.data.Count];
-            for (int i = 0; i < requests.Length; i++)
+            for (int i = 0; i < apiResponce.data.Count; i++)
             {
                 TryGetExhibitionInfo(apiResponce.data[i], OnExhibitionInfoReceived);
             }
@@ -479,8 +478,7 @@ public class LanrolinCloudProvider : MonoBehaviour
     /// </summary>
     public UnityWebRequest GetRequestHTTP(string uri)
     {
-        var getRequest = UnityWebRequest.Get(uri);
-        return getRequest;
+        return UnityWebRequest.Get(uri);
     }
 
     /// <summary>
@@ -542,13 +540,13 @@ public class LanrolinCloudProvider : MonoBehaviour
     public async Task ReloadSIP()
     {
         string uri = $"{LanrolinApplication.Settings.AdminLink}testreloadsip";
-        object testRequest = await GetApiRequest<object>(uri);
+        await GetApiRequest<object>(uri);
     }
 
     public async Task AddUserToConferenceRoom(string accountId, int roomId, bool isModerator)
     {
         string uri = $"{LanrolinApplication.Settings.AdminLink}testaddaccounttogroup/?account_id={UnityWebRequest.EscapeURL(accountId)}&group_id={roomId}&is_moder={isModerator.ToString().ToLower()}";
-        object testRequest = await GetApiRequest<object>(uri);
+        await GetApiRequest<object>(uri);
     }
 
     public async Task<object> GetConferenceroomInfo(int roomId)
@@ -600,8 +598,7 @@ public class LanrolinCloudProvider : MonoBehaviour
         form.AddField("account_or_group_b", remoteAccount);
         form.AddField("limit", historyLenght.ToString());
 
-        string postResult = await PostApiRequest(uri, form);
-        return postResult;
+        return await PostApiRequest(uri, form);
     }
 
     public async Task<SipGroupInfo> CreateChatGroup(string display_name)
@@ -626,8 +623,7 @@ public class LanrolinCloudProvider : MonoBehaviour
         form.AddField("disabled", disabled.ToString());
         form.AddField("id", groupId);
 
-        string postResult = await PostApiRequest(uri, form);
-        return postResult;
+        return await PostApiRequest(uri, form);
     }
 }
 

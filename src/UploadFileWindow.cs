@@ -195,10 +195,10 @@ public class UploadFileWindow : UICanvasResizableWindow
         switch (elementsType)
         {
             case CatalogElementType.Category:
-                foreach (var category2 in category.categories)
+                foreach (var childCategory in category.categories)
                 {
                     var row = Instantiate(_catalogRowPrefab, _catalogItemsParent, false);
-                    row.Initialize(category2.id.ToString(), category2.name);
+                    row.Initialize(childCategory.id.ToString(), childCategory.name);
                     row.RowClickEvent += (row) =>
                     {
                         PrintChildElements(int.Parse(row.ElementID));

@@ -125,8 +125,7 @@ public class UserProfile
         var profileJson = JObject.FromObject(this);
         // The password is removed before sharing; the other SIP fields are still sent.
         profileJson.Remove(nameof(sip_password));
-        var serializeData =  StringCompressor.CompressString(profileJson.ToString(Formatting.None));
-        return serializeData;
+        return StringCompressor.CompressString(profileJson.ToString(Formatting.None));
     }
 
     public void SetHoldingRole(int exhibition_holding_id, int current_user_holding_id, int current_user_role)
