@@ -66,9 +66,9 @@ public class PartisipantView : MonoBehaviour
         _isMutedForAll.SetIsOnWithoutNotify(_participant.IsMutedForAll);
     }
 
-    public void SetToggleInteractable(bool isOn)
+    public void SetToggleInteractable(bool interactable)
     {
-        _addRemoveToggle.interactable = isOn;
+        _addRemoveToggle.interactable = interactable;
     }
 
     public void SetMuteStatus(bool muted)

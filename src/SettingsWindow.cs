@@ -110,7 +110,7 @@ public class SettingsWindow : UICanvasResizableWindow
         _audioInputDropdown.ClearOptions();
         // Options are the device names in provider order, so a dropdown index maps to that list
         // only until it is rebuilt.
-        _audioInputDropdown.AddOptions(_communicationProvider.AvaliableInputAudioDevices.AvailableDevices.Select(kvp => kvp.Name).ToList());
+        _audioInputDropdown.AddOptions(_communicationProvider.AvaliableInputAudioDevices.AvailableDevices.Select(device => device.Name).ToList());
         TMP_Dropdown.OptionData inputDevice = _audioInputDropdown.options.Find(option => option.text == _communicationProvider.AvaliableInputAudioDevices.ActiveDevice);
         // If the active device is not in the list, the value is set to -1 and no option is
         // selected.
@@ -125,7 +125,7 @@ public class SettingsWindow : UICanvasResizableWindow
 
         _audioOutputDropdown.onValueChanged.RemoveAllListeners();
         _audioOutputDropdown.ClearOptions();
-        _audioOutputDropdown.AddOptions(_communicationProvider.AvaliableOutputAudioDevices.AvailableDevices.Select(kvp => kvp.Name).ToList());
+        _audioOutputDropdown.AddOptions(_communicationProvider.AvaliableOutputAudioDevices.AvailableDevices.Select(device => device.Name).ToList());
         TMP_Dropdown.OptionData outputDevice = _audioOutputDropdown.options.Find(option => option.text == _communicationProvider.AvaliableOutputAudioDevices.ActiveDevice);
         _audioOutputDropdown.value = outputDevice != null ? _audioOutputDropdown.options.IndexOf(outputDevice) : -1;
 

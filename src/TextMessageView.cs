@@ -115,9 +115,7 @@ public class TextMessageView : MonoBehaviour, IPointerClickHandler, IPointerMove
             int colorCloseTagEnd = text.Substring(colorTagStart).IndexOf("</color>") + 8 + colorTagStart;
             string part3 = text.Substring(colorCloseTagEnd);
             string part2 = "<u>" + text.Substring(colorTagStart, colorCloseTagEnd - colorTagStart) + "</u>";
-            string result = part1 + part2 + part3;
-
-            _hoveredText = result;
+            _hoveredText = part1 + part2 + part3;
         }
     }
 }

@@ -327,11 +327,11 @@ public class VisitorsListWindow : UICanvasResizableWindow
         // The local visitor is never listed, matched by SIP username.
         if (visitor.Profile.sip_username == Singleton<ExhibitionBehaviour>.Instance.LocalVisitor.Profile.sip_username) return;
 
-        PartisipantView obj = Instantiate(_partisipantViewPrefab, _partisipantContainer);
+        PartisipantView participantView = Instantiate(_partisipantViewPrefab, _partisipantContainer);
         // Captured in a local so the click opens this visitor's profile even after the participant
         // changes.
         UserProfile visitorProfile = visitor.Profile;
-        obj.Initialize(participant, _communicationProvider, () => _parentUI.ShowVisitorProfile(visitorProfile));
+        participantView.Initialize(participant, _communicationProvider, () => _parentUI.ShowVisitorProfile(visitorProfile));
     }
 
     private void RemoveParticipant(LanrolinChannelParticipant participant)
