@@ -48,8 +48,7 @@ public class PodiumModelViewSynchronizer
         // Local navigation claims ownership only when nobody holds it yet.
         if (_sharingNavigatingTimestamp == 0)
         {
-            var now = System.DateTimeOffset.Now.ToUnixTimeMilliseconds();
-            _sharingNavigatingTimestamp = now;
+            _sharingNavigatingTimestamp = System.DateTimeOffset.Now.ToUnixTimeMilliseconds();
             _localNavigatingNow = true;
             SendModelTransform();
         }

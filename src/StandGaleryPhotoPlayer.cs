@@ -15,8 +15,7 @@ public class StandGaleryPhotoPlayer : SimpleWindow, IPointerHoverUiHandler
     /// picture.
     /// </summary>
     public async Task LoadImage(ImageResource resource) {
-        Sprite sprite = (await resource.GetPlayable()) as Sprite;
-        _screen.sprite = sprite;
+        _screen.sprite = (await resource.GetPlayable()) as Sprite;
         _photoNameField.text = resource.Name;
     }
 

@@ -380,7 +380,7 @@ public class ExhibitionBehaviour : Singleton<ExhibitionBehaviour>
 
     private Visitor SpawnVisitor()
     {
-        Visitor visitor = Instantiate(_visitorPrefab, (Transform)null);
+        Visitor visitor = Instantiate(_visitorPrefab, null);
         visitor.transform.position = _spawnPoint.position;
         visitor.transform.rotation = _spawnPoint.rotation;
         visitor.gameObject.SetActive(true);

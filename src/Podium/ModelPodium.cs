@@ -110,7 +110,7 @@ public class ModelPodium : NetworkContent
     public void OnOpenModelViewerClick()
     {
         _modelViewer.OpenWindow();
-        _modelViewer.SetModel(this, Instantiate(_model, (Transform)null), _armamentPage);
+        _modelViewer.SetModel(this, Instantiate(_model, null), _armamentPage);
     }
 
     public void OnChangeShareModeClick(bool value)
