@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 5: the product catalog through MirovikCatalogHolder, against the catalog of the cloud API stand-in.
+/// The product catalog through MirovikCatalogHolder, against the catalog of the cloud API stand-in.
 /// </summary>
 public class CatalogTests : IDisposable
 {

@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 1, 2, 3 and the cloud calls of job 8, through LanrolinCloudProvider on the application object,
+/// Sign-in, exhibition data, account actions and the chat's cloud calls, through LanrolinCloudProvider on the application object,
 /// against the cloud API started on a free loopback port.
 /// </summary>
 public class CloudApiTests : IDisposable

@@ -21,7 +21,7 @@ using MessageTypes = Lanrolin.Network.Protocols.MessageTypes;
 using NetworkStream = Lanrolin.Network.NetworkStream;
 
 /// <summary>
-/// Jobs 12 to 15: the scene as example/ builds it, signed in as boris and in exhibition 1, against
+/// Moving, seats, zones and other visitors: the scene as example/ builds it, signed in as boris and in exhibition 1, against
 /// the cloud API, SIP server and relay started in-process; another visitor is a client of the relay
 /// written here (the scene's singletons allow one exhibition per process).
 /// </summary>
@@ -68,7 +68,7 @@ public class SceneTests : IDisposable
     private EWorldviewType View => Get<WorldviewStrategy>(Builder, "_currentWorldview").RepresentedWorldview;
 
     [Fact]
-    public void Job12_Moving_WalkRightClickAndZoomThroughTheViews()
+    public void Moving_WalkRightClickAndZoomThroughTheViews()
     {
         Assert.Equal(EWorldviewType.FreeLookAutorotate, View);
         Move(0f, 1f);
@@ -101,7 +101,7 @@ public class SceneTests : IDisposable
     }
 
     [Fact]
-    public void Job13_Seats_SitOnClickShownToOthersStandUpOnMove()
+    public void Seats_SitOnClickShownToOthersStandUpOnMove()
     {
         using (var anna = new Peer(Profile("anna", "anna-pass")))
         {
@@ -127,7 +127,7 @@ public class SceneTests : IDisposable
     }
 
     [Fact]
-    public void Job14_Zones_EnteringJoinsTheVoiceRoomLeavingLeaves()
+    public void Zones_EnteringJoinsTheVoiceRoomLeavingLeaves()
     {
         Move(0f, 1f);
         Until(() => Me.CurrentZone == _zones[0]);
@@ -161,7 +161,7 @@ public class SceneTests : IDisposable
     }
 
     [Fact]
-    public void Job15_OtherVisitors_ArriveMoveLeaveAndTakeAdminCommands()
+    public void OtherVisitors_ArriveMoveLeaveAndTakeAdminCommands()
     {
         int changes = 0;
         _exhibition.WorldParticipantsChanged += () => changes++;
@@ -216,7 +216,7 @@ public class SceneTests : IDisposable
     }
 
     [Fact]
-    public void Job15_ContentMessagesReachTheZonesContentAndUploadsReloadTheStand()
+    public void ContentMessagesReachTheZonesContentAndUploadsReloadTheStand()
     {
         using (var anna = new Peer(Profile("anna", "anna-pass")))
         {

@@ -17,7 +17,7 @@ using Gltf = SharpGLTF.Schema2;
 using N = System.Numerics;
 
 /// <summary>
-/// Jobs 16, 17, 18 and job 20's ColorPreview and MaterialChanger: stand 1's contents in its zone,
+/// Galleries, podiums, whiteboards, ColorPreview and MaterialChanger: stand 1's contents in its zone,
 /// signed in as boris (its admin), against a fresh cloud API stand-in per test.
 /// </summary>
 public class StandTests : IDisposable
@@ -57,7 +57,7 @@ public class StandTests : IDisposable
     }
 
     [Fact]
-    public void Job16_Gallery_PictureThenPdfPagesSettingsFullscreenAndUploadWindow()
+    public void Gallery_PictureThenPdfPagesSettingsFullscreenAndUploadWindow()
     {
         StandScreenGalery galery = ExampleScene.AddGalery(_zone);
         var photo = Get<StandGaleryPhotoPlayer>(galery, "_photoPlayer");
@@ -89,7 +89,7 @@ public class StandTests : IDisposable
     }
 
     [Fact]
-    public void Job17_Podium_ChosenModelAnimationsViewerAndAFileThatCantBeRead()
+    public void Podium_ChosenModelAnimationsViewerAndAFileThatCantBeRead()
     {
         ModelPodium podium = ExampleScene.AddPodium(_zone);
         Until(() => Resources(podium).Count == 1);
@@ -160,7 +160,7 @@ public class StandTests : IDisposable
     }
 
     [Fact]
-    public void Job18_Whiteboard_ColourAndPicturePagesTabsDeletionAndHover()
+    public void Whiteboard_ColourAndPicturePagesTabsDeletionAndHover()
     {
         GalleryController board = ExampleScene.AddContent<GalleryController>(_zone, 3);
         EngineHost.Frame();
@@ -203,7 +203,7 @@ public class StandTests : IDisposable
     }
 
     [Fact]
-    public void Job20_ColorPreviewFollowsThePickerAndMaterialChangerSwapsTheMesh()
+    public void ColorPreviewFollowsThePickerAndMaterialChangerSwapsTheMesh()
     {
         var go = new GameObject("Picker");
         ColorPicker picker = go.AddComponent<ColorPicker>();

@@ -22,7 +22,7 @@ using Xunit;
 using static TestSupport;
 
 /// <summary>
-/// Jobs 6, 7 and 8, then the rules they rest on: the scene as example/ builds it, signed in as anna and in
+/// Voice, broker events and sending chat, then the rules they rest on: the scene as example/ builds it, signed in as anna and in
 /// exhibition 1, against the cloud API, SIP conference server and relay started in-process and the broker on
 /// this machine (whose two queues this test's listener must be the only one to read).
 /// </summary>
@@ -84,7 +84,7 @@ public class VoiceTests : IDisposable
     private ILanrolinChannelSession Zone => Sip.CurrentConcreteZoneChannel;
 
     [Fact]
-    public void Job6_Voice_RegistersEntersJoinsSwitchesMutesChangesDeviceAndEnds()
+    public void Voice_RegistersEntersJoinsSwitchesMutesChangesDeviceAndEnds()
     {
         Build();
         SIPController wrong = new SIPController();
@@ -174,7 +174,7 @@ public class VoiceTests : IDisposable
     }
 
     [Fact]
-    public void Job7_BrokerEvents_ReachTheZoneChannelTheSpeakingSignAndTheChatChannels()
+    public void BrokerEvents_ReachTheZoneChannelTheSpeakingSignAndTheChatChannels()
     {
         Build();
         Enter();
@@ -219,7 +219,7 @@ public class VoiceTests : IDisposable
     }
 
     [Fact]
-    public void Job8_SendingChat_ComesBackFromTheBrokerAndTheChatCallsReachTheServer()
+    public void SendingChat_ComesBackFromTheBrokerAndTheChatCallsReachTheServer()
     {
         Build();
         Enter();

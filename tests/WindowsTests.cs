@@ -18,7 +18,7 @@ using Xunit;
 using static TestSupport;
 
 /// <summary>
-/// Jobs 4, 9, 10, 11, 19: the windows as ExhibitionUI opens them, against a fresh in-process cloud API.
+/// The upload, participants, profile, settings and chat message windows as ExhibitionUI opens them, against a fresh in-process cloud API.
 /// </summary>
 public class WindowsTests
 {
@@ -29,7 +29,7 @@ public class WindowsTests
     private static PCInputActionsProvider Input => LanrolinApplication.Instance.InputProvider;
 
     [Fact]
-    public void Job4_UploadWindow_UploadsFileLinkAndProduct()
+    public void UploadWindow_UploadsFileLinkAndProduct()
     {
         ExhibitionUI ui = Scene("boris", "boris-pass", out ExhibitionBehaviour eb);
         Stream other = Relay(eb, out _);
@@ -69,7 +69,7 @@ public class WindowsTests
     }
 
     [Fact]
-    public void Job4_Rule_UploadSizeLimitsByTypeAndTheUnknownType()
+    public void Rule_UploadSizeLimitsByTypeAndTheUnknownType()
     {
         ExhibitionUI ui = Scene("boris", "boris-pass", out _);
         Assert.Throws<Exception>(() => ui.ShowUploadFileWindow("video", 1, 0));
@@ -101,7 +101,7 @@ public class WindowsTests
     }
 
     [Fact]
-    public void Job9_VisitorsList_TabsRowsMuteProfileAndDirectChat()
+    public void VisitorsList_TabsRowsMuteProfileAndDirectChat()
     {
         ExhibitionUI ui = Scene("anna", "anna-pass", out ExhibitionBehaviour eb);
         SIPController sip = Voice(ui, eb);
@@ -175,7 +175,7 @@ public class WindowsTests
     }
 
     [Fact]
-    public void Job10_VisitorProfile_FieldsPhotoContactAndAdminControls()
+    public void VisitorProfile_FieldsPhotoContactAndAdminControls()
     {
         ExhibitionUI ui = Scene("anna", "anna-pass", out ExhibitionBehaviour eb);
         Stream other = Relay(eb, out int otherId);
@@ -229,7 +229,7 @@ public class WindowsTests
     }
 
     [Fact]
-    public void Job10_Rule_AContactsToggleIsLocked()
+    public void Rule_AContactsToggleIsLocked()
     {
         ExhibitionUI ui = Scene("anna", "anna-pass", out ExhibitionBehaviour eb);
         UserProfile borisProfile = Profile("boris", "boris-pass");
@@ -243,7 +243,7 @@ public class WindowsTests
     }
 
     [Fact]
-    public void Job11_Settings_StoredAppliedAndShownOnOpen()
+    public void Settings_StoredAppliedAndShownOnOpen()
     {
         ExhibitionUI ui = Scene("anna", "anna-pass", out ExhibitionBehaviour eb);
         SIPController sip = Voice(ui, eb);
@@ -285,7 +285,7 @@ public class WindowsTests
     }
 
     [Fact]
-    public void Job19_TextMessageView_SenderTextColourLinksAndCopyMode()
+    public void TextMessageView_SenderTextColourLinksAndCopyMode()
     {
         EngineHost.Reset();
         var go = new GameObject("Message");
