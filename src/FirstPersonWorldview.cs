@@ -98,9 +98,7 @@ public class FirstPersonWorldview : WorldviewStrategy
         currentVerticalAngle = ClampAngle(currentVerticalAngle, _vericalAngleBottomTreshold, _vericalAngleTopTreshold);
 
         // Pitch eases toward the target each look event rather than jumping to it.
-        float verticalAngle = Mathf.LerpAngle(_verticalAngle, currentVerticalAngle, Time.deltaTime * _verticalRotateSpeed);
-
-        _verticalAngle = verticalAngle;
+        _verticalAngle = Mathf.LerpAngle(_verticalAngle, currentVerticalAngle, Time.deltaTime * _verticalRotateSpeed);
 
         float newAccumulatedHorizontalAngle = _accumulatedHorizontalAngleDelta + value.x;
         // Yaw deltas accumulate between frames; ClampAngle wraps one turn and then clamps to ±360
@@ -110,9 +108,7 @@ public class FirstPersonWorldview : WorldviewStrategy
         float currentHorizontaAngle = _horizontalAngle + value.x;
         currentHorizontaAngle = ClampAngle(currentHorizontaAngle, -360, 360);
 
-        float horizontalAngle = Mathf.LerpAngle(_horizontalAngle, currentHorizontaAngle, Time.deltaTime * _horizontalRotateSpeed);
-
-        _horizontalAngle = horizontalAngle;
+        _horizontalAngle = Mathf.LerpAngle(_horizontalAngle, currentHorizontaAngle, Time.deltaTime * _horizontalRotateSpeed);
     }
 
     public sealed override void ApplyBoostChange(bool enabled)

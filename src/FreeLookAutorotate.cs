@@ -59,10 +59,10 @@ public class FreeLookAutorotate : WorldviewStrategy
 
         // The raw direction passed on is only a flag, 0 when idle and 1 when moving, not the real
         // input.
-        int acceptMoveKey = _currenInputDirection == Vector3.zero ? 0 : 1;
+        int movingFlag = _currenInputDirection == Vector3.zero ? 0 : 1;
 
 
-        _cameraTargetOwner.OwnerMoveBehaviour.ApplyMove(calculatedDirection, new Vector3(0f, 0f, acceptMoveKey), _accelerationPercent);
+        _cameraTargetOwner.OwnerMoveBehaviour.ApplyMove(calculatedDirection, new Vector3(0f, 0f, movingFlag), _accelerationPercent);
 
         //Calculate new angle for turn delta based on input direction rotation
         float newAngle = 0f;

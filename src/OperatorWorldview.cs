@@ -39,8 +39,8 @@ public class OperatorWorldview : FirstPersonWorldview
     public override void ApplyLookChange(Vector2 value)
     {
         // Pitch deltas accumulate between frames, as yaw deltas do.
-        float currentVerticalAngle = _accumulatedVerticalAngleDelta + value.y * (_invertY ? -1 : 1);
-        _accumulatedVerticalAngleDelta = ClampAngle(currentVerticalAngle, -360f, 360f);
+        float newAccumulatedVerticalAngle = _accumulatedVerticalAngleDelta + value.y * (_invertY ? -1 : 1);
+        _accumulatedVerticalAngleDelta = ClampAngle(newAccumulatedVerticalAngle, -360f, 360f);
 
         float newAccumulatedHorizontalAngle = _accumulatedHorizontalAngleDelta + value.x;
         _accumulatedHorizontalAngleDelta = ClampAngle(newAccumulatedHorizontalAngle, -360, 360);

@@ -176,7 +176,7 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
             // Full speed beyond 10 units (squared distance 100), half speed closer in.
             float moveSpeed = sqrDistance > 100f ? 1f : 0.5f;
             _currentMoveStrategy.ApplyMove(moveDirection, Vector3.forward, moveSpeed, 100);
-            _currentMoveStrategy.ApplyTurn(Quaternion.Euler(0, m_ClampAngle(deltaAngle.y, -360f, 360f), 0), 100);
+            _currentMoveStrategy.ApplyTurn(Quaternion.Euler(0, ClampAngle(deltaAngle.y, -360f, 360f), 0), 100);
             yield return new WaitForEndOfFrame();
             sqrDistance = Vector3.SqrMagnitude(_transform.position - _autoMoveTargetPoint);
             // A frame counts as stuck when the distance changes slower than 0.25 units a second.
@@ -242,11 +242,11 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
         float frameCount = 0;
         // Each of the 30 frames moves 1/30 of the remaining gap. About (29/30)^30 ≈ 36% of the
         // starting gap is still left when the loop ends.
-        float lerpFactorFrameM = .033333335f;
+        float lerpFactorPerFrame = .033333335f;
 
         while (frameCount < 30)
         {
-            _cameraTarget.localPosition = Vector3.Lerp(_cameraTarget.localPosition, targetOffset, lerpFactorFrameM);
+            _cameraTarget.localPosition = Vector3.Lerp(_cameraTarget.localPosition, targetOffset, lerpFactorPerFrame);
             frameCount += 1;
 
             yield return new WaitForEndOfFrame();
@@ -409,7 +409,7 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
         _characterController.Move(result * Time.deltaTime);
     }
 
-    static float m_ClampAngle(float lfAngle, float lfMin, float lfMax)
+    static float ClampAngle(float lfAngle, float lfMin, float lfMax)
     {
         // Wraps one turn at most, then clamps. With limits of -360 and 360, the clamp only matters
         // for angles more than a turn outside.
@@ -446,8 +446,8 @@ public class Visitor : MonoBehaviour, IClickableObject, ICameraTargetOwner, ISit
         _transform.forward = seat.transform.forward;
         // A second pass after another frame corrects any drift left once the pose has settled.
         await new WaitForUpdate();
-        Vector3 seatPos = seat.transform.position - _avatarSitPlace.position;
-        _transform.position += seatPos;
+        Vector3 drift = seat.transform.position - _avatarSitPlace.position;
+        _transform.position += drift;
         _currentSittingPlace = seat;
         _isSitting = true;
         // Other visitors are told the seat is taken only after the avatar is placed.
