@@ -9,8 +9,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Sign-in, exhibition data, account actions and the chat's cloud calls, through LanrolinCloudProvider on the application object,
-/// against the cloud API started on a free loopback port.
+/// Sign-in, exhibition data, account actions and the chat's cloud calls, through LanrolinCloudProvider
+/// on the application object, against the cloud API started on a free loopback port.
 /// </summary>
 public class CloudApiTests : IDisposable
 {

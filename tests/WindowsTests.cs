@@ -18,7 +18,8 @@ using Xunit;
 using static TestSupport;
 
 /// <summary>
-/// The upload, participants, profile, settings and chat message windows as ExhibitionUI opens them, against a fresh in-process cloud API.
+/// The upload, participants, profile, settings and chat message windows as ExhibitionUI opens them,
+/// against a fresh in-process cloud API.
 /// </summary>
 public class WindowsTests
 {
